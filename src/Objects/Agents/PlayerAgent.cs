@@ -1,0 +1,667 @@
+namespace GameFramework.Objects.Agents
+{
+#region Usings
+using System;
+
+using Axiom.Core;
+using Axiom.Math;
+
+using GameFramework.GUI;
+using GameFramework.Input;
+using GameFramework.Movement;
+using GameFramework.Objects.Weapons;
+using GameFramework.Physics;
+using GameFramework.Physics.CollisionShapes;
+using GameFramework.States;
+#endregion
+
+/// <summary>
+/// Player-controlled agent that binds one player slot's camera, controls and HUD, maps input to
+/// movement and weapons, and moves a physics body along with the agent.
+/// </summary>
+class PlayerAgent : Agent
+{
+    /// <summary>
+    /// Stays -1 until ObjectList reports a slot; the camera, controls and HUD are only built once
+    /// this is non-negative.
+    /// </summary>
+    int _playerIndex = -1;
+    Controls _controls;
+    Camera _camera;
+    Label _hplabel;
+    Label _weplabel;
+    Label _explabel;
+    int _expNextLevel;
+    int _level;
+    TerrainWeapon _leveledittw;
+    /// <summary>
+    /// Brush size given to the equipped weapon every frame; the decrease key never takes it below
+    /// 1.
+    /// </summary>
+    int _leveleditsize = 7;
+    bool initialized = false;
+    bool playeradded = false;
+    bool ignoremovement = false;
+    bool _inmultiplayer;
+    ListBox _weaponslistbox;
+    /// <summary>
+    /// Wall-walk charge, kept between 0 and 100. It drains 10 per second while wall walking is
+    /// engaged and refills 10 per second otherwise, so a full charge gives about 10 seconds.
+    /// </summary>
+    float _wallWalkCharge = 100;
+    Label _wallwalklabel;
+    string defaultmovement = "walk";
+    Label _giftlabel;
+    /// <summary>
+    /// Seconds the gift label stays visible; ReceiveGift sets it to 10.
+    /// </summary>
+    float _glCount = 0;
+    RigidBody body;
+    int updatecount = 0;
+
+    public PlayerAgent()
+        : base()
+    {
+    }
+
+    public PlayerAgent(Vector3 pos, Vector3 vel, Quaternion orientation)
+        : base(pos, vel, orientation)
+    {
+    }
+
+    public PlayerAgent(Vector3 pos, Vector3 vel, Quaternion orientation, StdObject owner)
+        : base(pos, vel, orientation, owner)
+    {
+    }
+
+    /// <summary>
+    /// The first call sets up the movement modes, stats and model. Every call refreshes the player
+    /// index and the model, so calling it again after the agent is re-added picks up a new slot.
+    /// </summary>
+    protected override void Initialize()
+    {
+        if (!initialized)
+        {
+            base.Initialize();
+            initialized = true;
+            this.Scale = new Vector3(4, 4, 4);
+            _leveledittw = new TerrainWeapon("LevelEditTerrainTool", this);
+            AgentMovement m0 = new WalkMovement("walk", this);
+            m0.MaxSpeed = 1000f;
+            m0.Friction = 2500f;
+            // Acceleration must exceed friction or the agent could never build speed; here 2500 +
+            // 1500 = 4000.
+            m0.Acceleration = m0.Friction + 1500f;
+            m0.AngularVelocity = -1f;
+            m0.Gravity = new Vector3(0, -4000, 0);
+            AddMovement(m0);
+
+            AgentMovement m1 = new WaterMovement("swim", this);
+            // Swimming runs at three quarters of walking: 750 max speed, 3000 acceleration, 1875
+            // friction.
+            m1.MaxSpeed = 3 * m0.MaxSpeed / 4;
+            m1.Acceleration = 3 * m0.Acceleration / 4;
+            m1.Friction = 3 * m0.Friction / 4;
+            m1.AngularVelocity = m0.AngularVelocity;
+            m1.Gravity = m0.Gravity;
+            AddMovement(m1);
+
+            AgentMovement m2 = new NoclipMovement("noclip", this);
+            m2.MaxSpeed = 7500f;
+            m2.Friction = 5000f;
+            m2.Acceleration = m2.Friction + 3000f;
+            AddMovement(m2);
+
+            AgentMovement m3 = new ExtrudeMovement("extrudemove", this);
+            m3.MaxSpeed = m0.MaxSpeed;
+            m3.Friction = m0.Friction;
+            m3.Acceleration = m0.Acceleration;
+            m3.AngularVelocity = m0.AngularVelocity;
+            m3.Gravity = m0.Gravity;
+
+            // Must be added before SetMovement below so "walk" and the other modes can be found by
+            // name.
+            AddMovement(m3);
+
+            SetMovement("walk");
+
+            // The offset is multiplied by Scale, so it must come after Scale is set: (0,80,0) * 4
+            // gives an eye height of 320.
+            this.EyeOffset = new Vector3(0f, 80f, 0f) * Scale;
+            this.HP = 100;
+            this.HPMax = 100;
+            this.Experience = 0;
+            _expNextLevel = 100;
+            _level = 1;
+            this.Team = "player";
+
+            SetModel("white_deity.mesh", new Vector3(-15, 0, 0),
+                    Quaternion.FromAngleAxis((float)(System.Math.PI / 2.0), Vector3.UnitY) * Quaternion.Identity
+                    );
+            SetBaseAnimation("stand", 1f, true);
+            // PreUpdate counts this down and creates the rigid body when it reaches zero, which is
+            // the second PreUpdate. The delay gives the model time to produce a usable bounding
+            // box.
+            updatecount = 2;
+            // This may return early if no player slot exists yet; PreUpdate calls it again every
+            // frame until it succeeds.
+            this.InitializePlayerSpecific();
+        }
+        
+        _playerIndex = ObjectList.Instance.PlayerIndex(this);
+        this.Team = "player";
+        SetModel("white_deity.mesh", new Vector3(-15, 0, 0),
+                Quaternion.FromAngleAxis((float)(System.Math.PI / 2.0), Vector3.UnitY) * Quaternion.Identity
+                );
+        SetBaseAnimation("stand", 1f, true);
+    }
+
+    public bool InMultiplayer
+    {
+        get { return _inmultiplayer; }
+        set { _inmultiplayer = value; }
+    }
+
+    public bool IgnoreMovement
+    {
+        get { return ignoremovement; }
+        set { ignoremovement = value; }
+    }
+
+    public Controls Controls
+    {
+        get { return _controls; }
+    }
+
+    public int Index
+    {
+        get { return _playerIndex; }
+    }
+
+    public Camera Camera
+    {
+        get { return _camera; }
+    }
+    public override bool IsPlayer
+    {
+        get { return true; }
+    }
+
+    public override Vector3 EyeDirection
+    {
+        get
+        {
+            return _camera.Direction;
+        }
+    }
+
+    public override Quaternion EyeAngles
+    {
+        get
+        {
+            return _camera.Orientation * Quaternion.FromAngleAxis((float)(Math.PI / 2.0), Vector3.UnitY);
+        }
+    }
+
+    public int Level
+    {
+        get { return _level; }
+        set { _level = value; }
+    }
+
+    public int ExperienceNextLevel
+    {
+        get { return _expNextLevel; }
+        set { _expNextLevel = value; }
+    }
+
+    public string WeaponLabelText
+    {
+        get { return _weplabel.Text; }
+        set { _weplabel.Text = value; }
+    }
+
+    public string DefaultMovement
+    {
+        get { return defaultmovement; }
+        set { defaultmovement = value; }
+    }
+
+    public void ResetPhysics()
+    {
+        if (body != null)
+        {
+            body.Disable();
+            body = null;
+        }
+    }
+
+    public override void PreUpdate(float timeSinceLast)
+    {
+        base.PreUpdate(timeSinceLast);
+
+        // Retried every frame, because the player index can still be unknown when Initialize runs.
+        InitializePlayerSpecific();
+
+        if (Weapon == null && WeaponsList.Count > 0)
+
+        {
+            EquipWeapon(WeaponsList[0].Name);
+        }
+
+        // Until the body exists, the agent's own position is authoritative. After that, the
+        // physics body drives Position here, and PostUpdate pushes the agent's movement back into
+        // the body.
+        if (body == null)
+        {
+            updatecount--;
+            if (updatecount == 0)
+            {
+                Vector3 se = BoundingBox.Maximum - BoundingBox.Minimum;
+                // Uses the smaller of the horizontal extents. For a 60 x 100 x 40 box the sphere
+                // gets 40, and height is ignored.
+                SphereShape ss = new SphereShape(System.Math.Min(se.x, se.z));
+                body = PhysicsManager.Instance.CreateRigidBody(1000, Position, Orientation, ss);
+            }
+        }
+        else
+        {
+            Position = body.Position;
+        }
+
+        if (Experience >= _expNextLevel)
+        {
+            // Fires on every frame while experience is at or above the threshold; nothing here
+            // raises the threshold or resets experience.
+            GameFramework.States.GameStateMachine.Instance.SetState("LevelUpState");
+        }
+
+        if (HP <= 0)
+        {
+            if (!InMultiplayer)
+            {
+                GameFramework.States.GameStateMachine.Instance.SetState("GameOverState");
+            }
+            else
+            {
+                MultiplayerState mpgs = (MultiplayerState)GameStateMachine.Instance.Find("MultiplayerState");
+                mpgs.GameType.NotifyPlayerDeath(_playerIndex);
+                SetBaseAnimation("death", 2f, false);
+            }
+        }
+
+        _hplabel.Text = "Health: " + HP + "/" + HPMax;
+
+        if (_glCount > 0)
+        {
+            _giftlabel.Show();
+            _glCount -= timeSinceLast;
+        }
+        else
+        {
+            _giftlabel.Hide();
+        }
+
+        // Cleared every frame before weapon handling, so the terrain texture projection and the
+        // level-edit tool stay off unless a weapon turns them on again this frame.
+        Global.Terrain.ProjectTextureSize = 0.0f;
+        _leveledittw.Unequip();
+
+        if (_controls.NewPressed("CycleWeaponsForward") || _controls.NewPressed("CycleWeaponsBackward") || _controls.MouseRelZ != 0)
+        {
+            // If no weapon is equipped the index is -1. A forward step then gives slot 0, and a
+            // backward step gives Count - 2, or -1 when the list is empty, which fails the
+            // indexing below.
+            int newindex = WeaponsList.IndexOf(Weapon);
+            if (_controls.NewPressed("CycleWeaponsForward") || _controls.MouseRelZ > 0)
+            {
+                newindex = (newindex + 1) % WeaponsList.Count;
+            }
+            else if (_controls.MouseRelZ != 0 || _controls.NewPressed("CycleWeaponsBackward"))
+            {
+                // Adding Count before the modulo keeps the result non-negative: with index 0 and 3
+                // weapons, (0 + 3 - 1) % 3 = 2.
+                newindex = (newindex + WeaponsList.Count - 1) % WeaponsList.Count;
+            }
+
+            EquipWeapon(WeaponsList[newindex].Name);
+        }
+
+        if (_controls.NewPressed("IncreaseBrushSize"))
+        {
+            _leveleditsize++;
+        }
+
+        if (_controls.NewPressed("DecreaseBrushSize"))
+        {
+            _leveleditsize--;
+            if (_leveleditsize < 1)
+            {
+                _leveleditsize = 1;
+            }
+        }
+
+        if (Weapon != null)
+        {
+            Weapon.ToolSize = _leveleditsize;
+            // The else-if chain lets only one fire action run per frame, and holding primary fire
+            // blocks the secondary fire actions.
+            if (_controls.Pressed("Fire"))
+            {
+                Weapon.Primary(timeSinceLast);
+                SetGestureAnimation("attack flinch", 2f);
+            }
+            else if (_controls.NewReleased("Fire"))
+            {
+                Weapon.PrimaryRelease(timeSinceLast);
+            }
+            else if (_controls.Pressed("Fire 2"))
+            {
+                Weapon.Secondary(timeSinceLast);
+            }
+            else if (_controls.NewReleased("Fire 2"))
+            {
+                Weapon.SecondaryRelease(timeSinceLast);
+            }
+        }
+
+        if (HasMovement("wallwalk") && !_inmultiplayer)
+        {
+            _wallwalklabel.Text = "Wall Walk Charge : " + (int)_wallWalkCharge + "/100";
+
+            if (Movement.Name == "wallwalk")
+            {
+                // The charge only drains while wall walking is engaged; a movement that has been
+                // reset does not consume charge.
+                if (!((WallWalkMovement)Movement).IsReset)
+                {
+                    _wallWalkCharge -= 10 * timeSinceLast;
+                    // Clamping at 0 makes the check below end wall walking once the charge runs
+                    // out.
+                    _wallWalkCharge = _wallWalkCharge < 0 ? 0 : _wallWalkCharge;
+                }
+                if ((Movement.Name == "wallwalk" || Movement.Name == "extrudemove") && (_controls.Released("AlternateMovement") || _wallWalkCharge <= 0) && !((WallWalkMovement)Movement).IsReset)
+                {
+                    ((WallWalkMovement)Movement).Reset();
+                }
+            }
+            else
+            {
+                _wallWalkCharge += 10 * timeSinceLast;
+                _wallWalkCharge = _wallWalkCharge > 100 ? 100 : _wallWalkCharge;
+
+                if (_wallWalkCharge > 0 && _controls.NewPressed("AlternateMovement"))
+                {
+                    SetMovement("wallwalk");
+                }
+            }
+        }
+        else
+        {
+            _wallwalklabel.Text = "";
+        }
+
+        // Water checks are skipped in wallwalk and noclip, so those modes are not forced into swim
+        // or walk when the height crosses the water level.
+        if (Movement.Name != "wallwalk" && Movement.Name != "noclip")
+        {
+            if (Movement.Name == "swim")
+            {
+                Vector3 vec = BoundingBox.Center;
+                if (vec[1] > Global.WaterHeight)
+                {
+                    SetMovement("walk");
+                }
+            }
+            else if (BoundingBox.Center[1] < Global.WaterHeight)
+            {
+                SetMovement("swim");
+            }
+        }
+
+        Vector3 x, y, z;
+        // The axes are taken as y, x, z in that order, so "y" here is the forward direction used
+        // for walking and "z" is the strafe axis.
+        Orientation.ToAxes(out y, out x, out z);
+        AgentMovement am = (AgentMovement)Movement;
+        if (Movement.Name.Equals("noclip") || Movement.Name.Equals("swim"))
+        {
+            // Swimming and noclip follow the camera's direction, pitch included, so the player can
+            // move up and down. Other modes stay on the body's horizontal forward axis.
+            am.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * z;
+        }
+        else
+        {
+            am.TargetDirection = _controls.ForwardMovement * y + _controls.StrafeMovement * z;
+        }
+        // The jump impulse is cleared every frame, so a jump is applied once, on the frame the key
+        // is pressed while on the ground.
+        am.Jump = 0;
+        if (_controls.NewPressed("Jump") && OnGround)
+        {
+            am.Jump = 1500;
+        }
+        // Yaw is in degrees and is converted to radians; the negative sign makes a positive yaw
+        // turn clockwise around the up axis.
+        am.TargetOrientation = CoordinateFrame * Quaternion.FromAngleAxis((float)(-Math.PI * _controls.Yaw / 180), Vector3.UnitY);
+    }
+
+    public override void PostUpdate(float timeSinceLast)
+    {
+        base.PostUpdate(timeSinceLast);
+
+        // While movement is ignored, the camera, animation and physics body are all left alone.
+        if (!ignoremovement)
+        {
+            _camera.Orientation = Orientation;
+            // The camera turns a quarter turn from the body's orientation, and EyeAngles undoes
+            // the same quarter turn, so both stay consistent.
+            _camera.Orientation *= Quaternion.FromAngleAxis((float)(-Math.PI / 2.0), Vector3.UnitY);
+            _camera.Orientation *= Quaternion.FromAngleAxis((float)(-Math.PI * _controls.Pitch / 180), Vector3.UnitX);
+            _camera.Position = EyePosition;
+            Vector3 x = Orientation * Vector3.UnitX;
+            Vector3 y = Orientation.YAxis;
+            Vector3 v = this.Velocity;
+            int sign = v.Dot(x) > 0 ? 1 : -1;
+            // The vertical part of the velocity is removed so falling does not count as walking
+            // speed.
+            v -= v.Dot(y) * y;
+            float speed = v.Length;
+
+            if (speed < 1)
+            {
+                SetBaseAnimation("stand", 1f, true);
+            }
+            else
+            {
+                // Playback rate grows with speed and reverses when moving backwards: speed 1000
+                // plays at 2x, and moving backwards gives -2x.
+                SetBaseAnimation("walk", sign * speed / 500, true);
+            }
+
+            if (body != null)
+            {
+                // The body is moved to the agent's position and its velocity cleared, so physics
+                // only resolves collisions and never keeps momentum from its own simulation.
+                body.Translate(Position - body.Position);
+                body.ResetVelocity();
+            }
+
+        }
+    }
+
+    public void ClearWeapons()
+    {
+        if (_weaponslistbox != null)
+        {
+            _weaponslistbox.Clear();
+        }
+        _weapons.Clear();
+    }
+
+    /// <summary>
+    /// Adds a HUD button for the weapon, then re-centres the weapon bar at the bottom of this
+    /// player's viewport. This needs the HUD built, because _weaponslistbox is only set once the
+    /// player index is known.
+    /// </summary>
+    public override bool AddWeapon(Weapon weapon)
+    {
+        Button b = new Button(weapon.Name + "Button" + _playerIndex);
+        Window w;
+
+        // Reuses an existing icon window of the same name, since window names per player must be
+        // unique within the GUI.
+        if (!Gui.Instance.Windows.ContainsKey(weapon.Name + "Window" + _playerIndex))
+        {
+            w = new Window(weapon.Name + "Window" + _playerIndex);
+        }
+        else
+        {
+            w = Gui.Instance.Windows[weapon.Name + "Window" + _playerIndex];
+        }
+
+        b.AddElement(w);
+        b.MaterialName = "wmc.button";
+        b.PressMaterialName = "wmc.button.focus";
+        b.Size = new Vector2(75f, 75f);
+        b.Location = new Vector2(0.0f, 0.0f);
+
+        w.MaterialName = weapon.MaterialName;
+        w.Size = new Vector2(64f, 64f);
+        // Centres the 64-pixel icon inside the 75-pixel button: (75 - 64) / 2 = 5.5 pixels on each
+        // side.
+        w.Location = (b.Size - w.Size) * 0.5f;
+
+        _weaponslistbox.AddElement(b);
+
+        Vector2 viewsize = new Vector2(
+            Global.RenderWindow.GetViewport(_playerIndex).ActualWidth,
+            Global.RenderWindow.GetViewport(_playerIndex).ActualHeight);
+        _weaponslistbox.Location = new Vector2(
+            (viewsize.x - _weaponslistbox.Size.x) * 0.5f,
+            (viewsize.y - _weaponslistbox.Size.y));
+
+        return base.AddWeapon(weapon);
+    }
+
+    public override bool EquipWeapon(string name)
+    {
+        int i;
+        for (i = 0; i < _weaponslistbox.Children.Count; i++)
+        {
+            // This matches by substring, so a weapon whose name is contained in an earlier
+            // button's name can select the wrong button.
+            if (_weaponslistbox.Children[i].Name.Contains(name))
+            {
+                _weaponslistbox.SelectedIndex = i;
+                break;
+            }
+        }
+
+        Vector2 viewsize = new Vector2(
+            Global.RenderWindow.GetViewport(_playerIndex).ActualWidth,
+            Global.RenderWindow.GetViewport(_playerIndex).ActualHeight);
+        _weaponslistbox.Location = new Vector2(
+            (viewsize.x - _weaponslistbox.Size.x) * 0.5f,
+            (viewsize.y - _weaponslistbox.Size.y));
+
+        return base.EquipWeapon(name);
+    }
+
+    public override void ReceiveGift(string gift)
+    {
+        switch (gift)
+        {
+            case "WallWalking":
+                // Only granted once, and only when walking exists, because the wall-walk speed
+                // settings are copied from the walk mode.
+                if (HasMovement("walk") && !HasMovement("wallwalk"))
+                {
+                    AgentMovement move = (AgentMovement)GetMovement("walk");
+                    AgentMovement newmove = new WallWalkMovement("wallwalk", this);
+                    newmove.MaxSpeed = move.MaxSpeed;
+                    newmove.Friction = move.Friction;
+                    newmove.Acceleration = move.Acceleration;
+                    newmove.AngularVelocity = move.AngularVelocity;
+                    newmove.Gravity = move.Gravity;
+                    AddMovement(newmove);
+                    _giftlabel.Text = "You have gained the ability to walk on walls.\nHold shift to activate this power.";
+                    _glCount = 10;
+                }
+                break;
+            case "FlameThrower":
+
+                // Each FlameThrower gets a unique name, so receiving the gift again adds another
+                // flamethrower and another button.
+                string name = Global.GetUniqueName();
+                AddWeapon(new FlameThrower(name, this));
+                _giftlabel.Text = "You have gained the ability to spray fire.\nSelect it as a weapon to use it.";
+                _glCount = 10;
+
+                break;
+        }
+
+        base.ReceiveGift(gift);
+    }
+
+    private void InitializePlayerSpecific()
+    {
+        if (!playeradded)
+        {
+            _playerIndex = ObjectList.Instance.PlayerIndex(this);
+            // There is no slot yet; return and retry on a later frame without setting playeradded.
+            if (_playerIndex < 0)
+            {
+                return;
+            }
+            playeradded = true;
+
+            _camera = Global.Mgr.GetCamera("PlayerCam" + _playerIndex);
+            _camera.Position = this.Position + this.EyeOffset;
+            _camera.Orientation = this.Orientation;
+            _camera.Near = 5f;
+            _controls = global::GameFramework.Input.InputHandler.Instance.ControlsArray[_playerIndex];
+            _controls.Sensitivity = 0.13f;
+
+            Window pw = new Window("PlayerInfoWindow" + _playerIndex);
+            pw.Location = new Vector2(0, 0);
+            pw.Size = new Vector2(
+                Global.RenderWindow.GetViewport(_playerIndex).ActualWidth,
+                Global.RenderWindow.GetViewport(_playerIndex).ActualHeight);
+
+            global::GameFramework.GUI.Font plfont = Gui.Instance.Fonts["HUDText"];
+
+            ListBox hblb = new ListBox("PlayerListBox" + _playerIndex);
+            hblb.Fill = ListBox.Orientation.Vertical;
+            hblb.Location = new Vector2(0, 0);
+            pw.AddElement(hblb);
+
+            _hplabel = new Label("PlayerHPLabel" + _playerIndex, "Health : 0/0", plfont);
+            _hplabel.Size = new Vector2(150f, 32f);
+            hblb.AddElement(_hplabel);
+
+            _weplabel = new Label("WeaponLabel"+_playerIndex, "Weapon : 0/0", plfont);
+            _weplabel.Size = new Vector2(150f, 32f);
+            hblb.AddElement(_weplabel);
+
+            _wallwalklabel = new Label("WallWalkList" + _playerIndex, "Wall Walk Charge : 0/0", plfont);
+            _wallwalklabel.Size = new Vector2(150f, 32f);
+            hblb.AddElement(_wallwalklabel);
+
+            _giftlabel = new Label("GiftLabel" + _playerIndex, "", plfont);
+            // Placed relative to the viewport size: 10% from the left edge and 75% of the way
+            // down.
+            _giftlabel.Location = new Vector2(0.1f * pw.Size.x, 0.75f * pw.Size.y);
+            pw.AddElement(_giftlabel);
+
+            _weaponslistbox = new ListBox("WeaponList" + _playerIndex);
+            _weaponslistbox.Circular = true;
+            _weaponslistbox.Fill = ListBox.Orientation.Horizontal;
+            pw.AddElement(_weaponslistbox);
+
+            // Starts hidden; PlayState shows it when play begins.
+            Gui.Instance.Windows["PlayerInfoWindow" + _playerIndex].Hide();
+        }
+    }
+}
+}

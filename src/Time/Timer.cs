@@ -1,0 +1,34 @@
+using System.Timers;
+using Axiom.Core;
+
+namespace GameFramework.Time
+{
+    /// <summary>
+    /// Wraps a System.Timers.Timer that fires the handler every duration milliseconds on a pool
+    /// thread, starting at construction.
+    /// </summary>
+    internal class Timer
+    {
+        public delegate void Handler();
+
+        Handler TickEvent;
+
+        public int Duration;
+
+        System.Timers.Timer timer;
+        ITimer Clock = PlatformManager.Instance.CreateTimer();
+
+        public Timer(ElapsedEventHandler eh, int duration)
+        {
+            timer = new System.Timers.Timer(duration);
+            timer.Elapsed += eh;
+
+            timer.Enabled = true;
+        }
+
+        public void Update()
+        {
+        }
+
+    }
+}
