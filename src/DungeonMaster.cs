@@ -1,18 +1,14 @@
 using System;
 
 using GameFramework.Graphics;
-using GameFramework.SaveState;
 using GameFramework.DungeonMasterMachine;
 using GameFramework.Pathfinding;
 using GameFramework.Movement;
 
 using GameFramework.Objects;
 using GameFramework.Objects.Agents;
-using GameFramework.Objects.Ghosts;
 using GameFramework.Objects.Weapons;
 using GameFramework.Objects.Props;
-using GameFramework.Objects.Ghosts.ghost_Snatch;
-using GameFramework.Objects.Abilities;
 
 using GameFramework.Script;
 
@@ -178,6 +174,7 @@ namespace GameFramework
                 // A dead player is revived with 100 HP on level load; a living one keeps its HP.
                 if (player.HP <= 0)
                     player.HP = 100;
+                player.IsDead = false;
 
                 player.Orientation = Quaternion.Identity;
                 player.SetMovement("walk");

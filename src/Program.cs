@@ -36,6 +36,12 @@ namespace GameFramework
             new ScriptManager();
             Global.NewGame = true;
             new SoundManager();
+            SoundManager.Instance.RegisterSound("menusound.wav", "menusound", SoundType.EFFECT);
+            SoundManager.Instance.RegisterSound("rock.wav", "rock", SoundType.EFFECT);
+            SoundManager.Instance.RegisterSound("bugbite.wav", "bugbite", SoundType.EFFECT);
+            SoundManager.Instance.RegisterSound("Shiny Metal Rods.mp3", "mod0", SoundType.MUSIC);
+            SoundManager.Instance.RegisterSound("mod1.mp3", "mod1", SoundType.MUSIC);
+            SoundManager.Instance.RegisterSound("mod2.mp3", "mod2", SoundType.MUSIC);
             new PhysicsManager();
             Global.GameRoot.RenderSystem = Root.Instance.RenderSystems[0];
 

@@ -383,6 +383,13 @@ namespace GameFramework.DungeonMasterMachine
                 playerchild.Parent = child;
                 child.Children.Add(playerchild);
 
+                if (e.gift != null)
+                {
+                    playerchild = new GameFramework.Script.ScriptToken("Gift", e.gift);
+                    playerchild.Parent = child;
+                    child.Children.Add(playerchild);
+                }
+
                 enemies.Children.Add(child);
             }
 

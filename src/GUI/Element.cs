@@ -13,7 +13,6 @@ using Axiom.Animating;
 using Axiom.Graphics;
 using Axiom.Math;
 
-using GameFramework.Misc;
 using GameFramework.Script;
 
 namespace GameFramework.GUI

@@ -1,7 +1,6 @@
 using Axiom.Overlays;
 using Axiom.Overlays.Elements;
 
-using GameFramework.Misc;
 using GameFramework.Script;
 using Axiom.Math;
 

@@ -5,7 +5,6 @@ using Axiom.Overlays;
 using Axiom.Overlays.Elements;
 using Axiom.Input;
 using GameFramework.Script;
-using GameFramework.Stdlib;
 
 namespace GameFramework.GUI
 {

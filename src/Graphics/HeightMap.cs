@@ -26,7 +26,7 @@ namespace GameFramework.Graphics
         /// </summary>
         public void CalcValues()
         {
-            Center = Vector3.ZERO;
+            Center = Vector3.Zero;
             foreach (Vector3 p in Points)
             {
                 Center += p;

@@ -4,7 +4,6 @@ using GameFramework.Objects;
 
 using Axiom.Math;
 
-using XnaDevRu.BulletX;
 
 namespace GameFramework.Movement
 {

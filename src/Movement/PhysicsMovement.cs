@@ -2,7 +2,6 @@ using System;
 using Axiom.Math;
 using GameFramework.Objects;
 using GameFramework.Objects.Props;
-using GameFramework.Objects.Vehicles;
 using GameFramework.Physics;
 using GameFramework.Physics.CollisionShapes;
 

@@ -61,7 +61,7 @@ namespace GameFramework.Objects
                 Vector3 top, cpos, dir, surface;
                 Quaternion orient = obj.Orientation;
                 top = orient.YAxis;
-                if (obj is Props.SceneryProp)
+                if (obj is SceneryProp)
                 {
                     // Casts along the object's up axis from one radius above it to three radii
                     // below. If no ground is found, the prop falls under physics.

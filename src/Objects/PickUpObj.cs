@@ -53,7 +53,7 @@ namespace GameFramework.Objects
             get
             {
                 if (mesh != null)
-                    return mesh.BoundingBox;
+                    return new AxisAlignedBox(Position + mesh.BoundingBox.Minimum, Position + mesh.BoundingBox.Maximum);
                 else
                     return new AxisAlignedBox(Vector3.Zero, new Vector3(400, 400, 400));
             }
@@ -66,6 +66,7 @@ namespace GameFramework.Objects
             movement.Friction = 2500;
             movement.Gravity = new Vector3(0, -1000, 0);
             AddMovement(movement);
+            SetMovement("physics");
             base.Initialize();
         }
 

@@ -4,7 +4,6 @@ using Axiom.Core;
 using Axiom.Math;
 using Axiom.ParticleSystems;
 using Axiom.Animating;
-using GameFramework.Core;
 using GameFramework.Movement;
 using GameFramework.Script;
 

@@ -5,7 +5,7 @@ namespace GameFramework.Pathfinding
     /// <summary>
     /// Search node whose cost is Fn = Gn + Hn. The Gn and Hn setters keep Fn in sync.
     /// </summary>
-    public class Node : IOctreeObject
+    class Node : IOctreeObject
     {
         Vector3 _position;
         Quaternion _orientation;

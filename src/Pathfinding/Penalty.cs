@@ -5,7 +5,7 @@ namespace GameFramework.Pathfinding
     /// <summary>
     /// Axis-aligned cost region, with a box spanning position ± extent and an integer weight.
     /// </summary>
-    public class Penalty : IOctreeObject
+    class Penalty : IOctreeObject
     {
         AxisAlignedBox _extents;
         int _value;
@@ -43,6 +43,14 @@ namespace GameFramework.Pathfinding
             get
             {
                 return _value;
+            }
+        }
+
+        public Vector3 Position
+        {
+            get
+            {
+                return _extents.Center;
             }
         }
 

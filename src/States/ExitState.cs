@@ -6,7 +6,6 @@ using Axiom.Graphics;
 using GameFramework.Input;
 using GameFramework.States;
 using GameFramework.GUI;
-using GameFramework.GUI.Controls;
 using GameFramework.Settings;
 using GameFramework.Sound;
 using GameFramework.Effects;

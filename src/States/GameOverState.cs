@@ -49,6 +49,8 @@ namespace GameFramework.States
                 label.Location = 0.5f * size - 0.5f * label.Size;
                 window.AddElement(label);
             }
+            Gui.Instance.Windows["GameOverWindow"].Show();
+            Gui.Instance.Cursors["GameOverCursor"].Show();
 
             // Runs on every entry, not only the first, so the pending state request is cleared
             // each time this screen opens.

@@ -7,7 +7,6 @@ using Axiom.Math;
 using GameFramework.GUI;
 using GameFramework.Input;
 using GameFramework.Objects.Agents;
-using GameFramework.Controllers;
 using GameFramework.Physics;
 using GameFramework.Objects.Weapons;
 

@@ -130,7 +130,6 @@ namespace GameFramework.States
                 {
                     // Switching state calls Exit on this state, which hides both loading windows.
                     GameStateMachine.Instance.SetState(nextstatename);
-                    LThread.Abort();
                 }
                 else
                 {

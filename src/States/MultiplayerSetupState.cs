@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameFramework.GUI;
 using GameFramework.Input;
-using GameFramework.CollisionEngine;
 using Axiom.Math;
 using GameFramework.Physics;
 using GameFramework.Sound;

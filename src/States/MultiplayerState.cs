@@ -10,7 +10,6 @@ using GameFramework.GUI;
 using GameFramework.Objects;
 using GameFramework.Objects.Agents;
 using GameFramework.Objects.Weapons;
-using GameFramework.Graphics.Effects;
 using GameFramework.Input;
 using GameFramework.Settings;
 using GameFramework.Graphics;
@@ -27,7 +26,8 @@ namespace GameFramework.States
         private Vector3 Extents;
         private VoxelMap Map3d;
         private PlayerAgent player;
-        private LerpEffect[] effects = new LerpEffect[8];
+        private LerpEffect[] effects = { new LerpEffect(), new LerpEffect(), new LerpEffect(), new LerpEffect(),
+            new LerpEffect(), new LerpEffect(), new LerpEffect(), new LerpEffect() };
         private Label GameOver, YouWin;
         private Label fpslabel;
         private int numplayers = 1;
@@ -62,6 +62,10 @@ namespace GameFramework.States
 
         public int[] PlayerTeams
         {
+            get
+            {
+                return playerteams;
+            }
             set
             {
                 playerteams = value;
@@ -245,14 +249,18 @@ namespace GameFramework.States
                     fpswin.AddElement(fpslabel);
                 }
 
-                // Dictionary.Add throws on duplicate keys. The initialized guard ensures these are
-                // added only on the first Init.
-                ScriptManager.Instance.Variables.Add("noclipvar", false);
+                // Dictionary.Add throws on duplicate keys, and PlayState may have added these
+                // already, so they are added only when missing.
+                if (!ScriptManager.Instance.Variables.ContainsKey("noclipvar"))
+                {
+                    ScriptManager.Instance.Variables.Add("noclipvar", false);
 
-                ScriptManager.Instance.Variables.Add("debug", false);
-                ScriptManager.Instance.Variables.Add("loadterrain", false);
-                ScriptManager.Instance.Variables.Add("saveterrain", false);
-                ScriptManager.Instance.Variables["noclipvar"] = false;
+                    ScriptManager.Instance.Variables.Add("debug", false);
+                    ScriptManager.Instance.Variables.Add("loadterrain", false);
+                    ScriptManager.Instance.Variables.Add("saveterrain", false);
+                    ScriptManager.Instance.Variables.Add("terrainfilename", "");
+                    ScriptManager.Instance.Variables["noclipvar"] = false;
+                }
 
                 GameFramework.Sound.SoundManager.Instance.RegisterSound("Shiny Metal Rods.mp3", "mod0", GameFramework.Sound.SoundType.MUSIC);
             }

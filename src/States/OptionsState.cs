@@ -7,8 +7,6 @@ using Axiom.Configuration;
 using Axiom.Graphics;
 using Axiom.Scripting;
 using GameFramework.GUI;
-using GameFramework.Collections;
-using GameFramework.Scene;
 using GameFramework.Effects;
 using GameFramework.Sound;
 using GameFramework.Input;
@@ -277,7 +275,7 @@ namespace GameFramework.States
                             }
                             // Selects the current resolution by building the same "W x H" text,
                             // for example "1280 x 720".
-                            cb.SelectedItem = res.x.ToString() + " x " + res.y.ToString();
+                            cb.SelectedIndex = cb.Items.IndexOf(res.x.ToString() + " x " + res.y.ToString());
                         }
                     }
                 }
@@ -348,7 +346,7 @@ namespace GameFramework.States
                         ComboBox cb = (ComboBox)e2;
                         if (cb.Name == "Options/MenuSoundsBox")
                         {
-                            cb.SelectedItem = AudioOptions.Instance.MenuSounds ? "On" : "Off";
+                            cb.SelectedIndex = cb.Items.IndexOf(AudioOptions.Instance.MenuSounds ? "On" : "Off");
                         }
                         else if (cb.Name == "Options/VolumeBox")
                         {
@@ -357,7 +355,7 @@ namespace GameFramework.States
                             // selects "70%". This string must match an item in the box exactly.
                             int vol = (int)(SoundManager.Instance.Volume * 10.0f);
                             vol *= 10;
-                            cb.SelectedItem = vol.ToString() + "%";
+                            cb.SelectedIndex = cb.Items.IndexOf(vol.ToString() + "%");
                         }
                     }
                 }

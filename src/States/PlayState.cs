@@ -17,10 +17,7 @@ using Axiom.Scripting;
 using GameFramework.GUI;
 using GameFramework.Objects;
 using GameFramework.Objects.Agents;
-using GameFramework.Objects.Nodes;
 using GameFramework.Input;
-using GameFramework.Actions;
-using GameFramework.Network;
 using GameFramework.AsyncUpdate;
 using GameFramework.Script;
 using GameFramework.Sound;
@@ -55,15 +52,6 @@ class PlayState : GameState
         {
             base.Init();
             
-            if (Global.NewGame)
-            {
-                Global.Terrain.Attach();
-                DungeonMaster.Instance.SetupEnvironment();
-
-                Global.NewGame = false;
-                Global.CurrentGameState = Global.NewGameState.PlayGame;
-            }
-
             Window ww = new Window("WaterWindow");
             ww.Size = new Vector2(Global.RenderWindow.Width, Global.RenderWindow.Height);
             ww.Location = new Vector2(0, 0);
@@ -98,6 +86,15 @@ class PlayState : GameState
                 ScriptManager.Instance.Variables.Add("terrainfilename", "");
                 ScriptManager.Instance.Variables["noclipvar"] = false;
             }
+        }
+
+        if (Global.NewGame)
+        {
+            Global.Terrain.Attach();
+            DungeonMaster.Instance.SetupEnvironment();
+
+            Global.NewGame = false;
+            Global.CurrentGameState = Global.NewGameState.PlayGame;
         }
 
         // These are read on every Init, so script changes made from the console take effect when

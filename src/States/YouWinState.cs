@@ -55,6 +55,8 @@ namespace GameFramework.States
                 winLabel.Location = 0.5f * buttonsize - 0.5f * winLabel.Size;
                 win.AddElement(winLabel);
             }
+            Gui.Instance.Windows["WinWindow"].Show();
+            Gui.Instance.Cursors["WinCursor"].Show();
 
             // Clears the pending state request before the base Init runs.
             Global.CurrentGameState = Global.NewGameState.None;

@@ -4,11 +4,15 @@ using Axiom.Core;
 using Axiom.Math;
 using GameFramework.Movement;
 using GameFramework.Pathfinding;
-using GameFramework.Loading;
 using GameFramework.Script;
 
 namespace GameFramework.Objects.Agents
 {
+    /// <summary>
+    /// One state of an enemy's behaviour, run each frame with the time since the last.
+    /// </summary>
+    delegate void AIAgentState(float timeSinceLast);
+
     /// <summary>
     /// Base for scripted enemies. Each frame PreUpdate refreshes the path toward the aggro target
     /// and then runs the current state delegate (Wait, Seek, Goal, Stuck or Dead), which may swap

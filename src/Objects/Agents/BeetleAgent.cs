@@ -3,8 +3,6 @@ using Axiom.FileSystem;
 using Axiom.Graphics;
 using Axiom.Math;
 using Axiom.ParticleSystems;
-using Axiom.RenderSystems;
-using Axiom.SubSystems.Rendering;
 
 using GameFramework.Movement;
 using GameFramework.Objects.Weapons;

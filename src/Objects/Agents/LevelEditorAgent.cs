@@ -55,7 +55,7 @@ namespace GameFramework.Objects.Agents
                 GameFramework.GUI.Window infowindow = new GameFramework.GUI.Window("LevelEditorInfoWindow");
                                         infowindow.Location = Vector2.Zero;
                                         infowindow.Size = new Vector2((float)Global.RenderWindow.GetViewport(0).ActualWidth, (float)Global.RenderWindow.GetViewport(0).ActualHeight);
-                GameFramework.GUI.BitmapFont font = GUI.Gui.Instance.Fonts["HUDText"];
+                GameFramework.GUI.Font font = GUI.Gui.Instance.Fonts["HUDText"];
 
                 _weaponslistbox = new GUI.ListBox("WeaponList");
                     _weaponslistbox.Circular = true;

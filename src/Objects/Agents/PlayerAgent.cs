@@ -234,6 +234,7 @@ class PlayerAgent : Agent
             body.Disable();
             body = null;
         }
+        updatecount = 2;
     }
 
     public override void PreUpdate(float timeSinceLast)
@@ -269,7 +270,7 @@ class PlayerAgent : Agent
             Position = body.Position;
         }
 
-        if (Experience >= _expNextLevel)
+        if (Experience >= _expNextLevel && !InMultiplayer)
         {
             // Fires on every frame while experience is at or above the threshold; nothing here
             // raises the threshold or resets experience.

@@ -94,7 +94,7 @@ namespace GameFramework.Objects.Weapons
         {
             if (_dummy != null)
             {
-                _dummy.DeleteParticleSystem("fire");
+                _dummy.DeleteParticleSystem("flame");
                 _dummy.Delete();
                 _dummy = null;
             }

@@ -66,12 +66,12 @@ namespace GameFramework.Objects.Weapons
                     obj.Team.Equals(enemyTeam))
                 {
                     //angle should be within 30 degrees
-                    Vector3 direction = obj.BoundingBox.Center - Owner.EyePosition;
+                    Vector3 direction = obj.BoundingBox.Center - ((Agent)Owner).EyePosition;
                     // Normalize makes direction a unit vector and returns its former length, so
                     // the dot product below is the cosine of the angle off the eye direction; 0.87
                     // is about cos 30°.
                     currentDistance = direction.Normalize();
-                    if (currentDistance < bestDistance && direction.Dot(Owner.EyeDirection) > .87)
+                    if (currentDistance < bestDistance && direction.Dot(((Agent)Owner).EyeDirection) > .87)
                     {
                         mostLikelyTarget = obj;
                         bestDistance = currentDistance;
@@ -81,7 +81,7 @@ namespace GameFramework.Objects.Weapons
 
             if (mostLikelyTarget != null)
             {
-                mostLikelyTarget.InflictDamage(Owner.Strength, Owner);
+                mostLikelyTarget.InflictDamage(((Agent)Owner).Strength, Owner);
             }
 
             //next attack

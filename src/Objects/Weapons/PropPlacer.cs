@@ -124,9 +124,9 @@ namespace GameFramework.Objects.Weapons
             {
                 // Picks the object along the eye direction up to 30000 units away and makes it the
                 // held object.
-                Vector3 eyedir = Owner.EyeAngles.XAxis;
+                Vector3 eyedir = ((Agent)Owner).EyeAngles.XAxis;
                 // Try retrieving a colliding object
-                StdObject obj = ObjectList.Instance.GetCollsionObject(Owner.EyePosition, 30000 * eyedir);
+                StdObject obj = ObjectList.Instance.GetCollsionObject(((Agent)Owner).EyePosition, 30000 * eyedir);
                 if (obj != null)
                 {
                     if (_current != null)
@@ -151,7 +151,7 @@ namespace GameFramework.Objects.Weapons
             }
 
             LevelEditorAgent ctrl = (LevelEditorAgent)Owner;
-            Quaternion q = Owner.EyeAngles;
+            Quaternion q = ((Agent)Owner).EyeAngles;
             Vector3 dir = q.XAxis, wPos, wNorm;
             // Free-move mode: none of the modifier keys are held, so the held object follows the
             // terrain point under the eye.
@@ -159,8 +159,8 @@ namespace GameFramework.Objects.Weapons
                 InputHandler.Instance.Controls.Released("Use") &&
                 InputHandler.Instance.Controls.Released("Switch"))
             {
-                if (Global.Terrain.GetWorldCollisionPoint(Owner.EyePosition,
-                                                          Owner.EyePosition + 30000 * dir,
+                if (Global.Terrain.GetWorldCollisionPoint(((Agent)Owner).EyePosition,
+                                                          ((Agent)Owner).EyePosition + 30000 * dir,
                                                           out wPos, out wNorm))
                 {
                     // if nothing is selected, and load was pressed, spawn object
@@ -219,8 +219,8 @@ namespace GameFramework.Objects.Weapons
                     {
                         ctrl.IgnoreMovement = true;
                         if (InputHandler.Instance.Controls.ForwardMovement != 0 &&
-                            Global.Terrain.GetWorldCollisionPoint(Owner.EyePosition,
-                                                                Owner.EyePosition + 30000 * dir,
+                            Global.Terrain.GetWorldCollisionPoint(((Agent)Owner).EyePosition,
+                                                                ((Agent)Owner).EyePosition + 30000 * dir,
                                                                 out wPos, out wNorm))
                         {
                             // The offset stays between zero and minus the object's height, so a

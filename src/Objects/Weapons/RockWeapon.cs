@@ -61,13 +61,13 @@ namespace GameFramework.Objects.Weapons
                 Vector3 OwnerSide, OwnerUp, OwnerDir;
                 Orientation.ToAxes(out OwnerSide, out OwnerUp, out OwnerDir);
 
-                Vector3 dir = Owner.EyeDirection;
+                Vector3 dir = ((Agent)Owner).EyeDirection;
                 
                 Vector3 origin;
                 Vector3 hitnormal;
                 // Casts from a point behind the eye toward the held rock; on a hit, origin becomes
                 // the terrain hit point so the throw starts outside the terrain.
-                if (Global.Terrain.GetWorldCollisionPoint(Owner.EyePosition - 100 * Owner.EyeDirection, _bullet.Position, out origin, out hitnormal) == false)
+                if (Global.Terrain.GetWorldCollisionPoint(((Agent)Owner).EyePosition - 100 * ((Agent)Owner).EyeDirection, _bullet.Position, out origin, out hitnormal) == false)
                 {
                     // back cast succeeded. make sure that we don't spawn the shot
                     // inside the terrain
@@ -77,11 +77,11 @@ namespace GameFramework.Objects.Weapons
 
                 // Speed grows with charge: at the default maximum of 200 the forward part is 750 +
                 // 100 * 200 = 20750, plus 200 along the owner's up axis.
-                RockProjectile firedshot = new RockProjectile(origin, Velocity + dir * (750 + 100 * _charge) + OwnerUp * 200, Owner.EyeAngles, Owner);
+                RockProjectile firedshot = new RockProjectile(origin, Velocity + dir * (750 + 100 * _charge) + OwnerUp * 200, ((Agent)Owner).EyeAngles, Owner);
                 firedshot.Scale = _bullet.Scale;
-                // Owner.Strength is divided as written, so with an integer Strength the bonus
+                // ((Agent)Owner).Strength is divided as written, so with an integer Strength the bonus
                 // moves in steps of 5; charge 200 and Strength 10 give 0.5 * 200 * 3 = 300.
-                firedshot.Damage = (int)(0.5f * _charge * (1+ Owner.Strength / 5));
+                firedshot.Damage = (int)(0.5f * _charge * (1+ ((Agent)Owner).Strength / 5));
                 firedshot.IsCollideable = true;
                 // Rock monsters throw four times faster but for a twentieth of the charge as
                 // damage, replacing the value set above.
@@ -114,7 +114,7 @@ namespace GameFramework.Objects.Weapons
             {
                 // The preview rock is not collideable, so it cannot hit the owner or the world
                 // while it follows the eye.
-                _bullet = new RockProjectile(Vector3.Zero, Vector3.Zero, Owner.EyeAngles, Owner);
+                _bullet = new RockProjectile(Vector3.Zero, Vector3.Zero, ((Agent)Owner).EyeAngles, Owner);
                 _bullet.IsCollideable = false;
                 _dirt = _bullet.CreateParticleSystem("dirt", "ParticleSystems/DirtCloud");
                 ((ParticleEmitter)_dirt.Emitters[0]).IsEnabled = false;
@@ -150,9 +150,9 @@ namespace GameFramework.Objects.Weapons
             if (_bullet != null && _bullet.Movement.Name == "none")
             {
                 Vector3 OwnerSide, OwnerUp, OwnerDir;
-                Owner.EyeAngles.ToAxes(out OwnerSide, out OwnerUp, out OwnerDir);
-                _bullet.Position = Owner.EyePosition + OwnerSide * 150 - OwnerUp * 20;
-                _bullet.Orientation = Owner.EyeAngles;
+                ((Agent)Owner).EyeAngles.ToAxes(out OwnerSide, out OwnerUp, out OwnerDir);
+                _bullet.Position = ((Agent)Owner).EyePosition + OwnerSide * 150 - OwnerUp * 20;
+                _bullet.Orientation = ((Agent)Owner).EyeAngles;
                 ((ParticleEmitter)_dirt.Emitters[0]).IsEnabled = Math.Abs(_lastCharge - _charge) > 0.001f;
                 _lastCharge = _charge;
             }

@@ -65,7 +65,7 @@ namespace GameFramework.Objects.Weapons
                     (float)(cursize.y / terrainext.y),
                     (float)(cursize.z / terrainext.z)) * vmap.Size.ToVector3());
 
-                vmap.ApplySpherePaintTool(new Int3(result.x,result.y,result.z),m,terraintype);
+                vmap.ApplySpherePaintTool(new Int3(result.x,result.y,result.z),(int)ToolSize,terraintype);
                 Global.Terrain.VoxelMap = vmap;
             }
         }

@@ -44,8 +44,9 @@ namespace GameFramework.Objects.Weapons
             {
                 _current = new Tree(worldpoint, Vector3.Zero, Owner.Orientation);
                 // Types rotate by how many trees exist, e.g. with 3 types the fourth tree gets
-                // type 0.
+                // type 0; Props.xml names type n "Tree" + n, so the editor saves it by that name.
                 _current.SetTree(_trees.Count % _current.TreeTypes);
+                _current.PropTypeName = "Tree" + (_trees.Count % _current.TreeTypes);
                 _trees.Push(_current);
             }            
         }
@@ -76,7 +77,7 @@ namespace GameFramework.Objects.Weapons
             }
             // Grows 4 units of scale per second held; on release the tree is left as is and the
             // next press plants a new one.
-            if (_current != null && ((PlayerAgent)Owner).Controls.Pressed("Fire"))
+            if (_current != null && GameFramework.Input.InputHandler.Instance.Controls.Pressed("Fire"))
             {
                 _current.Scale += new Vector3(4f, 4f, 4f) * timeSinceLast;
                 return;

@@ -1,0 +1,7 @@
+namespace GameFramework
+{
+    /// <summary>
+    /// Called when an object dies.
+    /// </summary>
+    delegate void OnDeathEvent();
+}

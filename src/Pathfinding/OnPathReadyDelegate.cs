@@ -1,0 +1,7 @@
+namespace GameFramework.Pathfinding
+{
+    /// <summary>
+    /// Called with the finished path when a path request has been solved.
+    /// </summary>
+    delegate void OnPathReadyDelegate(Path path);
+}

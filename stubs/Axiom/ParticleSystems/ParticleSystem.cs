@@ -1,0 +1,51 @@
+// Stand-in for the Axiom 3-D engine: particle systems. Particle templates are art, which is
+// missing, so every system has one emitter whose settings are kept; nothing is emitted.
+using System.Collections.Generic;
+using Axiom.Core;
+using Axiom.Math;
+
+namespace Axiom.ParticleSystems
+{
+    /// <summary>An emitter's settings.</summary>
+    public class ParticleEmitter
+    {
+        public bool IsEnabled { get; set; } = true;
+        public Vector3 Direction { get; set; }
+        public float Angle { get; set; }
+        public float Duration { get; set; }
+        public float TimeToLive { get; set; }
+    }
+
+    /// <summary>A particle system made from a template, with its emitters.</summary>
+    public class ParticleSystem : MovableObject
+    {
+        private readonly string templateName;
+        private readonly List<ParticleEmitter> emitters = new List<ParticleEmitter>();
+
+        public ParticleSystem(string name, string templateName)
+            : base(name)
+        {
+            this.templateName = templateName;
+            emitters.Add(new ParticleEmitter());
+        }
+
+        public string TemplateName { get { return templateName; } }
+        public List<ParticleEmitter> Emitters { get { return emitters; } }
+    }
+
+    /// <summary>Creates particle systems from templates.</summary>
+    public class ParticleSystemManager
+    {
+        private static readonly ParticleSystemManager instance = new ParticleSystemManager();
+
+        public static ParticleSystemManager Instance
+        {
+            get { return instance; }
+        }
+
+        public ParticleSystem CreateSystem(string name, string templateName)
+        {
+            return new ParticleSystem(name, templateName);
+        }
+    }
+}
