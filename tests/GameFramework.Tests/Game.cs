@@ -27,7 +27,10 @@ namespace GameFramework.Tests
             return folder;
         }
 
-        /// <summary>Runs the game in the folder on the commands and returns what it printed.</summary>
+        /// <summary>
+        /// Runs the game in the folder (a new one if none is given) on the commands, separated by
+        /// ';', and returns what it printed.
+        /// </summary>
         public static string Run(string commands, string folder = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameFramework.dll") + "\"");
@@ -44,6 +47,10 @@ namespace GameFramework.Tests
                 if (!game.WaitForExit(300000))
                 {
                     game.Kill();
+                }
+                if (folder == null)
+                {
+                    Directory.Delete(start.WorkingDirectory, true);
                 }
                 return output + error.Result;
             }
