@@ -26,10 +26,9 @@ namespace GameFramework.Movement {
             if (body == null) {
                 if (_outer is RockProjectile) {
                     RockProjectile rock = ((RockProjectile)_outer);
-                    // The sphere radius is the farther of the two box corners from the origin, so
-                    // the sphere encloses both corners.
-                    SphereShape shape = new SphereShape(Math.Max(rock.BoundingBox.Minimum.Length, 
-                        rock.BoundingBox.Maximum.Length));
+                    // The sphere radius is half the world box's diagonal, so the sphere about the
+                    // box's centre encloses its corners.
+                    SphereShape shape = new SphereShape((rock.BoundingBox.Maximum - rock.BoundingBox.Minimum).Length / 2);
 
                     // Mass scales with size. A scale of (1,1,1) has length about 1.73, which gives
                     // a mass of about 1.3.
@@ -48,8 +47,7 @@ namespace GameFramework.Movement {
 
                 if (_outer is GrenadeProjectile) {
                     GrenadeProjectile rock = ((GrenadeProjectile)_outer);
-                    SphereShape shape = new SphereShape(Math.Max(rock.BoundingBox.Minimum.Length,
-                        rock.BoundingBox.Maximum.Length));
+                    SphereShape shape = new SphereShape((rock.BoundingBox.Maximum - rock.BoundingBox.Minimum).Length / 2);
 
                     body = PhysicsManager.Instance.CreateRigidBody(1, rock.Position,
                         rock.Orientation, shape);

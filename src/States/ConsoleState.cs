@@ -142,6 +142,8 @@ namespace GameFramework.States
             if (InputHandler.Instance.Controls.NewPressed("ConsoleButton"))
             {
                 GameStateMachine.Instance.SetState(nextstatename);
+                // The console has been left: its hidden text box takes no more key presses.
+                return;
             }
             if (InputHandler.Instance.Controls.NewPressed("Select") && list_box.SelectedIndex == list_box.Children.Count - 1)
             {

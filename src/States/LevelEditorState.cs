@@ -112,9 +112,9 @@ namespace GameFramework.States
             level.WaterLevel = (int)Global.WaterHeight;
             level.PlayerPos = editor.Position;
 
-            // Only props and enemies made from Props.xml and Enemies.xml carry a type name; the
-            // rest (the path-finding test beetles, the TreePlacer's trees) can't be rebuilt from a
-            // level file and are left out.
+            // Only props and enemies made from Props.xml and Enemies.xml (and the TreePlacer's
+            // trees, named by type) carry a type name; the rest (the path-finding test beetles)
+            // can't be rebuilt from a level file and are left out.
             foreach (StdObject obj in ObjectList.Instance.Objects)
             {
                 if (obj is Prop && ((Prop)obj).PropTypeName != "")

@@ -1,0 +1,33 @@
+using System.IO;
+using Xunit;
+
+namespace GameFramework.Tests
+{
+    public class OptionsTests
+    {
+        const string ToAudio = "frames 800;key Down;key Down;key Down;key Return;frames 60;key Up;key Return;frames 30;";
+        // Escape leaves a list, saving it; the next list is one Down below.
+        const string ToVideo = "key Escape;frames 30;key Down;key Return;frames 30;";
+        // The General context, then the Menu binding's primary slot.
+        const string ToMenuKey = "key Escape;frames 30;key Down;key Return;frames 30;key Return;frames 30;key Right;";
+
+        [Fact]
+        public void ChangedSettingsAreWrittenAndShownAfterARestart()
+        {
+            string folder = Game.NewFolder();
+            // Volume 100% down to 90%, display mode on to Full Screen, Menu rebound to M; leaving
+            // the Controls list saves the bindings.
+            Game.Run(ToAudio + "key Down;key Left;" + ToVideo + "key Right;" + ToMenuKey + "key Return;key M;key Escape;frames 30;key Escape;frames 30", folder);
+
+            Assert.Contains("<SoundVolume>90</SoundVolume>", File.ReadAllText(Path.Combine(folder, "Scripts", "AudioOptions.xml")));
+            Assert.Contains("<FullScreen>Yes</FullScreen>", File.ReadAllText(Path.Combine(folder, "Scripts", "DisplayOptions.xml")));
+            Assert.Matches(@"<Name>Menu</Name>\s*<Primary>\s*<Type>Keyboard</Type>\s*<Value>M</Value>", File.ReadAllText(Path.Combine(folder, "Scripts", "Bindings.xml")));
+
+            string[] shows = Game.Run(ToAudio + "show;" + ToVideo + "show;" + ToMenuKey + "show", folder).Split("Overlay Gui/GuiOverlay");
+            Assert.Matches("VolumeBox/Item .*text=\"90%\"", shows[1]);
+            Assert.Matches("DisplayModeBox/Item .*text=\"Full Screen\"", shows[2]);
+            Assert.Matches("Menu/PrimaryKeyLabel .*text=\"M\"", shows[3]);
+            Directory.Delete(folder, true);
+        }
+    }
+}
