@@ -79,7 +79,7 @@ namespace GameFramework.Objects.Weapons
                 // 100 * 200 = 20750, plus 200 along the owner's up axis.
                 RockProjectile firedshot = new RockProjectile(origin, Velocity + dir * (750 + 100 * _charge) + OwnerUp * 200, ((Agent)Owner).EyeAngles, Owner);
                 firedshot.Scale = _bullet.Scale;
-                // ((Agent)Owner).Strength is divided as written, so with an integer Strength the bonus
+                // Owner.Strength is divided as written, so with an integer Strength the bonus
                 // moves in steps of 5; charge 200 and Strength 10 give 0.5 * 200 * 3 = 300.
                 firedshot.Damage = (int)(0.5f * _charge * (1+ ((Agent)Owner).Strength / 5));
                 firedshot.IsCollideable = true;

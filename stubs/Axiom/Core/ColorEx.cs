@@ -25,16 +25,8 @@ namespace Axiom.Core
         }
 
         public static ColorEx White { get { return new ColorEx(1, 1, 1); } }
-        public static ColorEx Black { get { return new ColorEx(0, 0, 0); } }
-        public static ColorEx Red { get { return new ColorEx(1, 0, 0); } }
-        public static ColorEx Green { get { return new ColorEx(0, 1, 0); } }
         public static ColorEx Blue { get { return new ColorEx(0, 0, 1); } }
         public static ColorEx SteelBlue { get { return new ColorEx(0.27f, 0.51f, 0.71f); } }
         public static ColorEx AntiqueWhite { get { return new ColorEx(0.98f, 0.92f, 0.84f); } }
-
-        public override string ToString()
-        {
-            return r + " " + g + " " + b + " " + a;
-        }
     }
 }

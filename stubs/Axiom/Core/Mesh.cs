@@ -41,11 +41,6 @@ namespace Axiom.Core
             return subMesh;
         }
 
-        public SubMesh GetSubMesh(int index)
-        {
-            return subMeshes[index];
-        }
-
         public void Load()
         {
         }

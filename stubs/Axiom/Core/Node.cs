@@ -18,16 +18,6 @@ namespace Axiom.Core
             this.owner = owner;
         }
 
-        public int Count
-        {
-            get { lock (nodes) return nodes.Count; }
-        }
-
-        public Node this[int index]
-        {
-            get { lock (nodes) return nodes[index]; }
-        }
-
         public bool ContainsKey(string name)
         {
             lock (nodes) return nodes.Exists(n => n.Name == name);

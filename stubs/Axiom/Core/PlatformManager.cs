@@ -7,7 +7,6 @@ namespace Axiom.Core
     public interface ITimer
     {
         long Milliseconds { get; }
-        void Reset();
     }
 
     /// <summary>Makes the platform's timers, here over a Stopwatch.</summary>
@@ -32,11 +31,6 @@ namespace Axiom.Core
             public long Milliseconds
             {
                 get { return watch.ElapsedMilliseconds; }
-            }
-
-            public void Reset()
-            {
-                watch.Restart();
             }
         }
     }

@@ -13,7 +13,6 @@ namespace Axiom.Core
     public class FrameEventArgs : EventArgs
     {
         public float TimeSinceLastFrame { get; set; }
-        public float TimeSinceLastEvent { get; set; }
     }
 
     /// <summary>
@@ -105,7 +104,6 @@ namespace Axiom.Core
         {
             FrameEventArgs args = new FrameEventArgs();
             args.TimeSinceLastFrame = FrameTime;
-            args.TimeSinceLastEvent = FrameTime;
             if (FrameStarted != null)
             {
                 FrameStarted(this, args);

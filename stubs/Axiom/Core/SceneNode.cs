@@ -20,7 +20,6 @@ namespace Axiom.Core
             objects = new MovableObjectCollection(this);
         }
 
-        public SceneManager Creator { get { return creator; } }
         public MovableObjectCollection Objects { get { return objects; } }
 
         public bool Visible
@@ -110,29 +109,6 @@ namespace Axiom.Core
                 return box;
             }
         }
-
-        /// <summary>True when this node and all its parents are visible and reach the root.</summary>
-        internal bool IsShownInScene
-        {
-            get
-            {
-                Node node = this;
-                while (node != null)
-                {
-                    SceneNode sceneNode = node as SceneNode;
-                    if (sceneNode != null && !sceneNode.Visible)
-                    {
-                        return false;
-                    }
-                    if (node.Parent == null)
-                    {
-                        return node == creator.RootSceneNode;
-                    }
-                    node = node.Parent;
-                }
-                return false;
-            }
-        }
     }
 
     /// <summary>The objects attached to a scene node.</summary>
@@ -144,11 +120,6 @@ namespace Axiom.Core
         internal MovableObjectCollection(SceneNode owner)
         {
             this.owner = owner;
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
         }
 
         internal void Add(MovableObject obj)
@@ -205,7 +176,6 @@ namespace Axiom.Core
         public string Name { get { return name; } }
         public SceneNode ParentNode { get; internal set; }
         public bool CastShadows { get; set; }
-        public bool IsVisible { get; set; } = true;
 
         /// <summary>The bounds in the object's own space; null for an object without any.</summary>
         public virtual AxisAlignedBox BoundingBox

@@ -54,17 +54,10 @@ namespace Axiom.Graphics
     public abstract class HardwareBuffer : IDisposable
     {
         private IntPtr data;
-        private readonly int sizeInBytes;
 
         protected HardwareBuffer(int sizeInBytes)
         {
-            this.sizeInBytes = sizeInBytes;
             data = Marshal.AllocHGlobal(System.Math.Max(sizeInBytes, 1));
-        }
-
-        public int Size
-        {
-            get { return sizeInBytes; }
         }
 
         public IntPtr Lock(BufferLocking locking)
@@ -92,33 +85,27 @@ namespace Axiom.Graphics
 
     public class HardwareVertexBuffer : HardwareBuffer
     {
-        private readonly int vertexSize;
         private readonly int numVertices;
 
         public HardwareVertexBuffer(int vertexSize, int numVertices, BufferUsage usage)
             : base(vertexSize * numVertices)
         {
-            this.vertexSize = vertexSize;
             this.numVertices = numVertices;
         }
 
-        public int VertexSize { get { return vertexSize; } }
         public int VertexCount { get { return numVertices; } }
     }
 
     public class HardwareIndexBuffer : HardwareBuffer
     {
-        private readonly IndexType type;
         private readonly int numIndices;
 
         public HardwareIndexBuffer(IndexType type, int numIndices, BufferUsage usage)
             : base((type == IndexType.Size16 ? 2 : 4) * numIndices)
         {
-            this.type = type;
             this.numIndices = numIndices;
         }
 
-        public IndexType Type { get { return type; } }
         public int IndexCount { get { return numIndices; } }
     }
 
@@ -149,20 +136,16 @@ namespace Axiom.Graphics
         private readonly short source;
         private readonly int offset;
         private readonly VertexElementType type;
-        private readonly VertexElementSemantic semantic;
 
-        public VertexElement(short source, int offset, VertexElementType type, VertexElementSemantic semantic)
+        public VertexElement(short source, int offset, VertexElementType type)
         {
             this.source = source;
             this.offset = offset;
             this.type = type;
-            this.semantic = semantic;
         }
 
         public short Source { get { return source; } }
         public int Offset { get { return offset; } }
-        public VertexElementType Type { get { return type; } }
-        public VertexElementSemantic Semantic { get { return semantic; } }
         public int Size { get { return GetTypeSize(type); } }
 
         /// <summary>The size in bytes of an element of that type.</summary>
@@ -190,7 +173,7 @@ namespace Axiom.Graphics
 
         public VertexElement AddElement(short source, int offset, VertexElementType type, VertexElementSemantic semantic)
         {
-            VertexElement element = new VertexElement(source, offset, type, semantic);
+            VertexElement element = new VertexElement(source, offset, type);
             elements.Add(element);
             return element;
         }

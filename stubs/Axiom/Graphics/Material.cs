@@ -36,31 +36,13 @@ namespace Axiom.Graphics
         {
             constants[name] = value;
         }
-
-        public object GetNamedConstant(string name)
-        {
-            object value;
-            return constants.TryGetValue(name, out value) ? value : null;
-        }
     }
 
-    /// <summary>A texture layer of a pass.</summary>
+    /// <summary>A texture layer of a pass; blank, as the art is missing.</summary>
     public class TextureUnitState
     {
-        private string textureName;
-        private float alpha = 1;
-
-        public TextureUnitState(string textureName)
-        {
-            this.textureName = textureName;
-        }
-
-        public string TextureName { get { return textureName; } }
-        public float Alpha { get { return alpha; } }
-
         public void SetAlphaOperation(LayerBlendOperationEx op, LayerBlendSource source1, LayerBlendSource source2, float arg1, float arg2, float factor)
         {
-            alpha = arg1;
         }
     }
 
@@ -72,7 +54,7 @@ namespace Axiom.Graphics
 
         public Pass()
         {
-            units.Add(new TextureUnitState(""));
+            units.Add(new TextureUnitState());
         }
 
         public GpuProgramParameters FragmentProgramParameters { get { return fragmentParameters; } }
@@ -84,7 +66,7 @@ namespace Axiom.Graphics
 
         public TextureUnitState CreateTextureUnitState(string textureName, int texCoordSet)
         {
-            TextureUnitState unit = new TextureUnitState(textureName);
+            TextureUnitState unit = new TextureUnitState();
             units.Add(unit);
             return unit;
         }

@@ -83,8 +83,6 @@ namespace Axiom.Graphics
         public float Top { get { return top; } }
         public float Width { get { return width; } }
         public float Height { get { return height; } }
-        public int ActualLeft { get { return (int)(left * target.Width); } }
-        public int ActualTop { get { return (int)(top * target.Height); } }
         public int ActualWidth { get { return (int)(width * target.Width); } }
         public int ActualHeight { get { return (int)(height * target.Height); } }
 

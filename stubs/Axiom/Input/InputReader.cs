@@ -163,35 +163,25 @@ namespace Axiom.Input
         }
 
         public KeyCodes Key { get { return key; } }
-        public ModifierKeys Modifiers { get { return modifiers; } }
         public char KeyChar { get { return InputReader.GetKeyChar(key, modifiers); } }
     }
 
-    /// <summary>A mouse event: the button, the position and the movement.</summary>
+    /// <summary>A mouse event: the position and the movement.</summary>
     public class MouseEventArgs : EventArgs
     {
-        private readonly MouseButtons button;
-        private readonly ModifierKeys modifiers;
-        private readonly float x, y, z, relativeX, relativeY, relativeZ;
+        private readonly float x, y, relativeX, relativeY;
 
         public MouseEventArgs(MouseButtons button, ModifierKeys modifiers, float x, float y, float z, float relativeX, float relativeY, float relativeZ)
         {
-            this.button = button;
-            this.modifiers = modifiers;
             this.x = x;
             this.y = y;
-            this.z = z;
             this.relativeX = relativeX;
             this.relativeY = relativeY;
-            this.relativeZ = relativeZ;
         }
 
-        public MouseButtons Button { get { return button; } }
         public float X { get { return x; } }
         public float Y { get { return y; } }
-        public float Z { get { return z; } }
         public float RelativeX { get { return relativeX; } }
         public float RelativeY { get { return relativeY; } }
-        public float RelativeZ { get { return relativeZ; } }
     }
 }

@@ -57,64 +57,6 @@ namespace Axiom.Math
                 0, 0, 0, 1);
         }
 
-        /// <summary>The inverse, by cofactors; a singular matrix gives infinities.</summary>
-        public Matrix4 Inverse()
-        {
-            float v0 = m20 * m31 - m21 * m30;
-            float v1 = m20 * m32 - m22 * m30;
-            float v2 = m20 * m33 - m23 * m30;
-            float v3 = m21 * m32 - m22 * m31;
-            float v4 = m21 * m33 - m23 * m31;
-            float v5 = m22 * m33 - m23 * m32;
-
-            float t00 = +(v5 * m11 - v4 * m12 + v3 * m13);
-            float t10 = -(v5 * m10 - v2 * m12 + v1 * m13);
-            float t20 = +(v4 * m10 - v2 * m11 + v0 * m13);
-            float t30 = -(v3 * m10 - v1 * m11 + v0 * m12);
-
-            float invDet = 1 / (t00 * m00 + t10 * m01 + t20 * m02 + t30 * m03);
-
-            float d00 = t00 * invDet;
-            float d10 = t10 * invDet;
-            float d20 = t20 * invDet;
-            float d30 = t30 * invDet;
-
-            float d01 = -(v5 * m01 - v4 * m02 + v3 * m03) * invDet;
-            float d11 = +(v5 * m00 - v2 * m02 + v1 * m03) * invDet;
-            float d21 = -(v4 * m00 - v2 * m01 + v0 * m03) * invDet;
-            float d31 = +(v3 * m00 - v1 * m01 + v0 * m02) * invDet;
-
-            v0 = m10 * m31 - m11 * m30;
-            v1 = m10 * m32 - m12 * m30;
-            v2 = m10 * m33 - m13 * m30;
-            v3 = m11 * m32 - m12 * m31;
-            v4 = m11 * m33 - m13 * m31;
-            v5 = m12 * m33 - m13 * m32;
-
-            float d02 = +(v5 * m01 - v4 * m02 + v3 * m03) * invDet;
-            float d12 = -(v5 * m00 - v2 * m02 + v1 * m03) * invDet;
-            float d22 = +(v4 * m00 - v2 * m01 + v0 * m03) * invDet;
-            float d32 = -(v3 * m00 - v1 * m01 + v0 * m02) * invDet;
-
-            v0 = m21 * m10 - m20 * m11;
-            v1 = m22 * m10 - m20 * m12;
-            v2 = m23 * m10 - m20 * m13;
-            v3 = m22 * m11 - m21 * m12;
-            v4 = m23 * m11 - m21 * m13;
-            v5 = m23 * m12 - m22 * m13;
-
-            float d03 = -(v5 * m01 - v4 * m02 + v3 * m03) * invDet;
-            float d13 = +(v5 * m00 - v2 * m02 + v1 * m03) * invDet;
-            float d23 = -(v4 * m00 - v2 * m01 + v0 * m03) * invDet;
-            float d33 = +(v3 * m00 - v1 * m01 + v0 * m02) * invDet;
-
-            return new Matrix4(
-                d00, d01, d02, d03,
-                d10, d11, d12, d13,
-                d20, d21, d22, d23,
-                d30, d31, d32, d33);
-        }
-
         public static Matrix4 operator *(Matrix4 a, Matrix4 b)
         {
             return new Matrix4(

@@ -146,18 +146,6 @@ namespace Axiom.Math
             return length;
         }
 
-        /// <summary>The opposite rotation (for a non-unit quaternion, its reciprocal).</summary>
-        public Quaternion Inverse()
-        {
-            float norm = w * w + x * x + y * y + z * z;
-            if (norm > 0)
-            {
-                float inv = 1.0f / norm;
-                return new Quaternion(w * inv, -x * inv, -y * inv, -z * inv);
-            }
-            return new Quaternion(0, 0, 0, 0);
-        }
-
         /// <summary>
         /// Spherical interpolation from a (time 0) to b (time 1); with shortestPath it takes the
         /// shorter way round.

@@ -22,13 +22,6 @@ namespace Axiom.Overlays
         Bottom,
     }
 
-    public enum HorizontalAlignment
-    {
-        Left,
-        Center,
-        Right,
-    }
-
     /// <summary>
     /// A 2-D element: its place and size in its metrics mode, relative to its parent, its
     /// material and visibility.
@@ -48,7 +41,6 @@ namespace Axiom.Overlays
         public OverlayElementContainer Parent { get; internal set; }
         public MetricsMode MetricsMode { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
         public float Left { get; set; }
         public float Top { get; set; }
         public float Width { get; set; }
@@ -292,12 +284,6 @@ namespace Axiom.Overlays
             }
             elements.Add(instanceName, element);
             return element;
-        }
-
-        public OverlayElement GetElement(string name)
-        {
-            OverlayElement element;
-            return elements.TryGetValue(name, out element) ? element : null;
         }
 
         public void DestroyElement(string name)

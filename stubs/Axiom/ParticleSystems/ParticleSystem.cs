@@ -19,17 +19,14 @@ namespace Axiom.ParticleSystems
     /// <summary>A particle system made from a template, with its emitters.</summary>
     public class ParticleSystem : MovableObject
     {
-        private readonly string templateName;
         private readonly List<ParticleEmitter> emitters = new List<ParticleEmitter>();
 
-        public ParticleSystem(string name, string templateName)
+        public ParticleSystem(string name)
             : base(name)
         {
-            this.templateName = templateName;
             emitters.Add(new ParticleEmitter());
         }
 
-        public string TemplateName { get { return templateName; } }
         public List<ParticleEmitter> Emitters { get { return emitters; } }
     }
 
@@ -45,7 +42,7 @@ namespace Axiom.ParticleSystems
 
         public ParticleSystem CreateSystem(string name, string templateName)
         {
-            return new ParticleSystem(name, templateName);
+            return new ParticleSystem(name);
         }
     }
 }
