@@ -154,7 +154,7 @@ namespace GameFramework.Multiplayer
             // Checked after the death is reported, so the winning kill is recorded before the win
             // notification.
             if (stats[playerkilledby].Kills >= parent.MaxKills)
-                parent.NotifyPlayerWin(playerkilled);
+                parent.NotifyPlayerWin((PlayerAgent)playerkilled.LastHitBy);
         }
 
         public override void Reset()

@@ -111,7 +111,7 @@ namespace GameFramework.States
                 parent.NumRounds--;
                 if (parent.NumRounds > 0)
                 {
-                    parent.GameTypeName = "deathmatch";
+                    parent.GameTypeName = parent.GameTypeName;
                     GameStateMachine.Instance.SetState("MultiplayerState");
                 }
                 else

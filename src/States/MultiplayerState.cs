@@ -729,15 +729,16 @@ namespace GameFramework.States
                         newcam.Near = 5;
 
                         Viewport newport;
-                        // Going from 1 to 2 players reuses the existing second viewport, starting
-                        // it at zero width on the right edge, and slides both viewports toward a
-                        // vertical half split. This branch neither assigns newcam to that viewport
-                        // nor sets newport.IsUpdated or OverlaysEnabled, so the viewport keeps
-                        // whatever camera and flags it already has.
+                        // Going from 1 to 2 players reuses the existing second viewport, which
+                        // the lobby made with this camera and switched off, switches it back on,
+                        // starting it at zero width on the right edge, and slides both viewports
+                        // toward a vertical half split.
                         if (numplayers == 1)
                         {
                             newport = Global.RenderWindow.GetViewport(numplayers);
                             newport.SetDimensions(1, 0, 0, 1);
+                            newport.IsUpdated = true;
+                            newport.OverlaysEnabled = true;
 
                             InitEffect(0, new Vector4(0, 0, 1, 1), new Vector4(0, 0, 0.5f, 1));
                             InitEffect(1, new Vector4(1, 0, 0, 1), new Vector4(0.5f, 0, 0.5f, 1));
