@@ -468,9 +468,12 @@ namespace GameFramework.Graphics
             // Uses the midpoint of the step, so a position exactly on a face does not pick the
             // wrong cell.
             next = new Int3((Last + Curr) / 2.0f);
+            Int3 toEnd = new Int3(End) - next;
             if (next == new Int3(End))
                 GotEnd = true;
-            else if (End.PositionEquals(ToVector3(next), 1))
+            // Only a cell sharing a face leads straight to the end; past a diagonal one the ray
+            // crosses another cell first.
+            else if (Math.Abs(toEnd.x) + Math.Abs(toEnd.y) + Math.Abs(toEnd.z) == 1)
             {
                 EndNext = true;
             }

@@ -340,7 +340,9 @@ namespace GameFramework.Graphics
 			
 			total = (float)System.Math.Abs(total - 6.283);
 
-			return (total < 0.001);
+			// Float rounding leaves a point on an edge or near a corner a few hundredths off, so
+			// rays along the grid lines would miss the ground.
+			return (total < 0.1);
 		}
 
 		public bool GetWorldCollisionPoint(Vector3 start, Vector3 end, out Vector3 cpt, out Vector3 normal)		//applies at North, ....

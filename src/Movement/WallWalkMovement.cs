@@ -5,30 +5,32 @@ using GameFramework.Objects.Agents;
 namespace GameFramework.Movement
 {
 	/// <summary>
-	/// Walking on any terrain surface. The up axis follows the terrain normal found by a ray along
-	/// the agent's own down axis, gravity pulls along that down axis, and a wall met ahead or a face
-	/// below an edge walked over is stood on. The owner's CoordinateFrame, which PlayerAgent turns
-	/// the body in, is kept matched to the surface. Reset turns the up axis back to world Y; once
-	/// upright, IsReset is true and the owner goes back to its "walk" movement.
+	/// Walking on any terrain surface. The up axis follows the normal of the surface under the
+	/// agent, found by a ray along its own down axis; gravity pulls along that down axis, and a
+	/// wall met ahead is stood on. The owner's CoordinateFrame, which PlayerAgent turns the body
+	/// in, is the surface frame. Reset turns the up axis back to world Y; once upright, IsReset is
+	/// true and the owner goes back to its "walk" movement.
 	/// </summary>
 	class WallWalkMovement : AgentMovement
 	{
-		/// <summary>
-		/// The ray along the down axis runs from this far above the feet...
-		/// </summary>
-		const float _probeAbove = 50f;
-		/// <summary>
-		/// ...to this far below them; a surface further away leaves the up axis as it is.
-		/// </summary>
-		const float _probeBelow = 1000f;
 		/// <summary>
 		/// Radians per second turned back towards world Y after Reset, so a half turn takes a
 		/// second.
 		/// </summary>
 		const float _resetSpeed = (float)System.Math.PI;
+		/// <summary>
+		/// A move further than this in one frame is a respawn or a new level: it starts upright.
+		/// </summary>
+		const float _teleport = 1000f;
 
 		bool _resetting;
 		bool _isReset;
+		/// <summary>
+		/// Where this movement left the agent last frame, and the up axis it had when Deactivate
+		/// stood it upright there.
+		/// </summary>
+		Vector3 _last;
+		Vector3 _leftUp;
 
 		public WallWalkMovement(string name, StdObject outer) : base(name, outer) { }
 
@@ -49,14 +51,18 @@ namespace GameFramework.Movement
 		}
 
 		/// <summary>
-		/// Takes the up axis from the body, so setting this movement again right after Deactivate
-		/// (MultiplayerState does so every frame) gives back the frame Deactivate stood upright.
+		/// Set again on the spot it was left (MultiplayerState sets it every frame), the movement
+		/// turns back the frame Deactivate stood upright.
 		/// </summary>
 		public override void Activate()
 		{
 			_resetting = false;
 			_isReset = false;
-			TurnTo(_outer.Orientation.YAxis);
+			if (_outer.Position == _last)
+			{
+				TurnTo(_leftUp);
+			}
+			_last = _outer.Position;
 		}
 
 		/// <summary>
@@ -64,12 +70,11 @@ namespace GameFramework.Movement
 		/// </summary>
 		public override void Deactivate()
 		{
+			_leftUp = Frame.YAxis;
+			_last = _outer.Position;
 			TurnTo(Vector3.UnitY);
 		}
 
-		/// <summary>
-		/// The owner's CoordinateFrame: its Y axis is the up axis.
-		/// </summary>
 		Quaternion Frame
 		{
 			get { return ((Agent)_outer).CoordinateFrame; }
@@ -89,9 +94,6 @@ namespace GameFramework.Movement
 			_outer.Velocity = rotation * _outer.Velocity;
 		}
 
-		/// <summary>
-		/// Turns the frame by the shortest arc that brings its up axis onto up.
-		/// </summary>
 		void TurnTo(Vector3 up)
 		{
 			Turn(Frame.YAxis.GetRotationTo(up));
@@ -101,6 +103,26 @@ namespace GameFramework.Movement
 		{
 			Vector3 point;
 			Vector3 normal;
+
+			Vector3 moved = _outer.Position - _last;
+			if (moved.Length > _teleport)
+			{
+				TurnTo(Vector3.UnitY);
+				_outer.OnGround = false;
+			}
+			else if (_outer.OnGround && moved.x * moved.x + moved.z * moved.z < 1)
+			{
+				// PlayerAgent's physics body falls, and PhysicsManager.TerrainCollide holds its
+				// centre, the feet, a radius above the terrain along world Y, which would slide the
+				// agent down a wall or lift it off a slope: a change of height alone is undone, back
+				// to where the agent was left or onto ground raised there since.
+				if (!Global.Terrain.GetWorldCollisionPoint(
+					_last + moved.Length * Frame.YAxis, _last, out point, out normal))
+				{
+					point = _last;
+				}
+				_outer.Position = point;
+			}
 
 			if (_resetting)
 			{
@@ -124,20 +146,10 @@ namespace GameFramework.Movement
 					Turn(Quaternion.Slerp(_resetSpeed * timeSinceLast / angle, Quaternion.Identity, upright, true));
 				}
 			}
-			else
-			{
-				Vector3 bodyUp = _outer.Orientation.YAxis;
-				if (Global.Terrain.GetWorldCollisionPoint(
-					_outer.Position + _probeAbove * bodyUp, _outer.Position - _probeBelow * bodyUp, out point, out normal))
-				{
-					TurnTo(normal);
-				}
-			}
 
 			if (_angular > 0)
 			{
-				var xAxis = _outer.Orientation.XAxis;
-				var dot = _orientation.XAxis.Dot(xAxis);
+				var dot = _orientation.XAxis.Dot(_outer.Orientation.XAxis);
 				dot = dot < -1f ? -1f : dot > 1 ? 1f : dot;
 				var angle = (float)System.Math.Acos(dot);
 				if (angle > 0.01f)
@@ -152,9 +164,8 @@ namespace GameFramework.Movement
 			}
 
 			Vector3 up = Frame.YAxis;
-			Vector3 gravity = -_gravity.Length * up;
 
-			// Steering as in WalkMovement: in the surface plane, with less control in the air.
+			// Steering as in WalkMovement, in the surface plane, with less control in the air.
 			var velocity = Flatten(_outer.Velocity, up);
 			var acceleration = _acceleration;
 			var friction = _friction;
@@ -172,49 +183,35 @@ namespace GameFramework.Movement
 				_jump = 0;
 			}
 
+			var position = _outer.Position;
 			if (_outer.OnGround)
 			{
 				_outer.Velocity = Flatten(_outer.Velocity, up);
-
-				var position = _outer.Position;
 				var step = _outer.Velocity * timeSinceLast;
 				var next = position + step;
-				// step becomes the unit direction of travel.
-				var length = step.Normalize();
-				// As in WalkMovement, rises up to 60 degrees are stepped up; the ground is followed
-				// down as far, plus one frame of gravity.
-				var footSize = (float)System.Math.Tan(System.Math.Acos(0.50f)) * length;
-				var drop = footSize + gravity.Length * timeSinceLast * timeSinceLast;
+				// step becomes the unit direction of travel. Surfaces are looked for as far from
+				// the path as a 60 degree rise, as WalkMovement steps, and at least 10 units.
+				var reach = (float)System.Math.Tan(System.Math.Acos(0.50f)) * step.Normalize() + 10f;
 
-				if (Global.Terrain.GetWorldCollisionPoint(position - 8f * step, next, out point, out normal))
+				if (!_resetting && Global.Terrain.GetWorldCollisionPoint(
+					position + 10f * up, next + 10f * up + reach * step, out point, out normal)
+					&& normal.Dot(up) < 0.5f)
 				{
-					Vector3 ground;
-					Vector3 groundNormal;
-					if (Global.Terrain.GetWorldCollisionPoint(next + footSize * up, next, out ground, out groundNormal)
-						&& groundNormal.Dot(up) >= 0.5f)
+					// a wall ahead: stand on it
+					_outer.Position = point;
+					TurnTo(normal);
+				}
+				else if (Global.Terrain.GetWorldCollisionPoint(next + reach * up, next - reach * up, out point, out normal))
+				{
+					// the surface under the next position
+					_outer.Position = point;
+					if (!_resetting)
 					{
-						// a small step
-						_outer.Velocity = (ground - position) / timeSinceLast;
-						_outer.Position = ground;
-					}
-					else if (_resetting)
-					{
-						_outer.Velocity = Vector3.Zero;
-					}
-					else
-					{
-						// a wall ahead: stand on it
-						_outer.Position = point;
 						TurnTo(normal);
 					}
 				}
-				else if (Global.Terrain.GetWorldCollisionPoint(next, next - drop * up, out point, out normal))
-				{
-					_outer.Velocity = (point - position) / timeSinceLast;
-					_outer.Position = point;
-				}
 				else if (!_resetting && Global.Terrain.GetWorldCollisionPoint(
-					next - drop * up, position - drop * up - 8f * step, out point, out normal))
+					next - reach * up, position - reach * up - reach * step, out point, out normal))
 				{
 					// over an edge: the ground falls away, so stand on the face below it
 					_outer.Position = point;
@@ -222,19 +219,16 @@ namespace GameFramework.Movement
 				}
 				else
 				{
-					_outer.Velocity = (next - position) / timeSinceLast;
 					_outer.Position = next;
 					_outer.OnGround = false;
 				}
 			}
 			else
 			{
-				_outer.Velocity += gravity * timeSinceLast;
+				_outer.Velocity -= _gravity.Length * timeSinceLast * up;
 				var step = _outer.Velocity * timeSinceLast;
-				if (Global.Terrain.GetWorldCollisionPoint(
-					_outer.Position, _outer.Position + step, out point, out normal))
+				if (Global.Terrain.GetWorldCollisionPoint(position, position + step, out point, out normal))
 				{
-					_outer.Velocity = (point - _outer.Position) / timeSinceLast;
 					_outer.Position = point;
 					_outer.OnGround = true;
 					if (!_resetting)
@@ -242,17 +236,12 @@ namespace GameFramework.Movement
 						TurnTo(normal);
 					}
 				}
-				else if (Global.Terrain.GetWorldCollisionPoint(
-					_outer.Position + 100f * up, _outer.Position + 15f * up, out point, out normal))
-				{
-					_outer.Position = point;
-					_outer.OnGround = true;
-				}
 				else
 				{
 					_outer.Position += step;
 				}
 			}
+			_last = _outer.Position;
 
 			if (_outer.OnGround)
 			{

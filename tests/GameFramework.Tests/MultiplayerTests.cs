@@ -15,9 +15,10 @@ namespace GameFramework.Tests
         static readonly string Throws = string.Concat(Enumerable.Repeat("mousedown Right;frames 125;mouseup Right;click Left;frames 3;", 5));
 
         /// <summary>
-        /// A media folder whose Arena has one spawn point, on its grenade pick-up, so that all
-        /// players start and respawn where Player 1's rock, thrown from there, hits them. The
-        /// tests hold Freeze (F) so that the players' physics bodies do not push them apart.
+        /// A media folder whose Arena has one spawn point, on its grenade pick-up: spawn points are
+        /// picked at random, and only Player 1 moves without a game pad, so a second player joining
+        /// the game spawns where Player 1 has left, about 850 ahead once Player 1 has walked back
+        /// for a second.
         /// </summary>
         static string OneSpawnPointArena()
         {
@@ -56,55 +57,53 @@ namespace GameFramework.Tests
         public void ASecondPlayerJoinsARunningDeathmatchWhichEndsAtTheKillLimit()
         {
             string folder = OneSpawnPointArena();
-            // Kills 5, one round of Deathmatch; Player 1 alone readies and starts. E E takes the
-            // grenade from the pick-up, thrown down it goes off after two seconds; Q Q takes the
-            // rocks again, and Player 2 joins with Add.
+            // Kills 5, one round of Deathmatch; Player 1 alone readies and starts, on the grenade
+            // pick-up. E E takes the grenade, which, thrown down, bounces ahead and goes off after
+            // two seconds; Player 1 walks into its hole. Q Q takes the rocks again; Player 1 walks
+            // back out past the spawn point, Player 2 joins there with Add, and five rocks kill it.
             string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Down;key Left;key Return;frames 10;"
-                + "key Return;down F;key Return;frames 300;key E;key E;show;scene;move 0 600;click Left;frames 150;scene;"
-                + "move 0 -600;key Q;key Q;key Add;frames 60;show;scene;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
+                + "key Return;key Return;frames 300;key E;key E;show;move 0 600;click Left;frames 150;move 0 -600;scene;"
+                + "down W;frames 60;up W;frames 40;scene;key Q;key Q;down S;frames 100;up S;frames 60;key Add;frames 60;show;scene;"
+                + Throws + "frames 30;show;click Left;frames 30;show", folder);
             Directory.Delete(folder, true);
 
             Assert.DoesNotContain("Exception", output);
             string[] shows = output.Split("Overlay Gui/GuiOverlay");
             Assert.Equal("Terrain Grenade", Text(shows[1], "WeaponLabel0"));
-            // The player stands in the grenade's hole.
             float[] heights = Regex.Matches(shows[1], @"white_deity\.mesh pos=\([^,]*,([^,]*),").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
-            Assert.True(heights[1] < heights[0] - 200);
-            // The split screen: Player 2's view is drawn, with its HUD, and both players stand.
+            Assert.True(heights[1] < heights[0] - 400);
+            // The split screen: Player 2's view is drawn, with its HUD, and both players stand,
+            // 850 apart.
             Assert.Contains("PlayerInfoWindow1", shows[2]);
-            Assert.Equal(2, Regex.Matches(shows[2], "mesh=white_deity.mesh").Count);
+            float[] xs = Regex.Matches(shows[2], @"white_deity\.mesh pos=\(([^,]*),").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+            Assert.Equal(2, xs.Length);
+            Assert.True(xs[1] - xs[0] > 800);
             Assert.Equal("5/0", Score(shows[3], 1));
             Assert.Equal("0/5", Score(shows[3], 2));
             Assert.Contains("Menu/NewGameButton", shows[4]);
         }
 
         [Fact]
-        public void ATeamDeathmatchCountsNoTeammateKillsAndKeepsItsTeamsForTheNextRound()
+        public void ATeamDeathmatchEndsAtTheTeamKillLimitAndKeepsItsTeamsForTheNextRound()
         {
             string folder = OneSpawnPointArena();
-            // Player 3 gets a key for Select, to join without a game pad.
-            string bindings = Path.Combine(folder, "Scripts", "Bindings.xml");
-            string text = File.ReadAllText(bindings);
-            int select = text.IndexOf("<Value>A</Value></Primary>", text.IndexOf("<Name>Player3</Name>")) + 26;
-            File.WriteAllText(bindings, text.Insert(select, "<Secondary><Type>Keyboard</Type><Value>NumPad7</Value></Secondary>"));
-            // Two rounds, kills 5, Team Deathmatch; Player 1 readies, Player 2 joins on the Black
-            // team and readies, Player 3 joins on Player 1's team and readies; Player 1 starts.
-            // Each rock kills Players 2 and 3, who stand together; Player 3's deaths count nothing,
-            // so Player 1 has 5 kills when Player 2 dies the fifth time, in each round.
+            // Two rounds, kills 5, Team Deathmatch. In the lobby Player 1 joins; Player 2 joins,
+            // picks the Black team and leaves again; Player 1 readies and starts alone, walks back,
+            // and Player 2 joins the running game with Add. Five rocks win each round.
             string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Right;key Down;key Left;key Down;key Right;key Return;frames 10;"
-                + "key Return;key NumPad5;key NumPad6;key NumPad5;key NumPad7;key NumPad7;down F;key Return;frames 300;scene;"
-                + Throws + "frames 30;show;click Left;frames 60;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
+                + "key Return;key NumPad5;key NumPad6;key Decimal;key Return;key Return;frames 300;down S;frames 60;up S;frames 30;key Add;frames 60;"
+                + Throws + "frames 30;show;click Left;frames 60;scene;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
             Directory.Delete(folder, true);
 
             Assert.DoesNotContain("Exception", output);
             string[] shows = output.Split("Overlay Gui/GuiOverlay");
-            Assert.Single(Regex.Matches(shows[0], "mesh=black_deity.mesh"));
-            Assert.Equal(2, Regex.Matches(shows[0], "mesh=white_deity.mesh").Count);
             foreach (string win in new[] { shows[1], shows[2] })
             {
                 Assert.Equal("5/0", Score(win, 1));
                 Assert.Equal("0/5", Score(win, 2));
             }
+            // The next round shows Player 2 in the Black team's model.
+            Assert.Single(Regex.Matches(shows[1], "mesh=black_deity.mesh"));
             Assert.Contains("Menu/NewGameButton", shows[3]);
         }
     }

@@ -18,13 +18,19 @@ namespace GameFramework.Tests
         /// <summary>The splash, then a new game.</summary>
         const string NewGame = "frames 800;" + Start;
 
-        /// <summary>
-        /// Fire 2 held two seconds charges a rock fully and Fire throws it; from the start of a
-        /// level it hits what stands 1200 ahead. Then the next level has time to settle.
-        /// </summary>
-        const string Throw = "mousedown Right;frames 120;mouseup Right;click Left;frames 70;";
+        /// <summary>Turns the view 18 degrees down, where it stays (across levels and games).</summary>
+        const string Aim = "move 0 140;";
 
-        const string Beetle = "<Enemy><Type>Beetle</Type><Pos>11200 4500 10000</Pos></Enemy>";
+        /// <summary>
+        /// Fire 2 held two seconds charges a rock fully and Fire throws it, 4.5 s into a level when
+        /// it follows Start, or 70 frames after the throw that ended the level before. A thrown rock
+        /// keeps the player's speed, and the player, held a sphere radius above the ground, falls in
+        /// place and lands every 3 s; thrown from 3.7 to 5.3 s in, with the view turned down by Aim,
+        /// the rock comes down on what stands 700 ahead.
+        /// </summary>
+        const string Throw = "frames 80;mousedown Right;frames 120;mouseup Right;click Left;";
+
+        const string Beetle = "<Enemy><Type>Beetle</Type><Pos>10700 4500 10000</Pos></Enemy>";
 
         /// <summary>Beetles that wait where they stand until hit.</summary>
         const string StillBeetles = "<Experience>50</Experience><AggroRange>0</AggroRange>";
@@ -116,7 +122,7 @@ namespace GameFramework.Tests
         [Fact]
         public void AChargedRockFliesAndKillsTheBeetleItHits()
         {
-            string[] parts = Parts(Run(NewGame + "mousedown Right;frames 120;show;mouseup Right;click Left;scene;frames 4;scene;frames 60;scene;key Escape;show",
+            string[] parts = Parts(Run(NewGame + Aim + "frames 80;mousedown Right;frames 120;show;mouseup Right;click Left;scene;frames 4;scene;frames 60;scene;key Escape;show",
                 Folder(Beetle, beetle: StillBeetles)));
 
             Assert.Contains("Rock Thrower : 200/200", parts[0]);
@@ -129,17 +135,17 @@ namespace GameFramework.Tests
         [Fact]
         public void ABeetleBitesAKnightBurnsAndARockMonsterThrowsRocksAtThePlayer()
         {
-            // Each alone on the rise ahead-right of the player: a bite takes 1, a flame 10 each
-            // half second, a rock 5 (the rock monster smashes, for 1, only later).
-            string Health(string enemy, int frames)
+            // Each alone on the slope ahead-left of the player, below it, for 4 s: a bite takes 1, a
+            // flame 10 each half second, a rock 5 (the rock monster smashes, for 1, only when closer).
+            string Health(string enemy)
             {
-                string shown = Run(NewGame + "frames " + frames + ";show", Folder("<Enemy><Type>" + enemy + "</Type><Pos>10500 4600 10600</Pos></Enemy>"));
+                string shown = Run(NewGame + "frames 170;show", Folder("<Enemy><Type>" + enemy + "</Type><Pos>10500 4600 9500</Pos></Enemy>"));
                 return Regex.Match(shown, @"Health: \d+/100").Value;
             }
 
-            Assert.Matches("Health: 9[5-9]/", Health("Beetle", 340));
-            Assert.Matches("Health: [1-9]0/", Health("BlackKnight", 100));
-            Assert.Equal("Health: 95/100", Health("RockMonster", 200));
+            Assert.Matches("Health: 9[5-9]/", Health("Beetle"));
+            Assert.Matches("Health: [1-9]0/", Health("BlackKnight"));
+            Assert.Equal("Health: 95/100", Health("RockMonster"));
         }
 
         [Fact]
@@ -148,7 +154,7 @@ namespace GameFramework.Tests
             // One rock kills both beetles; E takes the terrain weapon, the mouse aims it down at the
             // ground near a rock prop, and Fire digs, Fire 2 raises, Fire digs again.
             string dig = "mousedown Left;frames 6;mouseup Left;frames 10;scene;";
-            string[] parts = Parts(Run(NewGame + "mousedown Right;frames 120;mouseup Right;click Left;frames 30;show;key Escape;frames 5;key E;move 0 460;"
+            string[] parts = Parts(Run(NewGame + Aim + Throw + "frames 30;show;key Escape;frames 5;key E;move 0 320;"
                 + dig + "mousedown Right;frames 6;mouseup Right;frames 10;scene;" + dig + "show;key Escape;show",
                 Folder(Beetle + Beetle, "<Prop><Type>Rock</Type><Pos>10400 4400 10500</Pos></Prop>", StillBeetles)));
 
@@ -165,10 +171,11 @@ namespace GameFramework.Tests
         public void KillingEachBossLoadsTheNextLevelAndTheThirdWinsTheGame()
         {
             // Each level's boss is a still beetle (worth no experience, so no level-up screen
-            // comes between). The menu after the win offers no Resume; a second game is won too.
-            string win = Throw + "scene;" + Throw + "scene;" + Throw + "show;";
-            string[] parts = Parts(Run(NewGame + win + "key Escape;frames 5;show;" + Start + win,
-                Folder("<Boss><Type>Beetle</Type><Pos>11200 4500 10000</Pos></Boss>", beetle: "<Experience>0</Experience><AggroRange>0</AggroRange>")));
+            // comes between); the next level starts as it dies. The menu after the win offers no
+            // Resume; a second game is won too.
+            string win = Throw + "frames 70;scene;" + Throw + "frames 70;scene;" + Throw + "frames 30;show;";
+            string[] parts = Parts(Run(NewGame + Aim + win + "key Escape;frames 5;show;" + Start + win,
+                Folder("<Boss><Type>Beetle</Type><Pos>10700 4500 10000</Pos></Boss>", beetle: "<Experience>0</Experience><AggroRange>0</AggroRange>")));
 
             Assert.Contains("AlphaPalm0.mesh pos=(8000,4400,9000)", parts[0]);
             Assert.Contains("AlphaPalm0.mesh pos=(8000,4400,10000)", parts[1]);

@@ -259,9 +259,9 @@ class PlayerAgent : Agent
             if (updatecount == 0)
             {
                 Vector3 se = BoundingBox.Maximum - BoundingBox.Minimum;
-                // Uses the smaller of the horizontal extents. For a 60 x 100 x 40 box the sphere
-                // gets 40, and height is ignored.
-                SphereShape ss = new SphereShape(System.Math.Min(se.x, se.z));
+                // The radius is half the smaller of the horizontal extents. For a 60 x 100 x 40 box
+                // the sphere gets 20, and height is ignored.
+                SphereShape ss = new SphereShape(System.Math.Min(se.x, se.z) / 2);
                 body = PhysicsManager.Instance.CreateRigidBody(1000, Position, Orientation, ss);
             }
         }
