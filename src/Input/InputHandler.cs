@@ -75,7 +75,7 @@ namespace GameFramework.Input
 		/// A player slot is processed only when a binding was loaded for it; m_controls[i] is
 		/// non-null exactly for those slots after UpdateInputBindings.
 		/// </summary>
-		public void Update( string[] context )
+		public void Update( params string[] context )
 		{
 			// Read input
 			try

@@ -52,26 +52,7 @@ namespace GameFramework.Movement
 
 			_outer.Orientation.ToAxes(out xAxis, out yAxis, out zAxis);
 
-			if (_angular > 0)
-			{
-				var xOrientationAxis = _orientation.XAxis;
-
-				var dot = xOrientationAxis.Dot(xAxis);
-				// Clamp before Acos, since rounding can push the dot just past ±1 and give NaN.
-				dot = dot < -1f ? -1f : dot > 1 ? 1f : dot;
-				var angle = (float)System.Math.Acos(dot);
-				if (angle > 0.01f)
-				{
-					// Fraction of the remaining angle covered this frame, capped at 1 to avoid
-					// overshoot: 3 rad/s × 0.1 s over 0.6 rad gives 0.5.
-					var tRot = (float)System.Math.Min((_angular * timeSinceLast) / angle, 1f);
-					_outer.Orientation = Quaternion.Slerp(tRot, _outer.Orientation, _orientation, true);
-				}
-			}
-			else
-			{
-				_outer.Orientation = _orientation;
-			}
+			TurnToTarget(timeSinceLast);
 
 			var directionXZ = _direction;
 

@@ -147,21 +147,7 @@ namespace GameFramework.Movement
 				}
 			}
 
-			if (_angular > 0)
-			{
-				var dot = _orientation.XAxis.Dot(_outer.Orientation.XAxis);
-				dot = dot < -1f ? -1f : dot > 1 ? 1f : dot;
-				var angle = (float)System.Math.Acos(dot);
-				if (angle > 0.01f)
-				{
-					var tRot = (float)System.Math.Min((_angular * timeSinceLast) / angle, 1f);
-					_outer.Orientation = Quaternion.Slerp(tRot, _outer.Orientation, _orientation, true);
-				}
-			}
-			else
-			{
-				_outer.Orientation = _orientation;
-			}
+			TurnToTarget(timeSinceLast);
 
 			Vector3 up = Frame.YAxis;
 

@@ -137,7 +137,7 @@ namespace GameFramework.States
             ListBox list_box = ((ListBox)Gui.Instance.Windows["ConsoleWindow"].Find("ConsoleBox"));
             // Only the text, menu and console input contexts are read, so game controls stay idle
             // while the console is open.
-            InputHandler.Instance.Update(new string[] { "TextContext", "MenuContext", "ConsoleContext" });
+            InputHandler.Instance.Update("TextContext", "MenuContext", "ConsoleContext");
 
             if (InputHandler.Instance.Controls.NewPressed("ConsoleButton"))
             {

@@ -111,6 +111,7 @@ namespace GameFramework.States
                 parent.NumRounds--;
                 if (parent.NumRounds > 0)
                 {
+                    // Setting the game type again makes it afresh, with no kills, for the next round.
                     parent.GameTypeName = parent.GameTypeName;
                     GameStateMachine.Instance.SetState("MultiplayerState");
                 }
