@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 namespace GameFramework.Tests
 {
@@ -29,7 +30,9 @@ namespace GameFramework.Tests
 
         /// <summary>
         /// Runs the game in the folder (a new one if none is given) on the commands, separated by
-        /// ';', and returns what it printed.
+        /// ';', and returns what it printed. The command "loaded" runs frames until the loading
+        /// screen has gone, so that what follows starts on the same frame of the level however
+        /// long the loading thread takes on this machine.
         /// </summary>
         public static string Run(string commands, string folder = null)
         {
@@ -40,10 +43,24 @@ namespace GameFramework.Tests
             start.RedirectStandardError = true;
             using (Process game = Process.Start(start))
             {
-                game.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
-                game.StandardInput.Close();
                 var error = game.StandardError.ReadToEndAsync();
-                string output = game.StandardOutput.ReadToEnd();
+                StringBuilder output = new StringBuilder();
+                int shows = 0;
+                foreach (string command in (commands + ";quit").Split(';'))
+                {
+                    if (command == "loaded")
+                    {
+                        WaitForLevel(game, output, shows);
+                        shows = 0;
+                    }
+                    else
+                    {
+                        game.StandardInput.WriteLine(command);
+                        shows += command == "show" ? 1 : 0;
+                    }
+                }
+                game.StandardInput.Close();
+                output.Append(game.StandardOutput.ReadToEnd());
                 if (!game.WaitForExit(300000))
                 {
                     game.Kill();
@@ -53,6 +70,33 @@ namespace GameFramework.Tests
                     Directory.Delete(start.WorkingDirectory, true);
                 }
                 return output + error.Result;
+            }
+        }
+
+        /// <summary>
+        /// Runs one frame and a show at a time until the GUI overlay no longer holds the loading
+        /// window. What the earlier commands printed, up to the first of these shows, is added to
+        /// the output; these shows are not.
+        /// </summary>
+        static void WaitForLevel(Process game, StringBuilder output, int shows)
+        {
+            bool loading = true;
+            while (loading)
+            {
+                game.StandardInput.WriteLine("frames 1");
+                game.StandardInput.WriteLine("show");
+                game.StandardInput.Flush();
+                string line;
+                while (!(line = game.StandardOutput.ReadLine()).StartsWith("Overlay Gui/GuiOverlay") || shows > 0)
+                {
+                    shows -= line.StartsWith("Overlay Gui/GuiOverlay") ? 1 : 0;
+                    output.AppendLine(line);
+                }
+                loading = false;
+                while (!(line = game.StandardOutput.ReadLine()).StartsWith("Overlay Gui/CursorOverlay"))
+                {
+                    loading |= line.Contains("LoadingWindow");
+                }
             }
         }
     }

@@ -62,7 +62,7 @@ namespace GameFramework.Tests
             // two seconds; Player 1 walks into its hole. Q Q takes the rocks again; Player 1 walks
             // back out past the spawn point, Player 2 joins there with Add, and five rocks kill it.
             string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Down;key Left;key Return;frames 10;"
-                + "key Return;key Return;frames 300;key E;key E;show;move 0 600;click Left;frames 150;move 0 -600;scene;"
+                + "key Return;key Return;loaded;frames 242;key E;key E;show;move 0 600;click Left;frames 150;move 0 -600;scene;"
                 + "down W;frames 60;up W;frames 40;scene;key Q;key Q;down S;frames 100;up S;frames 60;key Add;frames 60;show;scene;"
                 + Throws + "frames 30;show;click Left;frames 30;show", folder);
             Directory.Delete(folder, true);
@@ -91,8 +91,8 @@ namespace GameFramework.Tests
             // picks the Black team and leaves again; Player 1 readies and starts alone, walks back,
             // and Player 2 joins the running game with Add. Five rocks win each round.
             string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Right;key Down;key Left;key Down;key Right;key Return;frames 10;"
-                + "key Return;key NumPad5;key NumPad6;key Decimal;key Return;key Return;frames 300;down S;frames 60;up S;frames 30;key Add;frames 60;"
-                + Throws + "frames 30;show;click Left;frames 60;scene;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
+                + "key Return;key NumPad5;key NumPad6;key Decimal;key Return;key Return;loaded;frames 220;down S;frames 60;up S;frames 30;key Add;frames 60;"
+                + Throws + "frames 30;show;click Left;frames 75;scene;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
             Directory.Delete(folder, true);
 
             Assert.DoesNotContain("Exception", output);
