@@ -108,6 +108,28 @@ namespace GameFramework.Movement
         }
 
         /// <summary>
+        /// Steers the part of the object's velocity across up toward the target with PushToTarget,
+        /// with less control in the air (acceleration /5 and friction /10, restored right after),
+        /// and returns it with the part along up added back.
+        /// </summary>
+        public Vector3 Steer(Vector3 up, float time)
+        {
+            Vector3 velocity = Flatten(_outer.Velocity, up);
+
+            float acceleration = _acceleration;
+            float friction = _friction;
+            _acceleration /= _outer.OnGround ? 1 : 5;
+            _friction /= _outer.OnGround ? 1 : 10;
+
+            velocity = PushToTarget(velocity, time);
+
+            _acceleration = acceleration;
+            _friction = friction;
+
+            return velocity + (_outer.Velocity.Dot(up) * up);
+        }
+
+        /// <summary>
         /// Turns the object toward the target orientation at the angular velocity, or at once
         /// when that is zero.
         /// </summary>

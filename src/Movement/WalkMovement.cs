@@ -58,25 +58,7 @@ namespace GameFramework.Movement
 
 			directionXZ.Normalize();
 
-			var xYVelocity = Flatten(_outer.Velocity, yAxis);
-
-			var acceleration = _acceleration;
-			var friction = _friction;
-
-			// Less air control: acceleration /5 and friction /10 during PushToTarget, restored
-			// right after.
-			_acceleration /= _outer.OnGround ? 1 : 5;
-			_friction /= _outer.OnGround ? 1 : 10;
-
-			xYVelocity = PushToTarget(xYVelocity, timeSinceLast);
-
-			_acceleration = acceleration;
-			_friction = friction;
-
-			// Add back the vertical speed that was removed before steering.
-			xYVelocity += (_outer.Velocity.Dot(yAxis)*yAxis);
-
-			_outer.Velocity = xYVelocity;
+			_outer.Velocity = Steer(yAxis, timeSinceLast);
 
 			if (_outer.OnGround && (_jump > 0f))
 			{

@@ -151,16 +151,7 @@ namespace GameFramework.Movement
 
 			Vector3 up = Frame.YAxis;
 
-			// Steering as in WalkMovement, in the surface plane, with less control in the air.
-			var velocity = Flatten(_outer.Velocity, up);
-			var acceleration = _acceleration;
-			var friction = _friction;
-			_acceleration /= _outer.OnGround ? 1 : 5;
-			_friction /= _outer.OnGround ? 1 : 10;
-			velocity = PushToTarget(velocity, timeSinceLast);
-			_acceleration = acceleration;
-			_friction = friction;
-			_outer.Velocity = velocity + _outer.Velocity.Dot(up) * up;
+			_outer.Velocity = Steer(up, timeSinceLast);
 
 			if (_outer.OnGround && (_jump > 0f))
 			{

@@ -157,7 +157,7 @@ namespace GameFramework.States
 
             // The PropPlacer steps through its list with Up and Down, which are menu bindings.
             AsyncUpdateManager.Instance.AsyncUpdateBegin(timesincelast);
-            InputHandler.Instance.Update(new string[] { "PlayerMovementContext", "MenuContext" });
+            InputHandler.Instance.Update("PlayerMovementContext", "MenuContext");
             ObjectList.Instance.Update(timesincelast);
             AsyncUpdateManager.Instance.AsyncUpdateEnd();
             PhysicsManager.Instance.Update(timesincelast);
