@@ -29,6 +29,20 @@ namespace GameFramework.Tests
         }
 
         /// <summary>
+        /// A new folder whose map, the one with the first spawn point given in Levels.xml, has
+        /// only the second as its spawn point.
+        /// </summary>
+        public static string NewFolderWithOneSpawnPoint(string first, string only)
+        {
+            string folder = NewFolder();
+            string levels = Path.Combine(folder, "Scripts", "Levels.xml");
+            string text = File.ReadAllText(levels);
+            int start = text.IndexOf("<Pos>" + first + "</Pos>");
+            File.WriteAllText(levels, text.Remove(start, text.IndexOf("</SpawnPoints>", start) - start).Insert(start, "<Pos>" + only + "</Pos>"));
+            return folder;
+        }
+
+        /// <summary>
         /// Runs the game in the folder (a new one if none is given) on the commands, separated by
         /// ';', and returns what it printed. The command "loaded" runs frames until the loading
         /// screen has gone, so that what follows starts on the same frame of the level however

@@ -22,12 +22,7 @@ namespace GameFramework.Tests
         /// </summary>
         static string OneSpawnPointArena()
         {
-            string folder = Game.NewFolder();
-            string levels = Path.Combine(folder, "Scripts", "Levels.xml");
-            string text = File.ReadAllText(levels);
-            int first = text.IndexOf("<Pos>6000 4639 6000</Pos>");
-            File.WriteAllText(levels, text.Remove(first, text.IndexOf("</SpawnPoints>", first) - first).Insert(first, "<Pos>10000 4416 11000</Pos>"));
-            return folder;
+            return Game.NewFolderWithOneSpawnPoint("6000 4639 6000", "10000 4416 11000");
         }
 
         static string Text(string show, string label)

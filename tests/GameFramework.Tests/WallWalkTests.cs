@@ -56,11 +56,7 @@ namespace GameFramework.Tests
             // Sphere World with one spawn point, 4000 from the centre of the ball (radius 3500 at
             // 10000 6000 10000, sunk in ground at 3000), which Player 1, holding W, walks up, over
             // and down.
-            string folder = Game.NewFolder();
-            string levels = Path.Combine(folder, "Scripts", "Levels.xml");
-            string text = File.ReadAllText(levels);
-            int first = text.IndexOf("<Pos>4000 3200 4000</Pos>");
-            File.WriteAllText(levels, text.Remove(first, text.IndexOf("</SpawnPoints>", first) - first).Insert(first, "<Pos>6000 3200 10000</Pos>"));
+            string folder = Game.NewFolderWithOneSpawnPoint("4000 3200 4000", "6000 3200 10000");
 
             string[] scenes = Game.Run("frames 800;key Down;key Return;frames 30;key Right;key Return;frames 10;key Return;key Return;frames 300;"
                 + "down W;frames 600;scene;frames 660;scene", folder).Split("Viewport 0");
