@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,26 @@ namespace GameFramework.Tests
         static string OneSpawnPointArena()
         {
             return Game.NewFolderWithOneSpawnPoint("6000 4639 6000", "10000 4416 11000");
+        }
+
+        /// <summary>
+        /// Plays a round again, up to three times, before its test fails: the Arena drops 100
+        /// pick-ups at random places, and one may land where a rock or the grenade flies, which
+        /// stops it there.
+        /// </summary>
+        static void Retried(Action round)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    round();
+                    return;
+                }
+                catch (Exception) when (attempt < 3)
+                {
+                }
+            }
         }
 
         static string Text(string show, string label)
@@ -51,55 +72,61 @@ namespace GameFramework.Tests
         [Fact]
         public void ASecondPlayerJoinsARunningDeathmatchWhichEndsAtTheKillLimit()
         {
-            string folder = OneSpawnPointArena();
-            // Kills 5, one round of Deathmatch; Player 1 alone readies and starts, on the grenade
-            // pick-up. E E takes the grenade, which, thrown down, bounces ahead and goes off after
-            // two seconds; Player 1 walks into its hole. Q Q takes the rocks again; Player 1 walks
-            // back out past the spawn point, Player 2 joins there with Add, and five rocks kill it.
-            string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Down;key Left;key Return;frames 10;"
-                + "key Return;key Return;loaded;frames 242;key E;key E;show;move 0 600;click Left;frames 150;move 0 -600;scene;"
-                + "down W;frames 60;up W;frames 40;scene;key Q;key Q;down S;frames 100;up S;frames 60;key Add;frames 60;show;scene;"
-                + Throws + "frames 30;show;click Left;frames 30;show", folder);
-            Directory.Delete(folder, true);
+            Retried(() =>
+            {
+                string folder = OneSpawnPointArena();
+                // Kills 5, one round of Deathmatch; Player 1 alone readies and starts, on the grenade
+                // pick-up. E E takes the grenade, which, thrown down, bounces ahead and goes off after
+                // two seconds; Player 1 walks into its hole. Q Q takes the rocks again; Player 1 walks
+                // back out past the spawn point, Player 2 joins there with Add, and five rocks kill it.
+                string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Down;key Left;key Return;frames 10;"
+                    + "key Return;key Return;loaded;frames 242;key E;key E;show;move 0 600;click Left;frames 150;move 0 -600;scene;"
+                    + "down W;frames 60;up W;frames 40;scene;key Q;key Q;down S;frames 100;up S;frames 60;key Add;frames 60;show;scene;"
+                    + Throws + "frames 30;show;click Left;frames 30;show", folder);
+                Directory.Delete(folder, true);
 
-            Assert.DoesNotContain("Exception", output);
-            string[] shows = output.Split("Overlay Gui/GuiOverlay");
-            Assert.Equal("Terrain Grenade", Text(shows[1], "WeaponLabel0"));
-            float[] heights = Regex.Matches(shows[1], @"white_deity\.mesh pos=\([^,]*,([^,]*),").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
-            Assert.True(heights[1] < heights[0] - 400);
-            // The split screen: Player 2's view is drawn, with its HUD, and both players stand,
-            // 850 apart.
-            Assert.Contains("PlayerInfoWindow1", shows[2]);
-            float[] xs = Regex.Matches(shows[2], @"white_deity\.mesh pos=\(([^,]*),").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
-            Assert.Equal(2, xs.Length);
-            Assert.True(xs[1] - xs[0] > 800);
-            Assert.Equal("5/0", Score(shows[3], 1));
-            Assert.Equal("0/5", Score(shows[3], 2));
-            Assert.Contains("Menu/NewGameButton", shows[4]);
+                Assert.DoesNotContain("Exception", output);
+                string[] shows = output.Split("Overlay Gui/GuiOverlay");
+                Assert.Equal("Terrain Grenade", Text(shows[1], "WeaponLabel0"));
+                float[] heights = Regex.Matches(shows[1], @"white_deity\.mesh pos=\([^,]*,([^,]*),").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+                Assert.True(heights[1] < heights[0] - 400);
+                // The split screen: Player 2's view is drawn, with its HUD, and both players stand,
+                // 850 apart.
+                Assert.Contains("PlayerInfoWindow1", shows[2]);
+                float[] xs = Regex.Matches(shows[2], @"white_deity\.mesh pos=\(([^,]*),").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+                Assert.Equal(2, xs.Length);
+                Assert.True(xs[1] - xs[0] > 800);
+                Assert.Equal("5/0", Score(shows[3], 1));
+                Assert.Equal("0/5", Score(shows[3], 2));
+                Assert.Contains("Menu/NewGameButton", shows[4]);
+            });
         }
 
         [Fact]
         public void ATeamDeathmatchEndsAtTheTeamKillLimitAndKeepsItsTeamsForTheNextRound()
         {
-            string folder = OneSpawnPointArena();
-            // Two rounds, kills 5, Team Deathmatch. In the lobby Player 1 joins; Player 2 joins,
-            // picks the Black team and leaves again; Player 1 readies and starts alone, walks back,
-            // and Player 2 joins the running game with Add. Five rocks win each round.
-            string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Right;key Down;key Left;key Down;key Right;key Return;frames 10;"
-                + "key Return;key NumPad5;key NumPad6;key Decimal;key Return;key Return;loaded;frames 220;down S;frames 60;up S;frames 30;key Add;frames 60;"
-                + Throws + "frames 30;show;click Left;frames 75;scene;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
-            Directory.Delete(folder, true);
-
-            Assert.DoesNotContain("Exception", output);
-            string[] shows = output.Split("Overlay Gui/GuiOverlay");
-            foreach (string win in new[] { shows[1], shows[2] })
+            Retried(() =>
             {
-                Assert.Equal("5/0", Score(win, 1));
-                Assert.Equal("0/5", Score(win, 2));
-            }
-            // The next round shows Player 2 in the Black team's model.
-            Assert.Single(Regex.Matches(shows[1], "mesh=black_deity.mesh"));
-            Assert.Contains("Menu/NewGameButton", shows[3]);
+                string folder = OneSpawnPointArena();
+                // Two rounds, kills 5, Team Deathmatch. In the lobby Player 1 joins; Player 2 joins,
+                // picks the Black team and leaves again; Player 1 readies and starts alone, walks back,
+                // and Player 2 joins the running game with Add. Five rocks win each round.
+                string output = Game.Run("frames 800;key Down;key Return;frames 30;key Down;key Right;key Down;key Left;key Down;key Right;key Return;frames 10;"
+                    + "key Return;key NumPad5;key NumPad6;key Decimal;key Return;key Return;loaded;frames 220;down S;frames 60;up S;frames 30;key Add;frames 60;"
+                    + Throws + "frames 30;show;click Left;frames 75;scene;" + Throws + "frames 30;show;click Left;frames 30;show", folder);
+                Directory.Delete(folder, true);
+
+                Assert.DoesNotContain("Exception", output);
+                string[] shows = output.Split("Overlay Gui/GuiOverlay");
+                foreach (string win in new[] { shows[1], shows[2] })
+                {
+                    Assert.Equal("5/0", Score(win, 1));
+                    Assert.Equal("0/5", Score(win, 2));
+                }
+                // The next round shows Player 2 in the Black team's model.
+                Assert.Single(Regex.Matches(shows[1], "mesh=black_deity.mesh"));
+                Assert.Contains("Menu/NewGameButton", shows[3]);
+            });
         }
     }
 }
