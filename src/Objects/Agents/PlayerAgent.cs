@@ -57,6 +57,10 @@ class PlayerAgent : Agent
     /// </summary>
     float _glCount = 0;
     RigidBody body;
+    /// <summary>
+    /// The body's sphere radius; the body's centre stands this far above the agent's feet.
+    /// </summary>
+    float bodyradius;
     int updatecount = 0;
 
     public PlayerAgent()
@@ -261,13 +265,14 @@ class PlayerAgent : Agent
                 Vector3 se = BoundingBox.Maximum - BoundingBox.Minimum;
                 // The radius is half the smaller of the horizontal extents. For a 60 x 100 x 40 box
                 // the sphere gets 20, and height is ignored.
-                SphereShape ss = new SphereShape(System.Math.Min(se.x, se.z) / 2);
-                body = PhysicsManager.Instance.CreateRigidBody(1000, Position, Orientation, ss);
+                bodyradius = System.Math.Min(se.x, se.z) / 2;
+                SphereShape ss = new SphereShape(bodyradius);
+                body = PhysicsManager.Instance.CreateRigidBody(1000, Position + Orientation.YAxis * bodyradius, Orientation, ss);
             }
         }
         else
         {
-            Position = body.Position;
+            Position = body.Position - Orientation.YAxis * bodyradius;
         }
 
         if (Experience >= _expNextLevel && !InMultiplayer)
@@ -484,7 +489,7 @@ class PlayerAgent : Agent
             {
                 // The body is moved to the agent's position and its velocity cleared, so physics
                 // only resolves collisions and never keeps momentum from its own simulation.
-                body.Translate(Position - body.Position);
+                body.Translate(Position + Orientation.YAxis * bodyradius - body.Position);
                 body.ResetVelocity();
             }
 
