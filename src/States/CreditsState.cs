@@ -75,8 +75,10 @@ namespace GameFramework.States
                 Gui.Instance.MouseDown(this, e);
             if (InputHandler.Instance.Controls.NewReleased("MouseSelect"))
                 Gui.Instance.MouseUp(this, e);
-            // Sent every frame so the GUI can follow the cursor even without a click.
-            Gui.Instance.MouseMove(this, e);
+            // Sent every frame so the GUI can follow the cursor even without a click, until Back
+            // has switched to the menu.
+            if (!GameStateMachine.Instance.Locked)
+                Gui.Instance.MouseMove(this, e);
             time += timesincelast;
             base.Update(timesincelast);
         }

@@ -39,10 +39,10 @@ namespace GameFramework.States
                 exitbox = (ListBox)finalwindow.Find("ExitBox");
                 ((Button)finalwindow.Find("QuitButton")).Actions += new Button.ButtonAction(ExitGame);
                 ((Button)finalwindow.Find("CancelButton")).Actions += new Button.ButtonAction(CancelExit);
-
-                Window dw = Gui.Instance.Windows["Exit/DisplayWindow"];
-                InitEffects(dw.Location, finalwindow.Location, dw.Size, finalwindow.Size);
             }
+            Window dw = Gui.Instance.Windows["Exit/DisplayWindow"];
+            Window fw = Gui.Instance.Windows["Exit/FinalDisplay"];
+            InitEffects(dw.Location, fw.Location, dw.Size, fw.Size);
 
             Gui.Instance.Windows["ExitWindow"].Show();
             Gui.Instance.Windows["Exit/DisplayWindow"].Show();
@@ -72,7 +72,9 @@ namespace GameFramework.States
         {
             // Here quitting means leaving this screen for the menu, not quitting the game.
             quitting = true;
+            Gui.Instance.Windows["Exit/FinalDisplay"].Hide();
             Window dw = Gui.Instance.Windows["Exit/DisplayWindow"];
+            dw.Show();
             Window mw = Gui.Instance.Windows["Menu/DisplayWindow"];
             InitEffects(dw.Location, mw.Location, dw.Size, mw.Size);
         }
@@ -142,8 +144,9 @@ namespace GameFramework.States
             if (InputHandler.Instance.Controls.NewReleased("MouseSelect"))
                 Gui.Instance.MouseUp(this, me);
             // The selected index is compared before and after dispatch so that the menu sound
-            // plays only when hovering changes the selection.
-            if (Gui.Instance.MouseMove != null)
+            // plays only when hovering changes the selection. Once Cancel has switched to the menu,
+            // the move is not sent.
+            if (Gui.Instance.MouseMove != null && !GameStateMachine.Instance.Locked)
             {
                 int index = exitbox.SelectedIndex;
                 Gui.Instance.MouseMove(this, me);

@@ -3,6 +3,8 @@ using Axiom.Input;
 using Axiom.Math;
 using GameFramework.GUI;
 using GameFramework.Input;
+using GameFramework.Objects.Agents;
+using GameFramework.Objects.Weapons;
 using GameFramework.Settings;
 using GameFramework.Sound;
 
@@ -80,8 +82,28 @@ namespace GameFramework.States
             GameStateMachine.Instance.SetState("LoadingState");
         }
 
+        /// <summary>
+        /// A new game starts with a new player's stats and weapon. DungeonMaster keeps an existing
+        /// player, which may be left from a finished game or be a multiplayer agent.
+        /// </summary>
         private void LoadFirstLevel()
         {
+            if (ObjectList.Instance.Players.Count > 0)
+            {
+                PlayerAgent player = ObjectList.Instance.Players[0];
+                player.InMultiplayer = false;
+                player.Level = 1;
+                player.Experience = 0;
+                player.ExperienceNextLevel = 100;
+                player.HPMax = 100;
+                player.HP = 100;
+                player.Strength = 1;
+                player.Intelligence = 1;
+                player.ClearWeapons();
+                string name = Global.GetUniqueName();
+                player.AddWeapon(new RockWeapon(name, player));
+                player.EquipWeapon(name);
+            }
             DungeonMaster.Instance.LoadLevel(1);
         }
 
@@ -161,6 +183,9 @@ namespace GameFramework.States
                 Gui.Instance.MouseDown(this, me);
             if (InputHandler.Instance.Controls.NewReleased("MouseSelect"))
                 Gui.Instance.MouseUp(this, me);
+            // A button that switched to another state ends the menu's frame here.
+            if (GameStateMachine.Instance.Locked)
+                return;
             // As in the pause screen, a mouse move reaches the GUI only when the mouse moved, so
             // the keys keep the selection they gave.
             if (Gui.Instance.MouseMove != null && lastmousepos != mousepos)

@@ -132,7 +132,6 @@ class PlayState : GameState
         }
         
         PhysicsManager.Instance.Gravity = new Vector3(0, -1000, 0);
-        SoundManager.Instance.Volume = 1f;
 
         Gui.Instance.Windows["WaterWindow"].Show();
         if (Gui.Instance.Windows.ContainsKey("PlayerInfoWindow0"))

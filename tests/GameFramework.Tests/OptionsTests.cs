@@ -23,7 +23,8 @@ namespace GameFramework.Tests
             Assert.Contains("<FullScreen>Yes</FullScreen>", File.ReadAllText(Path.Combine(folder, "Scripts", "DisplayOptions.xml")));
             Assert.Matches(@"<Name>Menu</Name>\s*<Primary>\s*<Type>Keyboard</Type>\s*<Value>M</Value>", File.ReadAllText(Path.Combine(folder, "Scripts", "Bindings.xml")));
 
-            string[] shows = Game.Run(ToAudio + "show;" + ToVideo + "show;" + ToMenuKey + "show", folder).Split("Overlay Gui/GuiOverlay");
+            // A game played first (paused with M, then quit) keeps the volume.
+            string[] shows = Game.Run("frames 800;key Return;frames 130;key M;key Return;frames 5;" + ToAudio + "show;" + ToVideo + "show;" + ToMenuKey + "show", folder).Split("Overlay Gui/GuiOverlay");
             Assert.Matches("VolumeBox/Item .*text=\"90%\"", shows[1]);
             Assert.Matches("DisplayModeBox/Item .*text=\"Full Screen\"", shows[2]);
             Assert.Matches("Menu/PrimaryKeyLabel .*text=\"M\"", shows[3]);

@@ -23,10 +23,8 @@ namespace GameFramework.Tests
 
         /// <summary>
         /// Fire 2 held two seconds charges a rock fully and Fire throws it, 4.5 s into a level when
-        /// it follows Start, or 70 frames after the throw that ended the level before. A thrown rock
-        /// keeps the player's speed, and the player, held a sphere radius above the ground, falls in
-        /// place and lands every 3 s; thrown from 3.7 to 5.3 s in, with the view turned down by Aim,
-        /// the rock comes down on what stands 700 ahead.
+        /// it follows Start, or 70 frames after the throw that ended the level before. With the view
+        /// turned down by Aim, the rock comes down on what stands 700 ahead.
         /// </summary>
         const string Throw = "frames 80;mousedown Right;frames 120;mouseup Right;click Left;";
 
@@ -78,9 +76,11 @@ namespace GameFramework.Tests
         [Fact]
         public void NewGameLoadsLevelOneWhereTurningAndWalkingMoveThePlayerAndCamera()
         {
-            // New Game goes through the loading screen into level 1 (issue 8). The mouse turns the
-            // player 50 degrees right and W walks it through the health pick-up ahead.
-            string[] parts = Parts(Game.Run("frames 800;key Return;frames 30;show;frames 110;scene;move 385 0;down W;frames 100;up W;scene"));
+            // New Game goes through the loading screen into level 1. The mouse turns the
+            // player 50 degrees right and W walks it through the health pick-up ahead. Standing,
+            // it jumps.
+            string[] parts = Parts(Game.Run("frames 800;key Return;frames 30;show;frames 110;scene;move 385 0;down W;frames 100;up W;scene;"
+                + "frames 30;scene;key Space;frames 10;scene"));
 
             Assert.Contains("LoadingWindow", parts[0]);
             foreach (string mesh in new[] { "white_deity", "AlphaPalm0", "boulder", "beetle", "black_deity", "rockmonster" })
@@ -97,16 +97,20 @@ namespace GameFramework.Tests
             Assert.True(walked[0] > start[0] + 300 && walked[2] > start[2] + 300);
             Assert.Matches(@"pos=\(10500,[\d.]+,10600\)", parts[1]);
             Assert.DoesNotMatch(@"pos=\(10500,[\d.]+,10600\)", parts[2]);
+            Assert.True(Position(parts[4], "white_deity.mesh")[1] > Position(parts[3], "white_deity.mesh")[1] + 100);
         }
 
         [Fact]
         public void EachMainMenuButtonReachesItsScreenAndEachScreenReturns()
         {
             // Down and Return: Multiplayer, Level Editor and Options, each left with Escape, and
-            // Credits, left with its Back button. The mouse clicks Exit, and Return takes Cancel.
+            // Credits, left with its Back button, which leaves the menu on Credits. The mouse clicks
+            // Exit, and Return takes Cancel; Exit opens again, and each opening and Cancel moves
+            // its window.
             string[] shows = Game.Run("frames 800;key Down;key Return;frames 60;show;key Escape;frames 60;show;"
                 + "key Down;key Return;frames 60;show;key Escape;frames 60;show;key Down;key Return;frames 60;show;key Escape;frames 60;show;"
-                + "key Down;key Return;frames 60;show;key Return;frames 60;show;move 300 395;click Left;frames 60;show;key Return;frames 60;show")
+                + "key Down;key Return;frames 60;show;key Return;frames 60;show;move 300 395;click Left;frames 60;show;key Return;frames 60;show;"
+                + "key Return;frames 2;show;frames 60;show;key Return;frames 2;show")
                 .Split("Overlay Gui/GuiOverlay").Skip(1).ToArray();
 
             string[] screens = { "MultiplayerSetupWindow", "LevelEditorInfoWindow", "OptionsWindow", "CreditsWindow", "ExitWindow" };
@@ -116,6 +120,12 @@ namespace GameFramework.Tests
                 Assert.DoesNotContain("MenuWindow", shows[2 * i]);
                 Assert.Contains("text=\"New Game\"", shows[2 * i + 1]);
                 Assert.DoesNotContain(screens[i], shows[2 * i + 1]);
+            }
+            Assert.Matches("CreditsButton .*wmc.button.focus", shows[7]);
+            foreach (int moving in new[] { 10, 12 })
+            {
+                Assert.Contains("Exit/DisplayWindow", shows[moving]);
+                Assert.DoesNotContain("Exit/FinalDisplay", shows[moving]);
             }
         }
 
@@ -135,11 +145,11 @@ namespace GameFramework.Tests
         [Fact]
         public void ABeetleBitesAKnightBurnsAndARockMonsterThrowsRocksAtThePlayer()
         {
-            // Each alone on the slope ahead-left of the player, below it, for 4 s: a bite takes 1, a
-            // flame 10 each half second, a rock 5 (the rock monster smashes, for 1, only when closer).
+            // Each alone behind-left of the player, for 4 s: a bite takes 1, a flame 10 each half
+            // second, a rock 5 (the rock monster smashes, for 1, only when closer).
             string Health(string enemy)
             {
-                string shown = Run(NewGame + "frames 170;show", Folder("<Enemy><Type>" + enemy + "</Type><Pos>10500 4600 9500</Pos></Enemy>"));
+                string shown = Run(NewGame + "frames 170;show", Folder("<Enemy><Type>" + enemy + "</Type><Pos>9500 4600 9500</Pos></Enemy>"));
                 return Regex.Match(shown, @"Health: \d+/100").Value;
             }
 
@@ -152,10 +162,11 @@ namespace GameFramework.Tests
         public void KillingEnemiesLevelsUpAndLevelTwoBringsTheTerrainPowerThatDigsAndRaises()
         {
             // One rock kills both beetles; E takes the terrain weapon, the mouse aims it down at the
-            // ground near a rock prop, and Fire digs, Fire 2 raises, Fire digs again.
+            // ground near a rock prop, and Fire digs, Fire 2 raises, Fire digs again. A new game
+            // after it starts with a new player.
             string dig = "mousedown Left;frames 6;mouseup Left;frames 10;scene;";
             string[] parts = Parts(Run(NewGame + Aim + Throw + "frames 30;show;key Escape;frames 5;key E;move 0 320;"
-                + dig + "mousedown Right;frames 6;mouseup Right;frames 10;scene;" + dig + "show;key Escape;show",
+                + dig + "mousedown Right;frames 6;mouseup Right;frames 10;scene;" + dig + "show;key Escape;show;key Return;frames 5;" + Start + "key Escape;show",
                 Folder(Beetle + Beetle, "<Prop><Type>Rock</Type><Pos>10400 4400 10500</Pos></Prop>", StillBeetles)));
 
             Assert.Contains("You've Reached Level 2!", parts[0]);
@@ -165,6 +176,8 @@ namespace GameFramework.Tests
             Assert.True(raised > dug + 100 && dugAgain < raised - 100);
             Assert.Contains("Terrain Manipulator", parts[4]);
             Assert.Contains("Experience: 100", parts[5]);
+            Assert.Contains("Level: 1\nExperience: 0\nNext Level: 100\nMax Health: 100", parts[6]);
+            Assert.DoesNotContain("Terrain Manipulator", parts[6]);
         }
 
         [Fact]
@@ -208,9 +221,11 @@ namespace GameFramework.Tests
         public void PauseShowsTheStatsMenuResumesAndQuitLeavesTheGameToResumeFromTheMenu()
         {
             // W walks the player a little way; Escape pauses and resumes; Escape and Return (on
-            // Quit) go to the menu, where Down six times reaches Resume (issue 8).
+            // Quit) go to the menu, where Down six times reaches Resume; the resumed game quits
+            // to the menu again.
             string[] parts = Parts(Game.Run(NewGame + "down W;frames 60;up W;frames 60;scene;key Escape;show;key Escape;frames 5;show;"
-                + "key Escape;key Return;frames 5;show;key Down;key Down;key Down;key Down;key Down;key Down;key Return;frames 5;show;scene"));
+                + "key Escape;key Return;frames 5;show;key Down;key Down;key Down;key Down;key Down;key Down;key Return;frames 5;show;scene;"
+                + "key Escape;frames 5;key Return;frames 5;show"));
 
             Assert.Contains("PauseWindow", parts[1]);
             Assert.Contains("Level: 1\nExperience: 0\nNext Level: 100\nMax Health: 100", parts[1]);
@@ -224,6 +239,8 @@ namespace GameFramework.Tests
             float[] paused = Position(parts[0], "white_deity.mesh"), resumed = Position(parts[5], "white_deity.mesh");
             Assert.True(paused[0] > 10400);
             Assert.InRange(resumed[0] - paused[0], -100, 100);
+            Assert.Contains("text=\"New Game\"", parts[6]);
+            Assert.DoesNotContain("PauseWindow", parts[6]);
         }
     }
 }

@@ -116,6 +116,10 @@ namespace Axiom.Input
             {
                 return ' ';
             }
+            if (key == KeyCodes.Tab)
+            {
+                return '\t';
+            }
             return '\0';
         }
 
