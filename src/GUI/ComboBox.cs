@@ -323,17 +323,22 @@ namespace GameFramework.GUI
 
         public void OnMouseDown(Object sender, MouseEventArgs e)
         {
-            if (InBoundsAbsolute(e.X, e.Y))
+            // Location and Size are fractions of the window, and the mouse is in pixels: the box is
+            // taken to pixels, from its parent's corner, before the test.
+            float width = Global.RenderWindow.Width;
+            float height = Global.RenderWindow.Height;
+            Vector2 corner = AbsoluteLocation - Location;
+            Vector2 click = new Vector2(e.X - corner.x - Location.x * width, e.Y - corner.y - Location.y * height);
+            if (click.x >= 0 && click.y >= 0 && click.x <= Size.x * width && click.y <= Size.y * height)
             {
-                Vector2 click = new Vector2(e.X - AbsoluteLocation.x, e.Y - AbsoluteLocation.y);
                 // The left square, one row height wide, steps back; the right square of the same
                 // width steps forward. Clicks between them land on the item text and do nothing.
-                if (click.x < Size.y && click.y < Size.y)
+                if (click.x < Size.y * width && click.y < Size.y * height)
                 {
                     PreviousElement();
                     return;
                 }
-                if (click.x > Size.x - Size.y && click.x < Size.x && click.y < Size.y)
+                if (click.x > (Size.x - Size.y) * width && click.x < Size.x * width && click.y < Size.y * height)
                 {
                     NextElement();
                     return;

@@ -144,17 +144,18 @@ namespace GameFramework.Multiplayer
 
             stats[playernum].Deaths++;
 
-            // The killer's index comes from LastHitBy cast to a player agent, which fails if the
-            // last hit was not from a player.
-            int playerkilledby = ObjectList.Instance.PlayerIndex((PlayerAgent)playerkilled.LastHitBy);
-            stats[playerkilledby].Kills++;
+            // Only a player's last hit credits a kill: a death by an enemy counts as a death alone.
+            PlayerAgent killer = playerkilled.LastHitBy as PlayerAgent;
+            int playerkilledby = ObjectList.Instance.PlayerIndex(killer);
+            if (playerkilledby >= 0)
+                stats[playerkilledby].Kills++;
 
             parent.NotifyPlayerDeath(playerkilled);
 
             // Checked after the death is reported, so the winning kill is recorded before the win
             // notification.
-            if (stats[playerkilledby].Kills >= parent.MaxKills)
-                parent.NotifyPlayerWin((PlayerAgent)playerkilled.LastHitBy);
+            if (playerkilledby >= 0 && stats[playerkilledby].Kills >= parent.MaxKills)
+                parent.NotifyPlayerWin(killer);
         }
 
         public override void Reset()

@@ -76,7 +76,7 @@ namespace GameFramework.States
             }
             
 
-            // Clears any pending state change so the new state is not left queued.
+            // The round is over: no game is in progress until the next round starts.
             Global.CurrentGameState = Global.NewGameState.None;
             base.Init();
         }
@@ -113,6 +113,7 @@ namespace GameFramework.States
                 {
                     // Setting the game type again makes it afresh, with no kills, for the next round.
                     parent.GameTypeName = parent.GameTypeName;
+                    Global.CurrentGameState = Global.NewGameState.MultiplayerGame;
                     GameStateMachine.Instance.SetState("MultiplayerState");
                 }
                 else

@@ -25,8 +25,8 @@ namespace GameFramework.States
         }
 
         /// <summary>
-        /// The first call parses the GUI script, fills the map list and wires events. Later entries
-        /// only refresh the screenshot and show the window.
+        /// The first call parses the GUI script and wires events. Every entry fills the map list,
+        /// refreshes the screenshot and shows the window.
         /// </summary>
         public override void  Init()
         {
@@ -45,13 +45,6 @@ namespace GameFramework.States
                 // 25-pixel margin on each side.
                 optionlist.Size = CurrentLB.Size + new Vector2(50, 50);
 
-                GameFramework.GUI.ComboBox mapSelect = (GameFramework.GUI.ComboBox)optionlist.Find("Multiplayer/MapSelectBox");
-                foreach (KeyValuePair<string, LevelInfoItem> pair in LevelInfo.Instance.ItemNames)
-                {
-                    mapSelect.Items.Add(pair.Value.LevelName);
-                }
-
-
                 Window screenshotcontainer = Gui.Instance.Windows["Multiplayer/LevelScreenshotContainer"];
 
                 {
@@ -67,14 +60,19 @@ namespace GameFramework.States
 
                     GameFramework.GUI.ComboBox mapBox = (GameFramework.GUI.ComboBox)optionlist.Find("Multiplayer/MapSelectBox");
                     mapBox.SelectedIndexChanged += ChangeLevelScreenshot;
-                    // Setting the index after the handler is attached shows the first map's
-                    // screenshot right away. This needs at least one level, otherwise index 0 is
-                    // invalid.
-                    mapBox.SelectedIndex = 0;
                 }
             }
 
             Window container = Gui.Instance.Windows["Multiplayer/SetupContainer"];
+            // Every entry lists every level with a name, so a level the level editor has saved
+            // since is offered too. The first entry selects the first map, which needs a level.
+            GameFramework.GUI.ComboBox mapSelect = (GameFramework.GUI.ComboBox)container.Find("Multiplayer/MapSelectBox");
+            mapSelect.Items.Clear();
+            foreach (KeyValuePair<string, LevelInfoItem> pair in LevelInfo.Instance.ItemNames)
+            {
+                mapSelect.Items.Add(pair.Value.LevelName);
+            }
+            mapSelect.SelectedIndex = Math.Max(mapSelect.SelectedIndex, 0);
             this.ChangeLevelScreenshot(Gui.Instance.Windows["Multiplayer/SetupContainer"].Find("Multiplayer/MapSelectBox"));
 
             Gui.Instance.Windows["MultiplayerSetupWindow"].Show();

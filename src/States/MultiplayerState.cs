@@ -192,6 +192,14 @@ namespace GameFramework.States
             {
                 Global.Terrain.Attach();
                 DungeonMaster.Instance.SetupEnvironment();
+                // Load props and enemies, which LoadTerrain cleared with the level
+                LoadLevel();
+                // Players left from an earlier game, a single-player one's included, are readied
+                // as new ones.
+                foreach (PlayerAgent p in ObjectList.Instance.Players)
+                {
+                    SetUpPlayer(p);
+                }
                 Global.NewGame = false;
                 Global.CurrentGameState = Global.NewGameState.MultiplayerGame;
             }
@@ -225,9 +233,6 @@ namespace GameFramework.States
                 myLight.Position = new Vector3(9000, 12500, 9000);
                 myLight.Diffuse = new ColorEx(0.7f, 0.7f, 0.7f);
                 myLight.Specular = new ColorEx(1, 1, 1);
-
-                // Load props and enemies
-                LoadLevel();
 
                 // Initialize FPS window
                 InitializeOptionsMenus();
@@ -466,6 +471,9 @@ namespace GameFramework.States
 
                 DisplayOptions(porti);
                 ProcessOptionsEvents(porti);
+                // Quit has switched the state, whose Exit hid the HUD: the handler goes no further.
+                if (GameStateMachine.Instance.Locked)
+                    return;
 
                 // Display GUI
                 if (porti == 0)
@@ -773,13 +781,28 @@ namespace GameFramework.States
 
         private void CreatePlayer()
         {
-            PlayerAgent player = new PlayerAgent(new Vector3(9000, 12500, 9000), Vector3.Zero, Quaternion.Identity);
+            SetUpPlayer(new PlayerAgent(new Vector3(9000, 12500, 9000), Vector3.Zero, Quaternion.Identity));
+        }
+
+        /// <summary>
+        /// Spawns a player, new or left from an earlier game, with the multiplayer movement and
+        /// weapons.
+        /// </summary>
+        private void SetUpPlayer(PlayerAgent player)
+        {
             SpawnPlayer(player);
+            // A body made before is left where it stands: the next ones are made at the spawn.
+            player.ResetPhysics();
+            player.HP = player.HPMax;
             player.InMultiplayer = true;
             player.SetMovement("wallwalk");
             player.ClearWeapons();
-            player.AddWeapon(new RockWeapon("RockWeapon", player));
-            player.AddWeapon(new TerrainWeapon("TerrainWeapon", player));
+            // Named uniquely, as DungeonMaster names a player's rock: a player keeps the buttons of
+            // the weapons it held, and a second button of the same name can't be made.
+            string rock = Global.GetUniqueName();
+            player.AddWeapon(new RockWeapon(rock, player));
+            player.AddWeapon(new TerrainWeapon(Global.GetUniqueName(), player));
+            player.EquipWeapon(rock);
         }
 
         private void SetupExistingViewports()
@@ -888,6 +911,7 @@ namespace GameFramework.States
         public override void Update(float timesincelast)
         {
             base.Update(timesincelast);
+            GameFramework.Sound.SoundManager.Instance.Update();
             Global.Terrain.Update();
 
             // Update effects
@@ -896,10 +920,10 @@ namespace GameFramework.States
             // Check for new players
             CheckForNewPlayer();
 
-            // Toggle noclip
+            // Toggle noclip, once: setting it again stops the player
             if (ObjectList.Instance.Players.Count > 0)
             {
-                if ((bool)ScriptManager.Instance.Variables["noclipvar"])
+                if ((bool)ScriptManager.Instance.Variables["noclipvar"] && ObjectList.Instance.Players[0].Movement.Name != "noclip")
                     ObjectList.Instance.Players[0].SetMovement("noclip");
             }
 

@@ -23,14 +23,16 @@ namespace GameFramework.Tests
         public void ALevelMadeInTheEditorIsSavedAndPlayedAsAMultiplayerMap()
         {
             string folder = Game.NewFolder();
-            string editor = Game.Run("frames 800;key Down;key Down;key Return;frames 60;move 0 200;"
+            // The multiplayer setup is opened first, and again once the level is saved.
+            string editor = Game.Run("frames 800;key Down;key Return;frames 30;key Escape;frames 10;key Down;key Return;frames 60;move 0 200;"
                 // PropPlacer: a click takes the selected Tree0 and a second drops it; Up wraps to
                 // the list's last entry, the BlackKnight.
                 + "click Left;frames 5;click Left;move 60 0;key Up;click Left;frames 5;click Left;"
                 // Q twice: the TreePlacer plants and grows a tree; Q: the painter, Right picks
                 // the next paint; Q: the TerrainWeapon, Right raises the ground.
                 + "key Q;key Q;move -120 0;mousedown Left;frames 30;mouseup Left;key Q;click Right;mousedown Left;frames 10;mouseup Left;"
-                + "key Q;mousedown Right;frames 30;mouseup Right;scene;key Escape;frames 30", folder);
+                + "key Q;mousedown Right;frames 30;mouseup Right;scene;key Escape;frames 30;key Up;key Return;frames 30;key Right;key Right;show", folder);
+            Assert.Matches("MapSelectBox/Item .*text=\"UserDefinedLevel\"", editor);
 
             XElement level = XDocument.Load(Path.Combine(folder, "Scripts", "Levels.xml")).Descendants("GameFramework.DungeonMasterMachine.LevelInfoItem")
                 .Single(l => (string)l.Element("LevelName") == "UserDefinedLevel");

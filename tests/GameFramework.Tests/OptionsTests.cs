@@ -15,9 +15,9 @@ namespace GameFramework.Tests
         public void ChangedSettingsAreWrittenAndShownAfterARestart()
         {
             string folder = Game.NewFolder();
-            // Volume 100% down to 90%, display mode on to Full Screen, Menu rebound to M; leaving
-            // the Controls list saves the bindings.
-            Game.Run(ToAudio + "key Down;key Left;" + ToVideo + "key Right;" + ToMenuKey + "key Return;key M;key Escape;frames 30;key Escape;frames 30", folder);
+            // Volume 100% down to 90%, display mode on to Full Screen by a click on its ">", Menu
+            // rebound to M; leaving the Controls list saves the bindings.
+            Game.Run(ToAudio + "key Down;key Left;" + ToVideo + "move 210 -30;click Left;" + ToMenuKey + "key Return;key M;key Escape;frames 30;key Escape;frames 30", folder);
 
             Assert.Contains("<SoundVolume>90</SoundVolume>", File.ReadAllText(Path.Combine(folder, "Scripts", "AudioOptions.xml")));
             Assert.Contains("<FullScreen>Yes</FullScreen>", File.ReadAllText(Path.Combine(folder, "Scripts", "DisplayOptions.xml")));
