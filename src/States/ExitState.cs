@@ -31,9 +31,9 @@ namespace GameFramework.States
         {
             // Centring and button wiring are done once only, because a second pass would add the
             // Quit and Cancel handlers again.
+            Window finalwindow = Gui.Instance.Windows["Exit/FinalDisplay"];
             if (!initialized)
             {
-                Window finalwindow = Gui.Instance.Windows["Exit/FinalDisplay"];
                 finalwindow.Location = new Vector2(0.5f * Global.RenderWindow.Width - 0.5f * finalwindow.Size.x,
                                                    0.5f * Global.RenderWindow.Height - 0.5f * finalwindow.Size.y);
                 exitbox = (ListBox)finalwindow.Find("ExitBox");
@@ -41,8 +41,7 @@ namespace GameFramework.States
                 ((Button)finalwindow.Find("CancelButton")).Actions += new Button.ButtonAction(CancelExit);
             }
             Window dw = Gui.Instance.Windows["Exit/DisplayWindow"];
-            Window fw = Gui.Instance.Windows["Exit/FinalDisplay"];
-            InitEffects(dw.Location, fw.Location, dw.Size, fw.Size);
+            InitEffects(dw.Location, finalwindow.Location, dw.Size, finalwindow.Size);
 
             Gui.Instance.Windows["ExitWindow"].Show();
             Gui.Instance.Windows["Exit/DisplayWindow"].Show();

@@ -92,13 +92,7 @@ namespace GameFramework.States
             {
                 PlayerAgent player = ObjectList.Instance.Players[0];
                 player.InMultiplayer = false;
-                player.Level = 1;
-                player.Experience = 0;
-                player.ExperienceNextLevel = 100;
-                player.HPMax = 100;
-                player.HP = 100;
-                player.Strength = 1;
-                player.Intelligence = 1;
+                player.ResetStats();
                 player.ClearWeapons();
                 string name = Global.GetUniqueName();
                 player.AddWeapon(new RockWeapon(name, player));

@@ -132,11 +132,7 @@ class PlayerAgent : Agent
             // The offset is multiplied by Scale, so it must come after Scale is set: (0,80,0) * 4
             // gives an eye height of 320.
             this.EyeOffset = new Vector3(0f, 80f, 0f) * Scale;
-            this.HP = 100;
-            this.HPMax = 100;
-            this.Experience = 0;
-            _expNextLevel = 100;
-            _level = 1;
+            ResetStats();
             this.Team = "player";
 
             SetModel("white_deity.mesh", new Vector3(-15, 0, 0),
@@ -158,6 +154,21 @@ class PlayerAgent : Agent
                 Quaternion.FromAngleAxis((float)(System.Math.PI / 2.0), Vector3.UnitY) * Quaternion.Identity
                 );
         SetBaseAnimation("stand", 1f, true);
+    }
+
+    /// <summary>
+    /// Gives the player a new player's stats: level 1, no experience, 100 health, strength and
+    /// intelligence 1.
+    /// </summary>
+    public void ResetStats()
+    {
+        this.HP = 100;
+        this.HPMax = 100;
+        this.Experience = 0;
+        _expNextLevel = 100;
+        _level = 1;
+        this.Strength = 1;
+        this.Intelligence = 1;
     }
 
     public bool InMultiplayer
