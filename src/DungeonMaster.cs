@@ -68,8 +68,7 @@ namespace GameFramework
         /// <returns>true if the level is valid.</returns>
         public bool AdvanceLevel()
         {
-            _level++;
-            return LoadLevel(_level);
+            return LoadLevel(_level + 1);
         }
 
         /// <summary>
@@ -79,16 +78,13 @@ namespace GameFramework
         /// <returns>true if the level is valid.</returns>
         public bool LoadLevel(int lvl)
         {
-            // Music is picked from _level before it changes, so a direct LoadLevel(5) from level 1
-            // plays the track for level 1. The name takes _level % 4 - 1, which is "mod0" for
-            // level 1 and "mod-1" for level 4.
-            Sound.SoundManager.Instance.SetMusic("mod" + (_level % 4 - 1));
-
-            // An unknown level returns false with _level untouched, except that AdvanceLevel has
-            // already incremented it.
+            // An unknown level returns false with _level untouched.
             if (LevelInfo.Instance.Items.ContainsKey(lvl))
             {
                 _level = lvl;
+                // The three tracks take turns: "mod0" for level 1, "mod1" for 2, "mod2" for 3,
+                // "mod0" again for 4.
+                Sound.SoundManager.Instance.SetMusic("mod" + ((_level - 1) % 3));
 
                 GenerateLevel();
 

@@ -90,7 +90,7 @@ namespace GameFramework
             viewp.BackgroundColor = Axiom.Core.ColorEx.Blue;
 
             // Matches the camera to the viewport shape, for example 800 / 600 ≈ 1.33.
-            Global.Cam.AspectRatio = viewp.ActualWidth / viewp.ActualHeight;
+            Global.Cam.AspectRatio = (float)viewp.ActualWidth / viewp.ActualHeight;
             Global.Mgr.AmbientLight = new Axiom.Core.ColorEx(1, 1, 1);
 
             Global.Mgr.ShadowTechnique = ShadowTechnique.TextureModulative;

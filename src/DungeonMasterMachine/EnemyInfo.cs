@@ -7,7 +7,7 @@ namespace GameFramework.DungeonMasterMachine
 {
     /// <summary>
     /// Singleton-style catalogue of enemy definitions keyed by name. Only the first constructed
-    /// instance registers and initializes, and later instances keep a null _items.
+    /// instance registers and initializes, and later instances add to its table.
     /// </summary>
     class EnemyInfo : ScriptElement
     {
@@ -21,6 +21,10 @@ namespace GameFramework.DungeonMasterMachine
             {
                 instance = this;
                 Initialize();
+            }
+            else
+            {
+                _items = Instance.Items;
             }
         }
         

@@ -23,8 +23,9 @@ namespace GameFramework.DungeonMasterMachine
             }
             else
             {
-                // Later instances share the first one's level table but leave the name table null.
+                // Later instances share the first one's level and name tables.
                 _items = Instance.Items;
+                _itemnames = Instance.ItemNames;
             } 
         }
 

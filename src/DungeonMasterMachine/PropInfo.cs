@@ -52,7 +52,8 @@ namespace GameFramework.DungeonMasterMachine
     }
 
     /// <summary>
-    /// Singleton: only the first instance becomes Instance and creates the item table.
+    /// Singleton: only the first instance becomes Instance and creates the item table, which later
+    /// instances add to.
     /// </summary>
     class PropInfo : Script.ScriptElement
     {
@@ -65,6 +66,10 @@ namespace GameFramework.DungeonMasterMachine
             {
                 instance = this;
                 this.Initialize();
+            }
+            else
+            {
+                _items = Instance.Items;
             }
         }
          

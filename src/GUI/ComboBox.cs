@@ -241,9 +241,9 @@ namespace GameFramework.GUI
             {
                 int oldindex = selectedindex;
                 selectedindex = value;
-                // An out-of-range value, including -1, is stored as 0 rather than rejected, so an
-                // empty list ends with index 0 and SelectedItem returns null. The change event
-                // still fires when this differs from the old index.
+                // An out-of-range value, including -1, is stored as 0 rather than rejected and shown
+                // as such, so an empty list ends with index 0 and SelectedItem returns null. The
+                // change event still fires when this differs from the old index.
                 if (selectedindex < items.Count && selectedindex >= 0)
                 {
                     // Before the text areas exist (during Parse, before they are created), only
@@ -256,7 +256,14 @@ namespace GameFramework.GUI
                     }
                 }
                 else
+                {
                     selectedindex = 0;
+                    if (item != null)
+                    {
+                        item.Text = SelectedItem;
+                        HighlightArrows();
+                    }
+                }
                 if (oldindex != selectedindex)
                     if (SelectedIndexChanged != null)
                         SelectedIndexChanged(this);

@@ -214,20 +214,23 @@ namespace GameFramework.GUI
                     children[selectedindex].Selected = true;
                     selecteditem = children[selectedindex];
 
+                    // The window moves to show the selection: to end on it when it lies past the
+                    // window, as NextElement scrolls, or to start on it when it lies before.
+                    if (viewableitems > 0 && selectedindex >= startviewindex + viewableitems)
+                    {
+                        startviewindex = selectedindex - viewableitems + 1;
+                    }
+                    else if (selectedindex < startviewindex)
+                    {
+                        startviewindex = selectedindex;
+                    }
+
                     Show();
                 }
                 else
                 {
                     selecteditem = null;
                     selectedindex = -1;
-                }
-
-                // This moves the window only when the index lies past startviewindex +
-                // viewableitems, which is one slot beyond the last visible item. Clearing the
-                // selection sets startviewindex to -1.
-                if (selectedindex > startviewindex + viewableitems || selectedindex < startviewindex)
-                {
-                    startviewindex = selectedindex;
                 }
 
                 if (oldi != selectedindex)
@@ -379,8 +382,7 @@ namespace GameFramework.GUI
             }
 
             // The base parser is assumed to add the child elements. The last child marked Selected
-            // in the script becomes the selected index, without setting selecteditem or raising
-            // the event.
+            // in the script becomes the selection, without raising the event.
             base.Parse(tokens);
 
             foreach (Element e in children)
@@ -388,6 +390,7 @@ namespace GameFramework.GUI
                 if (e.Selected)
                 {
                     selectedindex = children.IndexOf(e);
+                    selecteditem = e;
                 }
             }
         }
@@ -528,9 +531,8 @@ namespace GameFramework.GUI
 
                 if (viewableitems > 0 && selectedindex <= startviewindex)
                 {
-                    // Unlike NextElement, this path does not call Show after moving the window, so
-                    // the new window appears only on the next Show.
                     startviewindex = System.Math.Max(startviewindex - 1, 0);
+                    Show();
                 }
 
                 if (oldselectedindex != selectedindex)

@@ -118,22 +118,22 @@ namespace GameFramework.GUI
 
         public void OnKeyPress(object sender, KeyEventArgs e)
         {
-            // Typing only goes to the box once it has been clicked; nothing here clears the
-            // selection.
+            // Typing only goes to the box while it is selected.
             if (this.Selected)
             {
                 if (e.Key == KeyCodes.Backspace)
                 {
-                    if (text.Length > 0)
+                    if (this.Text.Length > 0)
                     {
                         // Backspace removes the last character and does nothing on empty text.
                         this.Text = this.Text.Substring(0, this.Text.Length - 1);
                     }
                     return;
                 }
+                // Typing is always at the end of the text, so Delete finds nothing after it to
+                // remove.
                 if (e.Key == KeyCodes.Delete)
                 {
-                    this.Text += "   ";
                     return;
                 }
                 this.Text += e.KeyChar;
@@ -144,10 +144,8 @@ namespace GameFramework.GUI
 
         public void OnMouseDown(object sender, MouseEventArgs e)
         {
-            if (InBoundsAbsolute(e.X, e.Y))
-            {
-                Selected = true;
-            }
+            // A click elsewhere, on another box say, takes the selection away.
+            Selected = InBoundsAbsolute(e.X, e.Y);
         }
 
         public void OnMouseUp(object sender, MouseEventArgs e)

@@ -249,8 +249,8 @@ namespace GameFramework.Graphics
         public void CalcNormals(Vector2 max)
         {
             Normals = new Vector3[XSize, ZSize];
-            // Spacing divides by the point count rather than the point count minus one.
-            Vector2 size = new Vector2(max.x / XSize, max.y / ZSize);
+            // Spacing divides the world size by the number of intervals between points.
+            Vector2 size = new Vector2(max.x / XRange, max.y / ZRange);
             for (int i = 0; i < XSize; i++)
             {
                 for (int j = 0; j < ZSize; j++)
@@ -259,25 +259,25 @@ namespace GameFramework.Graphics
                     //left
                     if (i > 0)
                     {
-                        Vector3 left = new Vector3(-size.x, Map[i, j] - Map[i - 1, j], 0.0f);
+                        Vector3 left = new Vector3(-size.x, Map[i - 1, j] - Map[i, j], 0.0f);
                         norm += Vector3.NegativeUnitZ.Cross(left);
                     }
                     //up
                     if (j > 0)
                     {
-                        Vector3 up = new Vector3(0.0f, Map[i, j] - Map[i, j - 1], -size.y);
+                        Vector3 up = new Vector3(0.0f, Map[i, j - 1] - Map[i, j], -size.y);
                         norm += Vector3.UnitX.Cross(up);
                     }
                     //right
                     if (i < XRange)
                     {
-                        Vector3 right = new Vector3(size.x, Map[i, j] - Map[i + 1, j], 0.0f);
+                        Vector3 right = new Vector3(size.x, Map[i + 1, j] - Map[i, j], 0.0f);
                         norm += Vector3.UnitZ.Cross(right);
                     }
                     //down
                     if (j < ZRange)
                     {
-                        Vector3 down = new Vector3(0.0f, Map[i, j] - Map[i, j + 1], size.y);
+                        Vector3 down = new Vector3(0.0f, Map[i, j + 1] - Map[i, j], size.y);
                         norm += Vector3.NegativeUnitX.Cross(down);
                     }
 
@@ -418,7 +418,7 @@ namespace GameFramework.Graphics
 
         public Vector2 GetMapPosForWorldPos(Vector3 wpos)
         {
-            return new Vector2(((wpos.x - Offset.x) / Size.x) * XSize, ((wpos.z - Offset.z) / Size.y) * ZSize);
+            return new Vector2(((wpos.x - Offset.x) / Size.x) * XRange, ((wpos.z - Offset.z) / Size.y) * ZRange);
         }
 
         /// <summary>

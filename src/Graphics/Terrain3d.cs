@@ -327,13 +327,13 @@ namespace GameFramework.Graphics
 
         public void RefreshAll(VoxelMap v)
         {
-            // Hands every level's grid to the patches, so coarser entries must be assigned before
-            // this runs.
+            // Hands each level that has a grid to the patches; only the finest is built.
             for (int i = 0; i < NPatches; i++)
                 for (int j = 0; j < NPatches; j++)
                     for (int k = 0; k < NPatches; k++)
                         for (int l = 0; l < NLod; l++)
-                            Patches[i, j, k].RefreshFromScalarGrid(ScalarMaps[l], l, v, Normals);        
+                            if (ScalarMaps[l] != null)
+                                Patches[i, j, k].RefreshFromScalarGrid(ScalarMaps[l], l, v, Normals);
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ namespace GameFramework.Graphics
                 targetLevel++;
             }
 
-            Node = mgr.RootSceneNode.CreateChildSceneNode("TerrainPatchNode" + TerrainPatchInd.ToString());
+            Node = parentNode.CreateChildSceneNode("TerrainPatchNode" + TerrainPatchInd.ToString());
             Node.Position = basis;
 
             TerrainPatchInd++;
@@ -285,13 +285,13 @@ namespace GameFramework.Graphics
             buffer.Unlock();
         }
         /// <summary>
-        /// Resamples heights and normals in place, keeping x, z and texcoords; reads x and z back
-        /// from the buffer, so the buffer must stay readable under its usage flags.
+        /// Resamples heights and normals in place, keeping x, z and texcoords; x and z are worked
+        /// out again as SetupVertices places them, as the write-only buffer can't be read back.
         /// </summary>
         public unsafe void RefreshVertexHeights(HeightMap map)
         {
 
-            IntPtr ip = buffer.Lock(BufferLocking.Discard);
+            IntPtr ip = buffer.Lock(BufferLocking.Normal);
             int c = 0;
             Vector3 N;
             float h;
@@ -301,7 +301,7 @@ namespace GameFramework.Graphics
                 for (int iz = 0; iz < Size; iz++)
                     for (int ix = 0; ix < Size; ix++)
                     {
-                        Vector2 point = new Vector2((Basis.x + data[c]) / Max.x, (Basis.z + data[c + 2]) / Max.z);
+                        Vector2 point = new Vector2((Basis.x + (float)ix / (float)LOD * Scale) / Max.x, (Basis.z + (float)iz / (float)LOD * Scale) / Max.z);
                         c += 1;
 
                         map.GetHeightPercent(point.x, point.y, out h, out N);

@@ -77,7 +77,10 @@ namespace GameFramework.Graphics
 
 		~TerrainPatch3d()
 		{
-			Node.Parent.RemoveChild(Node);
+			if (Node.Parent != null)
+			{
+				Node.Parent.RemoveChild(Node);
+			}
 			
 			// Only the last LOD's buffers are released here.
 			int i = LODVBuffer.Length-1;
@@ -87,7 +90,7 @@ namespace GameFramework.Graphics
 				LODVBuffer[i].Dispose();
 				LODVBuffer[i] = null;
 			}
-			if (LODSubMesh[i].indexData.indexBuffer != null)
+			if (LODSubMesh[i] != null && LODSubMesh[i].indexData.indexBuffer != null)
 			{
 				LODSubMesh[i].indexData.indexBuffer.Dispose();
 				LODSubMesh[i].indexData.indexBuffer = null;
@@ -128,7 +131,7 @@ namespace GameFramework.Graphics
 
 				Vector3 distvec = cpt - pos;
 				float primdist = distvec.Dot(primary);
-				if (primdist >= extents.x)				//check primary
+				if (System.Math.Abs(primdist) >= extents.x)				//check primary
 				{
 					return false;
 				}
@@ -157,22 +160,22 @@ namespace GameFramework.Graphics
 			Vector3 start, end;
 
 			//check segments
-			start = t.Center + t.Points[0];
-			end = t.Center + t.Points[1];
+			start = Loc + t.Center + t.Points[0];
+			end = Loc + t.Center + t.Points[1];
 			if (GetWorldCollisionPointFromPlaneSeg(start, end, pos, normal, primary, extents, out tmp))
 			{
 				pts1.Add(tmp);
 			}
 
-			start = t.Center + t.Points[0];
-			end = t.Center + t.Points[2];
+			start = Loc + t.Center + t.Points[0];
+			end = Loc + t.Center + t.Points[2];
 			if (GetWorldCollisionPointFromPlaneSeg(start, end, pos, normal, primary, extents, out tmp))
 			{
 				pts1.Add(tmp);
 			}
 
-			start = t.Center + t.Points[1];
-			end = t.Center + t.Points[2];
+			start = Loc + t.Center + t.Points[1];
+			end = Loc + t.Center + t.Points[2];
 			if (GetWorldCollisionPointFromPlaneSeg(start, end, pos, normal, primary, extents, out tmp))
 			{
 				pts1.Add(tmp);
@@ -523,9 +526,9 @@ namespace GameFramework.Graphics
 			{
 				for (int i = 0; i < 3; ++i)
 				{
-					// This key uses the point without Loc, while AddNormals keys on Loc plus the
-					// point. After SetupBuffers the points are also relative to Center.
-					Int3 ti = new Int3(t.Points[i]);
+					// The key AddNormals used: Loc plus the point, which SetupBuffers has since made
+					// relative to Center.
+					Int3 ti = new Int3(Loc + (t.Center + t.Points[i]));
 					
 					if (normals.ContainsKey(ti))
 					{

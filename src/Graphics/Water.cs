@@ -107,10 +107,9 @@ namespace GameFramework.Graphics
 
             WaterMesh.Load();
 
-            // A very large bound keeps the plane from being culled. The box runs from the origin
-            // only to the positive corner.
+            // A very large bound, centred on the plane, keeps it from being culled.
             Vector3 hugeSize = new Vector3(10000000f, 10000000f, 10000000f);
-            WaterMesh.BoundingBox = new AxisAlignedBox(new Vector3(-0.0f, -0.0f, -0.0f), hugeSize);
+            WaterMesh.BoundingBox = new AxisAlignedBox(-hugeSize, hugeSize);
             WaterMesh.BoundingSphereRadius = hugeSize.Length / 2.0f;
 
             entity = Global.Mgr.CreateEntity(Global.GetUniqueName(), MeshName);

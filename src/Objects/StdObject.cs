@@ -414,6 +414,7 @@ namespace GameFramework.Objects
                     // unknown name does nothing.
                     _baseNode.Children.Remove(node);
                     _particles.Remove(name);
+                    ParticleSystemManager.Instance.RemoveSystem("ObjectParticleSystem" + name + _id);
                     break;
                 }
             }

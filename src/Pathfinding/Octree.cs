@@ -44,14 +44,14 @@ namespace GameFramework.Pathfinding
 
             if (_subspace != null)
             {
-                IOctreeObject collider = null;
-                // Stops at the first octant that reports a collider, so an object spanning several
-                // octants can be stored in the earlier ones already.
+                // Every octant is searched for a collider before obj is stored in any of them.
+                IOctreeObject collider = FindCollider(obj);
+                if (collider != null)
+                    return collider;
+
                 foreach (BaseOctree octant in _subspace)
                 {
-                    collider = octant.Add(obj);
-                    if (collider != null)
-                        return collider;
+                    octant.Add(obj);
                 }
 
                 return null;
@@ -72,6 +72,35 @@ namespace GameFramework.Pathfinding
             }
         }
 
+
+        /// <summary>
+        /// The first stored object in these extents that obj collides with, or null.
+        /// </summary>
+        private IOctreeObject FindCollider(IOctreeObject obj)
+        {
+            if (!obj.Intersects(_extents))
+                return null;
+
+            if (_subspace != null)
+            {
+                foreach (BaseOctree octant in _subspace)
+                {
+                    IOctreeObject collider = octant.FindCollider(obj);
+                    if (collider != null)
+                        return collider;
+                }
+            }
+            else
+            {
+                foreach (IOctreeObject oct in _objects)
+                {
+                    if (obj.Collides(oct))
+                        return oct;
+                }
+            }
+
+            return null;
+        }
 
         private void ApplySubdivision()
         {

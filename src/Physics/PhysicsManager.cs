@@ -31,8 +31,9 @@ namespace GameFramework.Physics
 
                 collisionDispatcher = new CollisionDispatcher();
                 // Only the first construction builds the world; later instances keep a null world,
-                // and any call on them would throw.
-                broadphase = new AxisSweep3(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero, 32766);
+                // and any call on them would throw. The broadphase spans the water plane's 200000
+                // square round the 20000-unit world at the origin.
+                broadphase = new AxisSweep3(new Microsoft.Xna.Framework.Vector3(-100000, -100000, -100000), new Microsoft.Xna.Framework.Vector3(100000, 100000, 100000), 32766);
                 solver = new SequentialImpulseConstraintSolver();
                 world = new DiscreteDynamicsWorld(collisionDispatcher, broadphase);
                 world.ConstraintSolver = solver;

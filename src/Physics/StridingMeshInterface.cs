@@ -39,16 +39,17 @@ namespace GameFramework.Physics
                 numfaces = ind.IndexCount / 3;
 
                 float* floats = (float*)buf.ToPointer();
-                // Reads indices as 32-bit here, but as 16-bit in the read-only path.
-                int* ints = (int*)inds.ToPointer();
+                // 16-bit indices, as in the read-only path.
+                short* ints = (short*)inds.ToPointer();
 
 
                 for (int i = 0; i < ind.IndexCount; i++)
                     indicies.Add(ints[i]);
 
-                // Reads the first three floats of each vertex, stepping 12 floats; this requires
-                // the vertex stride in buffer 0 to be 12 floats.
-                for (int i = 0; i < vb.VertexCount * 12; i += 12)
+                // Reads the first three floats of each vertex, stepping by the vertex size of
+                // buffer 0.
+                int stride = _mesh.vertexData.vertexDeclaration.GetVertexSize(0) / sizeof(float);
+                for (int i = 0; i < vb.VertexCount * stride; i += stride)
                     verts.Add(new Vector3(floats[i], floats[i + 1], floats[i + 2]));
 
 
@@ -77,7 +78,8 @@ namespace GameFramework.Physics
                 for (int i = 0; i < ind.IndexCount; i++)
                     indicies.Add(ints[i]);
 
-                for (int i = 0; i < vb.VertexCount * 12; i += 12)
+                int stride = _mesh.vertexData.vertexDeclaration.GetVertexSize(0) / sizeof(float);
+                for (int i = 0; i < vb.VertexCount * stride; i += stride)
                     verts.Add(new Vector3(floats[i], floats[i + 1], floats[i + 2]));
 
 
@@ -85,18 +87,20 @@ namespace GameFramework.Physics
         }
 
         /// <summary>
-        /// Releases only the vertex buffer.
+        /// Releases the vertex and index buffers.
         /// </summary>
         public override void UnLockVertexBase(int subpart)
         {
             HardwareVertexBuffer vb = _mesh.vertexData.vertexBufferBinding.GetBuffer(0);
             vb.Unlock();
+            _mesh.indexData.indexBuffer.Unlock();
         }
 
         public override void UnLockReadOnlyVertexBase(int subpart)
         {
             HardwareVertexBuffer vb = _mesh.vertexData.vertexBufferBinding.GetBuffer(0);
             vb.Unlock();
+            _mesh.indexData.indexBuffer.Unlock();
         }
 
         public override int SubPartsCount()

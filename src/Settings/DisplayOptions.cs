@@ -73,12 +73,11 @@ namespace GameFramework.Settings
                 }
             }
 
-            // After parsing, only the four recognized options stay in the render system; any other
-            // options are dropped.
-            Root.Instance.RenderSystem.ConfigOptions.Clear();
-
+            // The options read are put back in the render system; those the script leaves out keep
+            // their values.
             foreach (ConfigOption option in settings)
             {
+                Root.Instance.RenderSystem.ConfigOptions.Remove(option);
                 Root.Instance.RenderSystem.ConfigOptions.Add(option);
             }
 

@@ -91,6 +91,12 @@ namespace GameFramework.Sound
                 return false;
             }
 
+            // A name already registered keeps its sound, and no new one is made.
+            if (sounds.SoundExists(soundName))
+            {
+                return false;
+            }
+
             // Create new rec
             SoundRec rec = new SoundRec();
             rec.file = soundFile;
@@ -113,8 +119,6 @@ namespace GameFramework.Sound
                 ERRCHECK(result);
             }
 
-            // If the name is already registered the new FMOD sound is still created but not
-            // stored, and false is returned.
             return sounds.AddRec(rec);
         }
 
@@ -227,6 +231,7 @@ namespace GameFramework.Sound
                     nv += dv;
 
                     if (cv < 0.0f) { cv = 0.0f; }
+                    if (cv > _volume) { cv = _volume; }
                     if (nv > _volume) { nv = _volume; }
 
                     curMusic.setVolume(cv);

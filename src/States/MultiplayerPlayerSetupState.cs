@@ -291,7 +291,8 @@ namespace GameFramework.States
             GameStateMachine.Instance.SetState("LoadingState");
 
             // Each player's team is the combo box index in their selected setup row. If a row has
-            // no combo box, the value found for the previous player is carried over.
+            // no combo box, the value found for the previous player is carried over; the first
+            // player's is then team 0.
             int[] teams = new int[4];
             ListBox listbox = null;
             ComboBox combobox = null;
@@ -316,7 +317,7 @@ namespace GameFramework.States
                     }
                 }
 
-                teams[i] = combobox.SelectedIndex;
+                teams[i] = combobox == null ? 0 : combobox.SelectedIndex;
             }
 
             multplaystate.PlayerTeams = teams;

@@ -765,9 +765,12 @@ namespace GameFramework.States
                         else if (numplayers == 3)
                         {
                             // The fourth player takes the bottom right quarter, and viewport 2
-                            // shrinks from the full bottom width to the bottom left quarter.
+                            // shrinks from the full bottom width to the bottom left quarter. The
+                            // top two keep their quarters, but their effects restart with the rest.
                             newport = Global.RenderWindow.AddViewport(newcam, 1, 0.5f, 0, 0.5f, 3);
 
+                            InitEffect(0, new Vector4(0, 0, 0.5f, 0.5f), new Vector4(0, 0, 0.5f, 0.5f));
+                            InitEffect(1, new Vector4(0.5f, 0, 0.5f, 0.5f), new Vector4(0.5f, 0, 0.5f, 0.5f));
                             InitEffect(2, new Vector4(0, 0.5f, 1, 0.5f), new Vector4(0, 0.5f, 0.5f, 0.5f));
                             InitEffect(3, new Vector4(1, 0.5f, 0, 0.5f), new Vector4(0.5f, 0.5f, 0.5f, 0.5f));
                         }

@@ -138,9 +138,8 @@ class PlayState : GameState
         {
             Gui.Instance.Windows["PlayerInfoWindow0"].Show();
         }
-        // This takes the level modulo 4 minus 1, so the result runs from -1 to 2: level 4 gives
-        // "mod-1", and level 5 gives "mod0".
-        SoundManager.Instance.SetMusic("mod" + (DungeonMaster.Instance.Level % 4 - 1));
+        // The three tracks take turns, as in DungeonMaster.LoadLevel.
+        SoundManager.Instance.SetMusic("mod" + ((DungeonMaster.Instance.Level - 1) % 3));
         Gui.Instance.Windows["FPSWindow"].Hide();
         base.Init();
     }

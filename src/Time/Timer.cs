@@ -5,7 +5,7 @@ namespace GameFramework.Time
 {
     /// <summary>
     /// Wraps a System.Timers.Timer that fires the handler every duration milliseconds on a pool
-    /// thread, starting at construction.
+    /// thread, from construction until the wrapper is collected.
     /// </summary>
     internal class Timer
     {
@@ -20,10 +20,16 @@ namespace GameFramework.Time
 
         public Timer(ElapsedEventHandler eh, int duration)
         {
+            Duration = duration;
             timer = new System.Timers.Timer(duration);
             timer.Elapsed += eh;
 
             timer.Enabled = true;
+        }
+
+        ~Timer()
+        {
+            timer.Dispose();
         }
 
         public void Update()

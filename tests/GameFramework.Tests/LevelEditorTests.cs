@@ -38,6 +38,8 @@ namespace GameFramework.Tests
                 .Single(l => (string)l.Element("LevelName") == "UserDefinedLevel");
             Assert.Equal(new[] { "Tree0", "Tree0" }, level.Descendants("Prop").Select(p => (string)p.Element("Type")));
             Assert.Equal(new[] { "BlackKnight" }, level.Descendants("Enemy").Select(e => (string)e.Element("Type")));
+            // The other levels are written back whole, level 1's gift too.
+            Assert.Contains("<Gift>WallWalking</Gift>", File.ReadAllText(Path.Combine(folder, "Scripts", "Levels.xml")));
             Assert.NotEqual(File.ReadAllBytes(Path.Combine(folder, "Terrain", "Level1.vox")), File.ReadAllBytes(Path.Combine(folder, "Terrain", (string)level.Element("Terrain"))));
 
             // After a restart: the third map, Player1 joins, readies and starts.

@@ -15,12 +15,16 @@ namespace GameFramework.Tests
         public void ChangedSettingsAreWrittenAndShownAfterARestart()
         {
             string folder = Game.NewFolder();
+            // A display file without the video mode: the game keeps its own, and writes it.
+            string display = Path.Combine(folder, "Scripts", "DisplayOptions.xml");
+            File.WriteAllText(display, File.ReadAllText(display).Replace("<VideoMode>800 x 600 @ 32-bit colour</VideoMode>", ""));
             // Volume 100% down to 90%, display mode on to Full Screen by a click on its ">", Menu
             // rebound to M; leaving the Controls list saves the bindings.
             Game.Run(ToAudio + "key Down;key Left;" + ToVideo + "move 210 -30;click Left;" + ToMenuKey + "key Return;key M;key Escape;frames 30;key Escape;frames 30", folder);
 
             Assert.Contains("<SoundVolume>90</SoundVolume>", File.ReadAllText(Path.Combine(folder, "Scripts", "AudioOptions.xml")));
-            Assert.Contains("<FullScreen>Yes</FullScreen>", File.ReadAllText(Path.Combine(folder, "Scripts", "DisplayOptions.xml")));
+            Assert.Contains("<FullScreen>Yes</FullScreen>", File.ReadAllText(display));
+            Assert.Contains("<VideoMode>800 x 600 @ 32-bit colour</VideoMode>", File.ReadAllText(display));
             Assert.Matches(@"<Name>Menu</Name>\s*<Primary>\s*<Type>Keyboard</Type>\s*<Value>M</Value>", File.ReadAllText(Path.Combine(folder, "Scripts", "Bindings.xml")));
 
             // A game played first (paused with M, then quit) keeps the volume.

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using GameFramework.DungeonMasterMachine;
 using GameFramework.GUI;
 using GameFramework.Script;
 using Xunit;
@@ -23,6 +25,30 @@ namespace GameFramework.Tests
             Assert.Equal(new[] { "QuitButton", "CancelButton" }, box.Children.Select(e => e.Name));
             Assert.IsType<Button>(box.Children[0]);
             Assert.Equal("Quit", box.Children[0].Find("Exit/QuitLabel").Text);
+            Assert.Equal("CancelButton", box.SelectedName);
+        }
+
+        [Fact]
+        public void ASecondPropEnemyOrLevelListAddsToTheFirst()
+        {
+            Engine.Start();
+            string file = Path.Combine("Scripts", "MoreLevels.xml");
+            File.WriteAllText(file, "<Script>"
+                + "<GameFramework.DungeonMasterMachine.PropInfo><GameFramework.DungeonMasterMachine.PropInfoItem><Name>TestTree</Name>"
+                + "<GameFramework.Objects.Props.Tree><MeshID>0</MeshID></GameFramework.Objects.Props.Tree></GameFramework.DungeonMasterMachine.PropInfoItem></GameFramework.DungeonMasterMachine.PropInfo>"
+                + "<GameFramework.DungeonMasterMachine.EnemyInfo><GameFramework.DungeonMasterMachine.EnemyInfoItem><Name>TestBeetle</Name>"
+                + "<GameFramework.Objects.Agents.BeetleAgent><HP>1</HP></GameFramework.Objects.Agents.BeetleAgent></GameFramework.DungeonMasterMachine.EnemyInfoItem></GameFramework.DungeonMasterMachine.EnemyInfo>"
+                + "<GameFramework.DungeonMasterMachine.LevelInfo><GameFramework.DungeonMasterMachine.LevelInfoItem><Level>99</Level><LevelName>TestLevel</LevelName>"
+                + "<Terrain>Arena.vox</Terrain></GameFramework.DungeonMasterMachine.LevelInfoItem></GameFramework.DungeonMasterMachine.LevelInfo></Script>");
+
+            ScriptManager.Instance.Parse("MoreLevels.xml");
+            File.Delete(file);
+
+            Assert.True(PropInfo.Instance.Items.Remove("TestTree"));
+            Assert.True(EnemyInfo.Instance.Items.Remove("TestBeetle"));
+            Assert.Same(LevelInfo.Instance.Items[99], LevelInfo.Instance.ItemNames["TestLevel"]);
+            LevelInfo.Instance.Items.Remove(99);
+            LevelInfo.Instance.ItemNames.Remove("TestLevel");
         }
 
         [Fact]

@@ -14,6 +14,10 @@ namespace GameFramework.Tests
             Assert.Contains("text=\"New Game\"", shows[2]);
             Assert.Contains("text=\"Exit\"", shows[2]);
             Assert.DoesNotContain("text=\"Resume\"", shows[2]);
+
+            // The camera takes the 800 by 600 window's shape.
+            Engine.Start();
+            Assert.Equal(800f / 600, Global.Cam.AspectRatio, 3);
         }
     }
 }

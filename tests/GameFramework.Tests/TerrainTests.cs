@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Axiom.Math;
 using GameFramework.Graphics;
 using Xunit;
@@ -12,7 +13,7 @@ namespace GameFramework.Tests
     {
         static readonly Vector3 World = new Vector3(20000, 20000, 20000);
 
-        // Kept for the life of the process: a patch never attached throws when it is finalized.
+        // Made once, for the tests of this class.
         static TerrainPatch3d patch;
 
         [Fact]
@@ -69,6 +70,8 @@ namespace GameFramework.Tests
             DungeonMaster.Instance.LoadTerrain("Level1.vox", Global.WaterHeight);
             Terrain3d terrain = Global.Terrain;
             VoxelMap map = terrain.VoxelMap;
+            var normals = (Dictionary<Int3, Vector3>)typeof(Terrain3d).GetField("Normals", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(terrain);
+            var loaded = new Dictionary<Int3, Vector3>(normals);
             Func<float> surface = () =>
             {
                 Vector3 point, normal;
@@ -96,6 +99,9 @@ namespace GameFramework.Tests
             Assert.InRange(dug, ground - 1700, ground - 800);
             Assert.NotEqual(type, painted);
             Assert.Equal(1, painted.x + painted.y + painted.z + painted.w);
+            // Each rebuilt patch takes back its old triangles' normals: loaded again, the shared
+            // normals are as they were.
+            Assert.All(loaded, n => Assert.InRange((normals[n.Key] - n.Value).Length, 0, 0.01f));
         }
     }
 }

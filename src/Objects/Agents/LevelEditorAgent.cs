@@ -103,7 +103,7 @@ namespace GameFramework.Objects.Agents
             Global.Terrain.ProjectTextureSize = 0.0f;
             int index;
 
-            if (_controls.NewPressed("CycleWeaponsForward") || _controls.NewPressed("CycleWeaponsBackward") || _controls.MouseRelZ != 0)
+            if ((_controls.NewPressed("CycleWeaponsForward") || _controls.NewPressed("CycleWeaponsBackward") || _controls.MouseRelZ != 0) && WeaponsList.Count > 0)
             {
                 index = WeaponsList.IndexOf(Weapon);
 
@@ -114,7 +114,6 @@ namespace GameFramework.Objects.Agents
                 else if (_controls.MouseRelZ != 0 || _controls.NewPressed("CycleWeaponsBackward"))
                     index = (index + WeaponsList.Count - 1) % WeaponsList.Count;
 
-                // An empty WeaponsList makes the modulo divide by zero.
                 EquipWeapon(WeaponsList[index].Name);
             }
 
@@ -214,11 +213,9 @@ namespace GameFramework.Objects.Agents
 
         public override bool EquipWeapon(string name)
         {
-            // Matches on substring, so a weapon whose name is contained in an earlier button's
-            // name selects that earlier button.
             for (int i = 0; i < _weaponslistbox.Children.Count; i++)
             {
-                if (_weaponslistbox.Children[i].Name.Contains(name))
+                if (_weaponslistbox.Children[i].Name == "LevelEditor" + name + "Button")
                 {
                     _weaponslistbox.SelectedIndex = i;
                     break;

@@ -256,8 +256,13 @@ class PlayerAgent : Agent
     {
         base.PreUpdate(timeSinceLast);
 
-        // Retried every frame, because the player index can still be unknown when Initialize runs.
+        // Retried every frame, because the player index can still be unknown when Initialize runs;
+        // until it is known there is no HUD or controls to update.
         InitializePlayerSpecific();
+        if (!playeradded)
+        {
+            return;
+        }
 
         if (Weapon == null && WeaponsList.Count > 0)
 
@@ -324,11 +329,10 @@ class PlayerAgent : Agent
         Global.Terrain.ProjectTextureSize = 0.0f;
         _leveledittw.Unequip();
 
-        if (_controls.NewPressed("CycleWeaponsForward") || _controls.NewPressed("CycleWeaponsBackward") || _controls.MouseRelZ != 0)
+        if ((_controls.NewPressed("CycleWeaponsForward") || _controls.NewPressed("CycleWeaponsBackward") || _controls.MouseRelZ != 0) && WeaponsList.Count > 0)
         {
             // If no weapon is equipped the index is -1. A forward step then gives slot 0, and a
-            // backward step gives Count - 2, or -1 when the list is empty, which fails the
-            // indexing below.
+            // backward step gives Count - 2. With no weapons there is nothing to cycle.
             int newindex = WeaponsList.IndexOf(Weapon);
             if (_controls.NewPressed("CycleWeaponsForward") || _controls.MouseRelZ > 0)
             {
@@ -566,9 +570,7 @@ class PlayerAgent : Agent
         int i;
         for (i = 0; i < _weaponslistbox.Children.Count; i++)
         {
-            // This matches by substring, so a weapon whose name is contained in an earlier
-            // button's name can select the wrong button.
-            if (_weaponslistbox.Children[i].Name.Contains(name))
+            if (_weaponslistbox.Children[i].Name == name + "Button" + _playerIndex)
             {
                 _weaponslistbox.SelectedIndex = i;
                 break;

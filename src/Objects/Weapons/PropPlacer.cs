@@ -41,12 +41,11 @@ namespace GameFramework.Objects.Weapons
         {
             base.Initialize();
             // The window is shared across instances; the list is built only once, later instances
-            // just look it up.
+            // just look it up. Each instance swaps its own held object on a change.
             if (!Gui.Instance.Windows.ContainsKey("PropPlacerWindow"))
             {
                 ScriptManager.Instance.Parse("PropPlacerGui.xml");
                 propbox = (ListBox)Gui.Instance.Windows["PropPlacerWindow"].Find("PropPlacer/PropBox");
-                propbox.SelectedIndexChanged += new ListBox.SelectedIndexChangedEvent(ChangeMesh);
 
                 Font labelText = Gui.Instance.Fonts["LabelText"];
 
@@ -74,7 +73,7 @@ namespace GameFramework.Objects.Weapons
                 {
                     EnemyInfoItem enemy = item.Value;
                     // The "Enemy" suffix after "Button" marks the entry as an enemy when it is
-                    // selected; a prop whose name contains "Enemy" would be treated the same way.
+                    // selected.
                     Button propbutt = new Button("PropPlacer/" + enemy.Name + "ButtonEnemy");
                     propbutt.Size = new Vector2(enemy.Name.Length * 18 + 20, 40);
                     propbutt.MaterialName = "wmc.button";
@@ -95,6 +94,7 @@ namespace GameFramework.Objects.Weapons
             {
                 propbox = (ListBox)Gui.Instance.Windows["PropPlacerWindow"].Find("PropPlacer/PropBox");
             }
+            propbox.SelectedIndexChanged += new ListBox.SelectedIndexChangedEvent(ChangeMesh);
 
             propbox.SelectedIndex = 0;
         }
@@ -173,7 +173,7 @@ namespace GameFramework.Objects.Weapons
                             // Spawn the selected mesh
                             string name = propbox.SelectedItem.Name;
                             int index = name.IndexOf('/');
-                            bool isenemy = name.Contains("Enemy");
+                            bool isenemy = name.EndsWith("ButtonEnemy");
 
                             // Cuts out the text between the first '/' and "Button";
                             // "PropPlacer/RockButton" gives "Rock".
@@ -330,7 +330,7 @@ namespace GameFramework.Objects.Weapons
             {
                 string name = propbox.SelectedItem.Name;
                 int index = name.IndexOf('/');
-                bool isenemy = name.Contains("Enemy");
+                bool isenemy = name.EndsWith("ButtonEnemy");
 
                 name = name.Substring(index + 1, name.IndexOf("Button") - index - 1);
 

@@ -30,19 +30,28 @@ namespace Axiom.ParticleSystems
         public List<ParticleEmitter> Emitters { get { return emitters; } }
     }
 
-    /// <summary>Creates particle systems from templates.</summary>
+    /// <summary>Creates particle systems from templates and keeps them by name until removed.</summary>
     public class ParticleSystemManager
     {
         private static readonly ParticleSystemManager instance = new ParticleSystemManager();
+        private readonly Dictionary<string, ParticleSystem> systems = new Dictionary<string, ParticleSystem>();
 
         public static ParticleSystemManager Instance
         {
             get { return instance; }
         }
 
+        /// <summary>Throws when a system of that name exists.</summary>
         public ParticleSystem CreateSystem(string name, string templateName)
         {
-            return new ParticleSystem(name);
+            ParticleSystem system = new ParticleSystem(name);
+            lock (systems) systems.Add(name, system);
+            return system;
+        }
+
+        public void RemoveSystem(string name)
+        {
+            lock (systems) systems.Remove(name);
         }
     }
 }
