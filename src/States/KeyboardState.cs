@@ -93,14 +93,14 @@ namespace GameFramework.States
 
                 // All three tables need the same number of rows and 10 characters per row, because
                 // i and j index them together.
-                string[] lettersllow = new string[] { "abcdefg123", "hijklmn456", "opqrstu789", "vwxyz_@-0." };
+                string[] letterslow = new string[] { "abcdefg123", "hijklmn456", "opqrstu789", "vwxyz_@-0." };
                 string[] lettersup = new string[] { "ABCDEFG123", "HIJKLMN456", "OPQRSTU789", "VWXYZ_@-0." };
                 string[] letterssym = new string[] { ",;:'\"!?!?%", "[]{}`$#<>#", "<>()$$$#^\\", "|=*/+-@-&." };
-                Font godfont = GUI.Gui.Instance.Fonts["LabelText"];
+                Font font = GUI.Gui.Instance.Fonts["LabelText"];
 
-                for (int j = 0; j < lettersllow.Length; ++j)
+                for (int j = 0; j < letterslow.Length; ++j)
                 {
-                    char[] letters = lettersllow[j].ToCharArray();
+                    char[] letters = letterslow[j].ToCharArray();
                     char[] lettersu = lettersup[j].ToCharArray();
                     char[] letterss = letterssym[j].ToCharArray();
                     for (int i = 0; i < letters.Length; ++i)
@@ -113,7 +113,7 @@ namespace GameFramework.States
                         button.PressMaterialName = "wmc.button.focus";
                         button.Trigger = Button.ButtonTrigger.Press;
                         button.Actions += new Button.ButtonAction(AddLetter);
-                        Label buttonlabel = new Label("Keyboard/LowerCase" + letters[i] + "Label", letters[i].ToString(), godfont);
+                        Label buttonlabel = new Label("Keyboard/LowerCase" + letters[i] + "Label", letters[i].ToString(), font);
                         buttonlabel.Size = new Vector2(32, 32);
                         buttonlabel.Location = new Vector2(8, 2);
                         button.AddElement(buttonlabel);
@@ -125,7 +125,7 @@ namespace GameFramework.States
                         button.PressMaterialName = "wmc.button.focus";
                         button.Trigger = Button.ButtonTrigger.Press;
                         button.Actions += new Button.ButtonAction(AddLetter);
-                        buttonlabel = new Label("Keyboard/UpperCase" + lettersu[i] + "Label", lettersu[i].ToString(), godfont);
+                        buttonlabel = new Label("Keyboard/UpperCase" + lettersu[i] + "Label", lettersu[i].ToString(), font);
                         buttonlabel.Size = new Vector2(32, 32);
                         buttonlabel.Location = new Vector2(8, 2);
                         button.AddElement(buttonlabel);
@@ -139,7 +139,7 @@ namespace GameFramework.States
                         button.PressMaterialName = "wmc.button.focus";
                         button.Trigger = Button.ButtonTrigger.Press;
                         button.Actions += new Button.ButtonAction(AddLetter);
-                        buttonlabel = new Label("Keyboard/Symbols" + letterss[i] + "Label" + Global.GetUniqueName(), letterss[i].ToString(), godfont);
+                        buttonlabel = new Label("Keyboard/Symbols" + letterss[i] + "Label" + Global.GetUniqueName(), letterss[i].ToString(), font);
                         buttonlabel.Size = new Vector2(32, 32);
                         buttonlabel.Location = new Vector2(8, 2);
                         button.AddElement(buttonlabel);
@@ -285,8 +285,7 @@ namespace GameFramework.States
             GUI.Gui.Instance.Windows["Menu/DisplayWindow"].Hide();
             base.Update(timesincelast);
 
-            InputHandler input = InputHandler.Instance;
-            input.Update("MenuContext");
+            InputHandler.Instance.Update("MenuContext");
 
             if (InputHandler.Instance.Controls.NewPressed("Up"))
             {
@@ -345,32 +344,32 @@ namespace GameFramework.States
             if (InputHandler.Instance.Controls.NewPressed("Caps"))
             {
                 currentcase.Hide();
-                int col = currentcase.SelectedIndex;
-                int line = currentline.SelectedIndex;
+                int row = currentcase.SelectedIndex;
+                int column = currentline.SelectedIndex;
                 currentline.SelectedIndex = -1;
                 currentcase.SelectedIndex = -1;
 
                 currentcase = (ListBox)GUI.Gui.Instance.Windows["KeyboardWindow"].Find("Keyboard/UpperCaseBox");
                 // Assumes every page has the same row and key counts, so the copied indices stay
                 // valid.
-                currentcase.SelectedIndex = col;
+                currentcase.SelectedIndex = row;
                 currentline = (ListBox)currentcase.SelectedItem;
-                currentline.SelectedIndex = line;
+                currentline.SelectedIndex = column;
                 
                 currentcase.Show();
             }
             if (InputHandler.Instance.Controls.NewReleased("Caps"))
             {
                 currentcase.Hide();
-                int col = currentcase.SelectedIndex;
-                int line = currentline.SelectedIndex;
+                int row = currentcase.SelectedIndex;
+                int column = currentline.SelectedIndex;
                 currentline.SelectedIndex = -1;
                 currentcase.SelectedIndex = -1;
 
                 currentcase = (ListBox)GUI.Gui.Instance.Windows["KeyboardWindow"].Find("Keyboard/LowerCaseBox");
-                currentcase.SelectedIndex = col;
+                currentcase.SelectedIndex = row;
                 currentline = (ListBox)currentcase.SelectedItem;
-                currentline.SelectedIndex = line;
+                currentline.SelectedIndex = column;
                 
                 currentcase.Show();
             }
@@ -378,29 +377,29 @@ namespace GameFramework.States
             if (InputHandler.Instance.Controls.NewPressed("Symbols"))
             {
                 currentcase.Hide();
-                int col = currentcase.SelectedIndex;
-                int line = currentline.SelectedIndex;
+                int row = currentcase.SelectedIndex;
+                int column = currentline.SelectedIndex;
                 currentline.SelectedIndex = -1;
                 currentcase.SelectedIndex = -1;
 
                 currentcase = (ListBox)GUI.Gui.Instance.Windows["KeyboardWindow"].Find("Keyboard/SymbolsBox");
-                currentcase.SelectedIndex = col;
+                currentcase.SelectedIndex = row;
                 currentline = (ListBox)currentcase.SelectedItem;
-                currentline.SelectedIndex = line;
+                currentline.SelectedIndex = column;
                 currentcase.Show();
             }
             if (InputHandler.Instance.Controls.NewReleased("Symbols"))
             {
                 currentcase.Hide();
-                int col = currentcase.SelectedIndex;
-                int line = currentline.SelectedIndex;
+                int row = currentcase.SelectedIndex;
+                int column = currentline.SelectedIndex;
                 currentline.SelectedIndex = -1;
                 currentcase.SelectedIndex = -1;
 
                 currentcase = (ListBox)GUI.Gui.Instance.Windows["KeyboardWindow"].Find("Keyboard/LowerCaseBox");
-                currentcase.SelectedIndex = col;
+                currentcase.SelectedIndex = row;
                 currentline = (ListBox)currentcase.SelectedItem;
-                currentline.SelectedIndex = line;
+                currentline.SelectedIndex = column;
                 currentcase.Show();
             }
 
