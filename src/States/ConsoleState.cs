@@ -46,18 +46,18 @@ namespace GameFramework.States
                 {
                     if (curElement is Button)
                     {
-                        Button tBut = (Button)curElement;
-                        tBut.Actions += new Button.ButtonAction(SelectString);
+                        Button button = (Button)curElement;
+                        button.Actions += new Button.ButtonAction(SelectString);
                     }
                 }
             }
             // Returning from the keyboard state: its text replaces the input only when Result is
-            // 0.
+            // OK.
             if (tokeyboard)
             {
                 tokeyboard = false;
                 KeyboardState keyboard = (KeyboardState)GameStateMachine.Instance.Find("KeyboardState");
-                if (keyboard.Result == 0)
+                if (keyboard.Result == KeyboardState.KeyboardResult.OK)
                 {
                     ClearString();
                     SetString(keyboard.Text);
@@ -154,10 +154,10 @@ namespace GameFramework.States
                 {
                     // Strips the prompt, so ">> x=1" evaluates "x=1".
                     curCommand.Text = curCommand.Text.Substring(3);
-                    List<string> resulttext = ScriptManager.Instance.Evaluate(curCommand.Text);
-                    foreach (string resulttexts in resulttext)
+                    List<string> results = ScriptManager.Instance.Evaluate(curCommand.Text);
+                    foreach (string result in results)
                     {
-                        AddString("   " + resulttexts);
+                        AddString("   " + result);
                     }
                     // The command itself was left in the input row, so this push moves it into
                     // history above its results and opens a fresh prompt.
