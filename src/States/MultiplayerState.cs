@@ -178,11 +178,11 @@ namespace GameFramework.States
                 else
                     type = PickUpObj.PickUpObjType.HP;
 
-                PickUpObj pckUp = new PickUpObj();
-                pckUp.SetType(type);
+                PickUpObj pickup = new PickUpObj();
+                pickup.SetType(type);
 
                 // Set spawner Random Position
-                pckUp.Position = new Vector3((float)r.NextDouble() * 20000, (float)r.NextDouble() * 20000, (float)r.NextDouble() * 20000);
+                pickup.Position = new Vector3((float)r.NextDouble() * 20000, (float)r.NextDouble() * 20000, (float)r.NextDouble() * 20000);
             }
         }
 
@@ -355,41 +355,41 @@ namespace GameFramework.States
             if (GameFramework.GUI.Gui.Instance.Windows.ContainsKey("Player0/OptionsWindow"))
             {
                 Window win = GameFramework.GUI.Gui.Instance.Windows["Player0/OptionsWindow"];
-                Button tempb;
-                tempb = (Button)win.Find("Player0/Options/ControlsButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ControlsAction);
-                tempb = (Button)win.Find("Player0/Options/QuitButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ExitAction);
+                Button button;
+                button = (Button)win.Find("Player0/Options/ControlsButton");
+                button.Actions += new GUI.Button.ButtonAction(ControlsAction);
+                button = (Button)win.Find("Player0/Options/QuitButton");
+                button.Actions += new GUI.Button.ButtonAction(ExitAction);
             }
             // Player 2
             if (GameFramework.GUI.Gui.Instance.Windows.ContainsKey("Player1/OptionsWindow"))
             {
                 Window win = GameFramework.GUI.Gui.Instance.Windows["Player1/OptionsWindow"];
-                Button tempb;
-                tempb = (Button)win.Find("Player1/Options/ControlsButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ControlsAction);
-                tempb = (Button)win.Find("Player1/Options/QuitButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ExitAction);
+                Button button;
+                button = (Button)win.Find("Player1/Options/ControlsButton");
+                button.Actions += new GUI.Button.ButtonAction(ControlsAction);
+                button = (Button)win.Find("Player1/Options/QuitButton");
+                button.Actions += new GUI.Button.ButtonAction(ExitAction);
             }
             // Player 3
             if (GameFramework.GUI.Gui.Instance.Windows.ContainsKey("Player2/OptionsWindow"))
             {
                 Window win = GameFramework.GUI.Gui.Instance.Windows["Player2/OptionsWindow"];
-                Button tempb;
-                tempb = (Button)win.Find("Player2/Options/ControlsButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ControlsAction);
-                tempb = (Button)win.Find("Player2/Options/QuitButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ExitAction);
+                Button button;
+                button = (Button)win.Find("Player2/Options/ControlsButton");
+                button.Actions += new GUI.Button.ButtonAction(ControlsAction);
+                button = (Button)win.Find("Player2/Options/QuitButton");
+                button.Actions += new GUI.Button.ButtonAction(ExitAction);
             }
             // Player 4
             if (GameFramework.GUI.Gui.Instance.Windows.ContainsKey("Player3/OptionsWindow"))
             {
                 Window win = GameFramework.GUI.Gui.Instance.Windows["Player3/OptionsWindow"];
-                Button tempb;
-                tempb = (Button)win.Find("Player3/Options/ControlsButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ControlsAction);
-                tempb = (Button)win.Find("Player3/Options/QuitButton");
-                tempb.Actions += new GUI.Button.ButtonAction(ExitAction);
+                Button button;
+                button = (Button)win.Find("Player3/Options/ControlsButton");
+                button.Actions += new GUI.Button.ButtonAction(ControlsAction);
+                button = (Button)win.Find("Player3/Options/QuitButton");
+                button.Actions += new GUI.Button.ButtonAction(ExitAction);
             }
         }
 
@@ -426,15 +426,15 @@ namespace GameFramework.States
                 {
                     if (!ObjectList.Instance.Players[porti].HasMovement("wallwalk"))
                     {
-                        AgentMovement tempam = new WallWalkMovement("wallwalk", ObjectList.Instance.Players[porti]);
-                        tempam.MaxSpeed = 1000;
-                        tempam.Friction = 2500;
+                        AgentMovement movement = new WallWalkMovement("wallwalk", ObjectList.Instance.Players[porti]);
+                        movement.MaxSpeed = 1000;
+                        movement.Friction = 2500;
                         // Acceleration is kept 1500 above Friction, so with these values the net
                         // acceleration while moving is 4000 - 2500 = 1500.
-                        tempam.Acceleration = tempam.Friction + 1500;
-                        tempam.AngularVelocity = -1.0f;
-                        tempam.Gravity = new Vector3(0, -4000, 0);
-                        ObjectList.Instance.Players[porti].AddMovement(tempam);
+                        movement.Acceleration = movement.Friction + 1500;
+                        movement.AngularVelocity = -1.0f;
+                        movement.Gravity = new Vector3(0, -4000, 0);
+                        ObjectList.Instance.Players[porti].AddMovement(movement);
                     }
 
                     ObjectList.Instance.Players[porti].SetMovement("wallwalk");
@@ -906,7 +906,7 @@ namespace GameFramework.States
                     Viewport port = Global.RenderWindow.GetViewport(porti);
                     port.SetDimensions(effects[effindex].Current.x, effects[effindex].Current.y, effects[effindex2].Current.x, effects[effindex2].Current.y);
 
-                    ((Frustum)port.Camera).AspectRatio = (float)port.ActualWidth / (float)port.ActualHeight;
+                    port.Camera.AspectRatio = (float)port.ActualWidth / (float)port.ActualHeight;
                 }
             }
         }
