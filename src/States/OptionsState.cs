@@ -176,9 +176,9 @@ namespace GameFramework.States
                 currentlb.Hide();
                 
                 Window menuwindow = (Window)Gui.Instance.Windows["MenuWindow"].Find("Menu/DisplayWindow");
-                Window windowwindow = (Window)window.Find("Options/DisplayWindow");
+                Window displaywindow = (Window)window.Find("Options/DisplayWindow");
 
-                InitEffects(windowwindow.Location, menuwindow.Location, windowwindow.Size, menuwindow.Size);
+                InitEffects(displaywindow.Location, menuwindow.Location, displaywindow.Size, menuwindow.Size);
             }
             else if (currentlb.Name == "Options/AudioList")
             {
@@ -711,12 +711,11 @@ namespace GameFramework.States
             }
             
 
-            InputHandler input = InputHandler.Instance;
-            Vector4 controllerinput;
+            Vector4 mousepos;
 
             // Only the menu context is polled while this screen is active.
             String[] contexts = { "MenuContext" };
-            input.Update(contexts);
+            InputHandler.Instance.Update(contexts);
 
             FindComboBox();
 
@@ -724,12 +723,12 @@ namespace GameFramework.States
             if (currentcontext.Length == 0)
             {
                 Cursor cursor = Gui.Instance.Cursors["OptionsCursor"];
-                controllerinput.x = cursor.Location.x;
-                controllerinput.y = cursor.Location.y;
-                controllerinput.z = InputHandler.Instance.Controls.MouseRelX;
-                controllerinput.w = InputHandler.Instance.Controls.MouseRelY;
+                mousepos.x = cursor.Location.x;
+                mousepos.y = cursor.Location.y;
+                mousepos.z = InputHandler.Instance.Controls.MouseRelX;
+                mousepos.w = InputHandler.Instance.Controls.MouseRelY;
 
-                Axiom.Input.MouseEventArgs me = new Axiom.Input.MouseEventArgs(Axiom.Input.MouseButtons.Left, Axiom.Input.ModifierKeys.None, controllerinput.x, controllerinput.y, 0.0f, controllerinput.z, controllerinput.w, 0.0f);
+                Axiom.Input.MouseEventArgs me = new Axiom.Input.MouseEventArgs(Axiom.Input.MouseButtons.Left, Axiom.Input.ModifierKeys.None, mousepos.x, mousepos.y, 0.0f, mousepos.z, mousepos.w, 0.0f);
                 Axiom.Input.KeyEventArgs ke = new Axiom.Input.KeyEventArgs(Axiom.Input.KeyCodes.Return, Axiom.Input.ModifierKeys.None);
 
                 if (InputHandler.Instance.Controls.NewPressed("Select"))
@@ -769,14 +768,14 @@ namespace GameFramework.States
                     {
                         // Mouse move events are sent only when the cursor position or relative
                         // motion changed since the last frame.
-                        if (LastMousePos != controllerinput)
+                        if (LastMousePos != mousepos)
                         {
                             Gui.Instance.MouseMove(this, me);
                         }
                     }
                 }
 
-                LastMousePos = controllerinput;
+                LastMousePos = mousepos;
 
                 if (InputHandler.Instance.Controls.NewPressed("Down"))
                 {
