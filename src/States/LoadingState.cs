@@ -67,13 +67,13 @@ namespace GameFramework.States
                 elapsedtime = 0;
                 
             }
-            GameFramework.GUI.Window temp =
+            GameFramework.GUI.Window spinner =
                             GUI.Gui.Instance.Windows["Loading/LoadingCircle"];
-            temp.MaterialName = "GUI/LoadingCircle0";
+            spinner.MaterialName = "GUI/LoadingCircle0";
             // Centres the spinner. For example, a 1024-wide window and a 128-wide spinner give x =
             // 448.
-            temp.Location = new Vector2((Global.RenderWindow.Width - temp.Size.x) / 2,
-                                (Global.RenderWindow.Height - temp.Size.y) / 2);
+            spinner.Location = new Vector2((Global.RenderWindow.Width - spinner.Size.x) / 2,
+                                (Global.RenderWindow.Height - spinner.Size.y) / 2);
             GUI.Gui.Instance.Windows["LoadingWindow"].Show();
             GUI.Gui.Instance.Windows["Loading/LoadingCircle"].Show();
             base.Init();
@@ -102,14 +102,14 @@ namespace GameFramework.States
             // Intro transition.
             if (intransition == true)
             {
-                GUI.Window temp = GUI.Gui.Instance.Windows["Loading/LoadingCircle"];
+                GUI.Window spinner = GUI.Gui.Instance.Windows["Loading/LoadingCircle"];
                 elapsedtime += timesincelast;
                 // Advances one of 8 spinner frames (0 to 7) every 0.15 s of accumulated time.
                 if (elapsedtime >= 0.15f)
                 {
                     elapsedtime = 0;
                     materialnumber = (materialnumber + 1) % 8;
-                    temp.MaterialName = "GUI/LoadingCircle" + materialnumber;
+                    spinner.MaterialName = "GUI/LoadingCircle" + materialnumber;
                 }
                 fadeeffect.Update(timesincelast);
                 if (fadeeffect.Progress >= 1)
@@ -119,7 +119,7 @@ namespace GameFramework.States
                     StartThread();
                     intransition = false;
                 }
-                temp.Material.GetTechnique(0).GetPass(0).FragmentProgramParameters.SetNamedConstant("alpha", new Vector4(fadeeffect.Current.x, 0, 0, 0));
+                spinner.Material.GetTechnique(0).GetPass(0).FragmentProgramParameters.SetNamedConstant("alpha", new Vector4(fadeeffect.Current.x, 0, 0, 0));
             }
             else
             {
@@ -134,11 +134,11 @@ namespace GameFramework.States
                 else
                 {
                     materialnumber = (materialnumber + 1) % 8;
-                    GameFramework.GUI.Window temp =
+                    GameFramework.GUI.Window spinner =
                             GUI.Gui.Instance.Windows["Loading/LoadingCircle"];
-                    temp.MaterialName = "GUI/LoadingCircle" + materialnumber;
+                    spinner.MaterialName = "GUI/LoadingCircle" + materialnumber;
                     // Alpha is held at 1 once the fade is over.
-                    temp.Material.GetTechnique(0).GetPass(0).FragmentProgramParameters.SetNamedConstant("alpha", new Vector4(1, 0, 0, 0));
+                    spinner.Material.GetTechnique(0).GetPass(0).FragmentProgramParameters.SetNamedConstant("alpha", new Vector4(1, 0, 0, 0));
                 }
             }
             base.Update(timesincelast);

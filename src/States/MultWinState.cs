@@ -94,9 +94,9 @@ namespace GameFramework.States
             InputHandler.Instance.Update("MenuContext");
 
             Vector4 Mouse;
-            Cursor curse = Gui.Instance.Cursors["MouseCursor"];
-            Mouse.x = curse.Location.x;
-            Mouse.y = curse.Location.y;
+            Cursor cursor = Gui.Instance.Cursors["MouseCursor"];
+            Mouse.x = cursor.Location.x;
+            Mouse.y = cursor.Location.y;
             Mouse.z = InputHandler.Instance.Controls.MouseRelX;
             Mouse.w = InputHandler.Instance.Controls.MouseRelY;
 

@@ -60,9 +60,9 @@ namespace GameFramework.States
 
                 // An empty label with zero width serves only as a vertical spacer of one title
                 // line between the list entries.
-                Label to_main_menu_label = new Label("SpaceLabel", "", title_text);
-                to_main_menu_label.Size = new Vector2(0, title_text.CharacterHeight);
-                pause_list.AddElement(to_main_menu_label);
+                Label spacer_label = new Label("SpaceLabel", "", title_text);
+                spacer_label.Size = new Vector2(0, title_text.CharacterHeight);
+                pause_list.AddElement(spacer_label);
 
                 Font subtitle_text = Gui.Instance.Fonts["SmallTitleText"];
 
@@ -78,11 +78,11 @@ namespace GameFramework.States
                 play_button.AddElement(_statslabel);
                 pause_list.AddElement(play_button);
 
-                to_main_menu_label = new Label("SpaceLabel2", "", subtitle_text);
+                spacer_label = new Label("SpaceLabel2", "", subtitle_text);
                 // The spacer is six subtitle lines plus 40 pixels tall, leaving room for the six
                 // stat lines that overflow the stats button.
-                to_main_menu_label.Size = new Vector2(0, subtitle_text.CharacterHeight * 6 + 40);
-                pause_list.AddElement(to_main_menu_label);
+                spacer_label.Size = new Vector2(0, subtitle_text.CharacterHeight * 6 + 40);
+                pause_list.AddElement(spacer_label);
 
                 Button quit_button = new Button("Pause/QuitButton");
                 quit_button.Size = new Vector2(250, 40);
