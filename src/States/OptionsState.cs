@@ -414,7 +414,7 @@ namespace GameFramework.States
                 Label label;
                 ListBox childlist;
                 ListBox childlist2;
-                string[] ary;
+                string[] keynames;
 
                 PlayerBindings pb = InputHandler.Instance.BindsArray[0];
                 foreach (BindingContext c in pb.GetContexts())
@@ -464,7 +464,7 @@ namespace GameFramework.States
 
                         // Index 0 of KeyNames is the primary binding and index 1 is the secondary,
                         // matching type[0] and type[1].
-                        ary = c[name].KeyNames;
+                        keynames = c[name].KeyNames;
 
                         sub = new Button("Options/" + c.ContextName + "/" + name + "/PrimaryButton");
                         sub.Size = new Vector2(200.0f, font.CharacterHeight + 4);
@@ -475,7 +475,7 @@ namespace GameFramework.States
                         childlist2.AddElement(sub);
 
                         TextBox tb;
-                        tb = new TextBox("Options/" + c.ContextName + "/" + name + "/PrimaryKeyLabel", ary[0], font);
+                        tb = new TextBox("Options/" + c.ContextName + "/" + name + "/PrimaryKeyLabel", keynames[Binding.Primary], font);
                         tb.Size = new Vector2(tb.Text.Length * 18.0f, font.CharacterHeight);
                         tb.Location = new Vector2(10.0f, 2.0f);
                         sub.AddElement(tb);
@@ -488,9 +488,9 @@ namespace GameFramework.States
 
                         // Gamepad bindings are shown as an icon material named after the button,
                         // with the text left blank. Keys are shown as text only.
-                        if (c[name].type[0] == BindType.GamePad)
+                        if (c[name].type[Binding.Primary] == BindType.GamePad)
                         {
-                            sw.MaterialName = "Controller/Button_" + ary[0];
+                            sw.MaterialName = "Controller/Button_" + keynames[Binding.Primary];
                             tb.Text = "";
                         }
 
@@ -503,7 +503,7 @@ namespace GameFramework.States
                         childlist2.AddElement(sub);
 
                         TextBox tb2;
-                        tb2 = new TextBox("Options/" + c.ContextName + "/" + name + "/SecondaryKeyLabel", ary[1], font);
+                        tb2 = new TextBox("Options/" + c.ContextName + "/" + name + "/SecondaryKeyLabel", keynames[Binding.Secondary], font);
                         tb2.Size = new Vector2(tb2.Text.Length * 18.0f, font.CharacterHeight);
                         tb2.Location = new Vector2(10.0f, 2.0f);
                         sub.AddElement(tb2);
@@ -515,10 +515,10 @@ namespace GameFramework.States
                         sub.AddElement(sw2);
 
 
-                        if (c[name].type[1] == BindType.GamePad)
+                        if (c[name].type[Binding.Secondary] == BindType.GamePad)
                         {
                             tb2.Text = "";
-                            sw2.MaterialName = "Controller/Button_" + ary[1];
+                            sw2.MaterialName = "Controller/Button_" + keynames[Binding.Secondary];
                         }
 
                         childlist.AddElement(button);
