@@ -208,7 +208,7 @@ namespace GameFramework.States
             {
                 base.Init();
 
-                DungeonMaster Level = new DungeonMaster();
+                new DungeonMaster();
                 ScriptManager.Instance.Parse("MultiplayerOptionsGui.xml");
 
                 // Make Default Scene Manager
