@@ -147,7 +147,7 @@ namespace GameFramework.Movement
                 {
                     // Fraction of the remaining angle covered this frame, capped at 1 to avoid
                     // overshoot: 3 rad/s × 0.1 s over 0.6 rad gives 0.5.
-                    var tRot = (float)System.Math.Min((_angular * time) / angle, 1f);
+                    var tRot = System.Math.Min((_angular * time) / angle, 1f);
                     _outer.Orientation = Quaternion.Slerp(tRot, _outer.Orientation, _orientation, true);
                 }
             }

@@ -30,19 +30,19 @@ namespace GameFramework.Movement {
 			// This limits carving to one deformation per 0.08 s.
 			_nextDeform = (float)Global.timeSinceStart + _deformDelay;
 
-			Vector3 eax_eye, eax_up, eax_out;
-			((Agent)_outer).EyeAngles.ToAxes(out eax_out, out eax_up, out eax_eye);
+			Vector3 eyeForward, eyeUp, eyeSide;
+			((Agent)_outer).EyeAngles.ToAxes(out eyeForward, out eyeUp, out eyeSide);
 
 			Int3 p;
 			VoxelMap vm = Global.Terrain.VoxelMap;
 
 			//Get a position far to the top and sides of the eye, to deform more.
-			Vector3 ppos = ((Agent)_outer).EyePosition + _deformRadius * ((1.5f*eax_out) - eax_up);
-			// The probe ray runs 4250 units (5 * 850) back along the out axis from the offset
+			Vector3 probeStart = ((Agent)_outer).EyePosition + _deformRadius * ((1.5f*eyeForward) - eyeUp);
+			// The probe ray runs 4250 units (5 * 850) back along the forward axis from the offset
 			// start point.
-			Vector3 ppos2 = ppos - _deformRadius * 5 * eax_out;
+			Vector3 probeEnd = probeStart - _deformRadius * 5 * eyeForward;
 			Vector3 contactPoint, contactNormal;
-			if (Global.Terrain.GetWorldCollisionPoint(ppos, ppos2, out contactPoint, out contactNormal)) {
+			if (Global.Terrain.GetWorldCollisionPoint(probeStart, probeEnd, out contactPoint, out contactNormal)) {
 				Vector3 te = Global.Terrain.TerrainExtents;
 				// Maps the world contact point to voxel indices by scaling with terrain extents.
 				// For example, x 500 of extent 1000 on a 256-wide map gives 128.

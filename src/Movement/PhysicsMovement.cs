@@ -46,13 +46,13 @@ namespace GameFramework.Movement {
                 }
 
                 if (_outer is GrenadeProjectile) {
-                    GrenadeProjectile rock = ((GrenadeProjectile)_outer);
-                    SphereShape shape = new SphereShape((rock.BoundingBox.Maximum - rock.BoundingBox.Minimum).Length / 2);
+                    GrenadeProjectile grenade = ((GrenadeProjectile)_outer);
+                    SphereShape shape = new SphereShape((grenade.BoundingBox.Maximum - grenade.BoundingBox.Minimum).Length / 2);
 
-                    body = PhysicsManager.Instance.CreateRigidBody(1, rock.Position,
-                        rock.Orientation, shape);
+                    body = PhysicsManager.Instance.CreateRigidBody(1, grenade.Position,
+                        grenade.Orientation, shape);
 
-                    body.Body.ApplyCentralForce(PhysicsUtilities.MicrosoftVector3(rock.Velocity * 18));
+                    body.Body.ApplyCentralForce(PhysicsUtilities.MicrosoftVector3(grenade.Velocity * 18));
                 }
             }
         }

@@ -76,8 +76,8 @@ namespace GameFramework.Movement
 				Vector3 normal;
 				var velocity = _outer.Velocity*timeSinceLast;
 				var nextPosition = _outer.Position + velocity;
-				var lenSquared = velocity.Normalize();
-				velocity *= lenSquared + 8f;
+				var length = velocity.Normalize();
+				velocity *= length + 8f;
 				if (!Global.Terrain.GetWorldCollisionPoint(
 					nextPosition - velocity, nextPosition, out collision, out normal))
 				{
@@ -98,7 +98,7 @@ namespace GameFramework.Movement
 				else
 				{
 					// ApproachResting 
-					var footSize = (float)System.Math.Tan(System.Math.Acos(0.50f))*lenSquared*yAxis;
+					var footSize = (float)System.Math.Tan(System.Math.Acos(0.50f))*length*yAxis;
 					// walking into a small step
 					if (Global.Terrain.GetWorldCollisionPoint(nextPosition + footSize, nextPosition, out collision, out normal))
 					{
