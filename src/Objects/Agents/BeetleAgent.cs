@@ -84,7 +84,7 @@ namespace GameFramework.Objects.Agents
             PathMachine.Instance.AddPenaltyRegion(PenaltyEnvironment, Position, 400.0f*new Vector3(1,1,1), 100);
             // Shortens the running blood emitter so bleeding stops soon after death.
             if(_blood != null && _blood.Emitters.Count > 0)
-                ((ParticleEmitter)_blood.Emitters[0]).Duration = 0.25f;
+                _blood.Emitters[0].Duration = 0.25f;
         }
         
         public override void InflictDamage(int damage, StdObject inflictor)
@@ -95,13 +95,13 @@ namespace GameFramework.Objects.Agents
                 // repeated hits leave no old emitter running.
                 if(_blood != null && _blood.Emitters.Count > 0)
                 {
-                    ((ParticleEmitter)_blood.Emitters[0]).TimeToLive = 0.0f;
-                    ((ParticleEmitter)_blood.Emitters[0]).IsEnabled = false;
+                    _blood.Emitters[0].TimeToLive = 0.0f;
+                    _blood.Emitters[0].IsEnabled = false;
                     _blood.Emitters.Clear();
                 }
                 _bloodtime = 1.0f;
                 _blood = CreateParticleSystem(Global.GetUniqueName(), "ParticleSystems/BeetleBlood");
-                ((ParticleEmitter)_blood.Emitters[0]).TimeToLive = _bloodtime;
+                _blood.Emitters[0].TimeToLive = _bloodtime;
             }
             
             base.InflictDamage(damage,inflictor);
@@ -116,7 +116,7 @@ namespace GameFramework.Objects.Agents
             if(_bloodtime > 0.0f)
             {
                 _bloodtime -= 0.05f;
-                ((ParticleEmitter)_blood.Emitters[0]).TimeToLive = _bloodtime;
+                _blood.Emitters[0].TimeToLive = _bloodtime;
             }
             else if(_blood != null && _blood.Emitters.Count > 0)
             {

@@ -27,7 +27,7 @@ namespace GameFramework.Objects.Weapons
         {
             base.PrimaryRelease(timeSinceLast);
             if (_fire != null && _fire.Emitters.Count > 0)
-                ((ParticleEmitter)_fire.Emitters[0]).IsEnabled = false;
+                _fire.Emitters[0].IsEnabled = false;
         }
         
         /// <summary>
@@ -46,12 +46,12 @@ namespace GameFramework.Objects.Weapons
             }
             else
             {
-                ((ParticleEmitter)_fire.Emitters[0]).IsEnabled = false;
+                _fire.Emitters[0].IsEnabled = false;
                 return;
             }
             _ammo = _ammo < 0 ? 0 : _ammo;
             if (_fire != null && _fire.Emitters.Count > 0)
-                ((ParticleEmitter)_fire.Emitters[0]).IsEnabled = true;
+                _fire.Emitters[0].IsEnabled = true;
             // Damage is applied every 0.5 seconds at half of _dps per tick, so 25 every half
             // second gives 50 per second.
             if (Global.timeSinceStart < _nextAttack)
@@ -114,13 +114,13 @@ namespace GameFramework.Objects.Weapons
                 _dummy.Scale = new Vector3(0, 0, 0);
             
                 _fire = _dummy.CreateParticleSystem("flame", "ParticleSystems/FlameThrow");
-                ((ParticleEmitter)_fire.Emitters[0]).Direction = new Vector3(1, 0, 0);
-                ((ParticleEmitter)_fire.Emitters[0]).IsEnabled = false;
+                _fire.Emitters[0].Direction = new Vector3(1, 0, 0);
+                _fire.Emitters[0].IsEnabled = false;
             }
 
             if (Owner.IsDead || ((Agent)Owner).EyePosition[1] < Global.WaterHeight)
             {
-                ((ParticleEmitter)_fire.Emitters[0]).IsEnabled = false;
+                _fire.Emitters[0].IsEnabled = false;
                 return;
             }
 
@@ -138,7 +138,7 @@ namespace GameFramework.Objects.Weapons
             _dummy.Orientation = ((Agent)Owner).EyeAngles;
 
 
-            ((ParticleEmitter)_fire.Emitters[0]).Angle = Degrees;
+            _fire.Emitters[0].Angle = Degrees;
 
         }
 

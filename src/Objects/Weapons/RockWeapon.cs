@@ -96,7 +96,7 @@ namespace GameFramework.Objects.Weapons
                 _bullet.Delete();
                 _bullet = null;
                 // disable the emitter
-                ((ParticleEmitter)_dirt.Emitters[0]).IsEnabled = false;
+                _dirt.Emitters[0].IsEnabled = false;
                 _dirt = null;
                 
             }
@@ -117,7 +117,7 @@ namespace GameFramework.Objects.Weapons
                 _bullet = new RockProjectile(Vector3.Zero, Vector3.Zero, ((Agent)Owner).EyeAngles, Owner);
                 _bullet.IsCollideable = false;
                 _dirt = _bullet.CreateParticleSystem("dirt", "ParticleSystems/DirtCloud");
-                ((ParticleEmitter)_dirt.Emitters[0]).IsEnabled = false;
+                _dirt.Emitters[0].IsEnabled = false;
             }
 
             // scale the object based on charge time
@@ -133,7 +133,7 @@ namespace GameFramework.Objects.Weapons
 
             // bound max power
             _charge = Math.Min(_chargemax, _charge);
-            ((ParticleEmitter)_dirt.Emitters[0]).IsEnabled = true;
+            _dirt.Emitters[0].IsEnabled = true;
         }
 
         public override void PreUpdate(float timeSinceLast)
@@ -153,7 +153,7 @@ namespace GameFramework.Objects.Weapons
                 ((Agent)Owner).EyeAngles.ToAxes(out OwnerSide, out OwnerUp, out OwnerDir);
                 _bullet.Position = ((Agent)Owner).EyePosition + OwnerSide * 150 - OwnerUp * 20;
                 _bullet.Orientation = ((Agent)Owner).EyeAngles;
-                ((ParticleEmitter)_dirt.Emitters[0]).IsEnabled = Math.Abs(_lastCharge - _charge) > 0.001f;
+                _dirt.Emitters[0].IsEnabled = Math.Abs(_lastCharge - _charge) > 0.001f;
                 _lastCharge = _charge;
             }
 

@@ -57,15 +57,14 @@ namespace GameFramework.Objects.Weapons
             if (Global.Terrain.GetWorldCollisionPoint(pos, pos + owner.EyeDirection * 30000, out worldcollpoint, out normal))
             {
                 Vector3 terrainext = Global.Terrain.TerrainExtents;
-                Vector3 cursize = worldcollpoint;
                 // Turns the hit point into voxel coordinates by scaling it by voxel size over
                 // terrain extents. For example, x = 500 with extent 1000 and voxel size 128 gives
                 // 64.
-                Int3 result = new Int3(new Vector3((float)(cursize.x / terrainext.x),
-                    (float)(cursize.y / terrainext.y),
-                    (float)(cursize.z / terrainext.z)) * vmap.Size.ToVector3());
+                Int3 result = new Int3(new Vector3(worldcollpoint.x / terrainext.x,
+                    worldcollpoint.y / terrainext.y,
+                    worldcollpoint.z / terrainext.z) * vmap.Size.ToVector3());
 
-                vmap.ApplySpherePaintTool(new Int3(result.x,result.y,result.z),(int)ToolSize,terraintype);
+                vmap.ApplySpherePaintTool(new Int3(result.x,result.y,result.z),ToolSize,terraintype);
                 Global.Terrain.VoxelMap = vmap;
             }
         }

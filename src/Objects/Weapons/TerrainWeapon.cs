@@ -97,12 +97,12 @@ namespace GameFramework.Objects.Weapons
                 {
                     // Strength per step is speed times delay, 4 × 0.05 = 0.2; the negative sign on
                     // the other branch digs instead.
-                    map.ApplySphereTool(new Int3(point.x, point.y, point.z), (int)ToolSize, _deformspeed * _deformDelay);
+                    map.ApplySphereTool(new Int3(point.x, point.y, point.z), ToolSize, _deformspeed * _deformDelay);
                     new AreaDeformObject(col, 200 * ToolSize, true, Owner);
                 }
                 else
                 {
-                    map.ApplySphereTool(new Int3(point.x, point.y, point.z), (int)ToolSize, -_deformspeed * _deformDelay);
+                    map.ApplySphereTool(new Int3(point.x, point.y, point.z), ToolSize, -_deformspeed * _deformDelay);
                     new AreaDeformObject(col, 200 * ToolSize, false, Owner);
                 }
                 Global.Terrain.VoxelMap = map;

@@ -87,7 +87,7 @@ namespace GameFramework.Objects.Weapons
             {
                 // A unique suffix gives each play its own instance name, so overlapping presses do
                 // not clash.
-                SoundManager.Instance.PlaySound(_primarySound, _primarySound + Global.GetUniqueName().ToString());
+                SoundManager.Instance.PlaySound(_primarySound, _primarySound + Global.GetUniqueName());
             }
         }
 
@@ -100,7 +100,7 @@ namespace GameFramework.Objects.Weapons
         {
             if (_secondarySound != "none")
             {
-                SoundManager.Instance.PlaySound(_secondarySound, _secondarySound + Global.GetUniqueName().ToString());
+                SoundManager.Instance.PlaySound(_secondarySound, _secondarySound + Global.GetUniqueName());
             }
         }
         public virtual void SecondaryRelease(float timeSinceLast)
