@@ -129,12 +129,12 @@ namespace GameFramework.Objects.Weapons
             _ammo += 10 * timeSinceLast;
             _ammo = _ammo > 100 ? 100 : _ammo;
    
-            Vector3 f, l, u;
-            ((Agent)Owner).EyeAngles.ToAxes(out f, out l, out u);
+            Vector3 eyeForward, eyeUp, eyeSide;
+            ((Agent)Owner).EyeAngles.ToAxes(out eyeForward, out eyeUp, out eyeSide);
 
-            // Places the nozzle 150 units ahead of the eyes and 20 units off along the left axis,
-            // facing where the eyes face.
-            _dummy.Position = ((Agent)Owner).EyePosition + f * 150 - l * 20;
+            // Places the nozzle 150 units ahead of the eyes and 20 units below them, facing where
+            // the eyes face.
+            _dummy.Position = ((Agent)Owner).EyePosition + eyeForward * 150 - eyeUp * 20;
             _dummy.Orientation = ((Agent)Owner).EyeAngles;
 
 

@@ -246,10 +246,10 @@ namespace GameFramework.Objects.Weapons
                         ctrl.IgnoreMovement = true;
                         if (InputHandler.Instance.Controls.ForwardMovement != 0)
                         {
-                            float magic = InputHandler.Instance.Controls.ForwardMovement * 0.1f;
+                            float scaleStep = InputHandler.Instance.Controls.ForwardMovement * 0.1f;
                             // Scales all axes equally by 0.1 per unit of forward input; nothing
                             // stops the scale reaching zero or going negative.
-                            _current.Scale += new Vector3(magic, magic, magic);
+                            _current.Scale += new Vector3(scaleStep, scaleStep, scaleStep);
                         }
                     }
                 }

@@ -58,8 +58,8 @@ namespace GameFramework.Objects.Weapons
         {
             if (_charge > 0)
             {
-                Vector3 OwnerSide, OwnerUp, OwnerDir;
-                Orientation.ToAxes(out OwnerSide, out OwnerUp, out OwnerDir);
+                Vector3 forward, up, side;
+                Orientation.ToAxes(out forward, out up, out side);
 
                 Vector3 dir = ((Agent)Owner).EyeDirection;
                 
@@ -77,7 +77,7 @@ namespace GameFramework.Objects.Weapons
 
                 // Speed grows with charge: at the default maximum of 200 the forward part is 750 +
                 // 100 * 200 = 20750, plus 200 along the owner's up axis.
-                RockProjectile firedshot = new RockProjectile(origin, Velocity + dir * (750 + 100 * _charge) + OwnerUp * 200, ((Agent)Owner).EyeAngles, Owner);
+                RockProjectile firedshot = new RockProjectile(origin, Velocity + dir * (750 + 100 * _charge) + up * 200, ((Agent)Owner).EyeAngles, Owner);
                 firedshot.Scale = _bullet.Scale;
                 // Owner.Strength is divided as written, so with an integer Strength the bonus
                 // moves in steps of 5; charge 200 and Strength 10 give 0.5 * 200 * 3 = 300.
@@ -106,8 +106,8 @@ namespace GameFramework.Objects.Weapons
         }
         public override void Secondary(float timeSinceLast)
         {
-            Vector3 side, up, dir;
-            Orientation.ToAxes(out side, out up, out dir);
+            Vector3 forward, up, side;
+            Orientation.ToAxes(out forward, out up, out side);
 
             // establish the starting object if we don't have one for this charge cycle
             if (_charge <= 0)
@@ -149,9 +149,9 @@ namespace GameFramework.Objects.Weapons
             // _bullet and _dirt being set together in Secondary.
             if (_bullet != null && _bullet.Movement.Name == "none")
             {
-                Vector3 OwnerSide, OwnerUp, OwnerDir;
-                ((Agent)Owner).EyeAngles.ToAxes(out OwnerSide, out OwnerUp, out OwnerDir);
-                _bullet.Position = ((Agent)Owner).EyePosition + OwnerSide * 150 - OwnerUp * 20;
+                Vector3 eyeForward, eyeUp, eyeSide;
+                ((Agent)Owner).EyeAngles.ToAxes(out eyeForward, out eyeUp, out eyeSide);
+                _bullet.Position = ((Agent)Owner).EyePosition + eyeForward * 150 - eyeUp * 20;
                 _bullet.Orientation = ((Agent)Owner).EyeAngles;
                 _dirt.Emitters[0].IsEnabled = Math.Abs(_lastCharge - _charge) > 0.001f;
                 _lastCharge = _charge;

@@ -19,7 +19,7 @@ namespace GameFramework.Objects.Weapons
         /// <summary>
         /// Tool size, returned through ToolSize; starts at 7.
         /// </summary>
-        protected int m = 7;
+        protected int _toolSize = 7;
 
         public Weapon(string name, Agent owner)
             : base(Vector3.Zero, Vector3.Zero, Quaternion.Identity, owner)
@@ -74,11 +74,11 @@ namespace GameFramework.Objects.Weapons
         {
             get
             {
-                return m;
+                return _toolSize;
             }
             set
             {
-                m = value;
+                _toolSize = value;
             }
         }
         public virtual void Primary(float timeSinceLast)
