@@ -60,7 +60,7 @@ namespace GameFramework.Objects.Agents
             Team                    = "enemy";
             HP                      = 75;
 
-            PathData                = new AgentPath(this, _microSpace, 4, _macroSpace, 6);
+            PathData                = new AgentPath(this, _microSpace, _microSteps, _macroSpace, _macroSteps);
             
             DeadBodyTime            = 10.0f;
             

@@ -56,8 +56,8 @@ namespace GameFramework.Objects.Agents
 
             this.Team = "enemy";
             this.HP = 500;
-            this.PathData = new AgentPath(this, _microSpace, 4,
-                _macroSpace, 6);
+            this.PathData = new AgentPath(this, _microSpace, _microSteps,
+                _macroSpace, _macroSteps);
             this.DeadBodyTime = 60f;
 
             this.SetModel("black_deity.mesh",

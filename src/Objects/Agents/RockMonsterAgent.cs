@@ -82,7 +82,7 @@ namespace GameFramework.Objects.Agents
             HP = 200;
             // Replaces any path data from the base class with this monster's micro/macro search
             // setup.
-            PathData = new AgentPath(this, _microSpace, 4, _macroSpace, 6);
+            PathData = new AgentPath(this, _microSpace, _microSteps, _macroSpace, _macroSteps);
 
             // Time that the dead bodies last
             DeadBodyTime = 30;
