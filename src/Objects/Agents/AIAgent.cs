@@ -342,16 +342,16 @@ namespace GameFramework.Objects.Agents
             // The component along the local up axis is dropped so the agent only yaws. Normalize
             // returns the length before normalizing.
             direction -= direction.Dot(axis) * axis;
-            float toret = direction.Normalize();
+            float distance = direction.Normalize();
 
             // Within one unit the facing is left unchanged, which avoids a degenerate rotation
             // toward a near-zero vector.
-            if (toret > 1.0f)
+            if (distance > 1.0f)
             {
                 ((AgentMovement)Movement).TargetOrientation = Vector3.UnitX.GetRotationTo(direction);
             }
 
-            return toret;
+            return distance;
         }
 
         public override void ObjectDeath()
@@ -555,14 +555,14 @@ namespace GameFramework.Objects.Agents
         public virtual void Stuck(float timeSinceLast)
         {
             Vector3 actual, side, up;
-            Orientation.ToAxes(out actual, out side, out up);
+            Orientation.ToAxes(out actual, out up, out side);
 
             if (_unstuck)
             {
                 Vector3 dir = _unstuckPosition - Position;
-                // The sideways component is removed, and the agent faces away from the escape
+                // The vertical component is removed, and the agent faces away from the escape
                 // point and drives backward (-actual).
-                dir -= dir.Dot(side) * side;
+                dir -= dir.Dot(up) * up;
 
                 if (dir.Normalize() > GoalRange)
                 {
@@ -610,7 +610,7 @@ namespace GameFramework.Objects.Agents
                     {
                         // For i = 1..6, i % 6 gives 1..5 then 0. For example, i = 1 gives fwdBack
                         // -1 and rightLeft 0, and i = 4 gives fwdBack 0 and rightLeft 0, which is
-                        // skipped. rightLeft scales the up axis here.
+                        // skipped. rightLeft scales the side axis.
                         int fwdBack = ((i % _macroSteps) / 3) - (1);
                         int rightLeft = ((i % _macroSteps) % 3) - (1);
 
@@ -618,7 +618,7 @@ namespace GameFramework.Objects.Agents
                         {
                             pos = Position;
 
-                            Vector3 dir = ((float)fwdBack * actual + (float)rightLeft * up) * (float)PathData.MicroSpace;
+                            Vector3 dir = ((float)fwdBack * actual + (float)rightLeft * side) * (float)PathData.MicroSpace;
 
                             if (((IPathfindingMovement)Movement).Traversable(ref pos, dir, PathData.MicroSteps))
                             {

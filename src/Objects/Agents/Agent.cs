@@ -58,9 +58,9 @@ namespace GameFramework.Objects.Agents
             {
                 // The eye offset is given in the local axes, so it turns with the agent. Example:
                 // offset (0,2,0) at identity orientation is 2 units up the Y axis.
-                Vector3 a, b, c;
-                Orientation.ToAxes(out a, out b, out c);
-                return Position + a * _eyeOffset[0] + b * _eyeOffset[1] + c * _eyeOffset[2];
+                Vector3 xAxis, yAxis, zAxis;
+                Orientation.ToAxes(out xAxis, out yAxis, out zAxis);
+                return Position + xAxis * _eyeOffset[0] + yAxis * _eyeOffset[1] + zAxis * _eyeOffset[2];
             }
         }
 

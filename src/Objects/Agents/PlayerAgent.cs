@@ -440,20 +440,19 @@ class PlayerAgent : Agent
             }
         }
 
-        Vector3 x, y, z;
-        // The axes are taken as y, x, z in that order, so "y" here is the forward direction used
-        // for walking and "z" is the strafe axis.
-        Orientation.ToAxes(out y, out x, out z);
+        Vector3 forward, up, side;
+        // Forward is the direction used for walking and side the strafe axis.
+        Orientation.ToAxes(out forward, out up, out side);
         AgentMovement am = (AgentMovement)Movement;
         if (Movement.Name.Equals("noclip") || Movement.Name.Equals("swim"))
         {
             // Swimming and noclip follow the camera's direction, pitch included, so the player can
             // move up and down. Other modes stay on the body's horizontal forward axis.
-            am.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * z;
+            am.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * side;
         }
         else
         {
-            am.TargetDirection = _controls.ForwardMovement * y + _controls.StrafeMovement * z;
+            am.TargetDirection = _controls.ForwardMovement * forward + _controls.StrafeMovement * side;
         }
         // The jump impulse is cleared every frame, so a jump is applied once, on the frame the key
         // is pressed while on the ground.

@@ -95,8 +95,8 @@ namespace GameFramework.Objects.Agents
             SetBounds(new Vector3(-40, 0, -40), new Vector3(40, 115, 40));
 
             // Create rock
-            Vector3 tmp1, tmp2, tmp3;
-            Orientation.ToAxes(out tmp1, out tmp2, out tmp3);
+            Vector3 forward, up, side;
+            Orientation.ToAxes(out forward, out up, out side);
 
             // The boulder is a separate object owned by this agent; PostUpdate keeps it over the
             // monster's head and Dead deletes it.
@@ -242,16 +242,16 @@ namespace GameFramework.Objects.Agents
             base.PostUpdate(timeSinceLast);
 
             // Adjust boulder position
-            Vector3 dummy1, dummy2, dummy3;
-            Orientation.ToAxes(out dummy1, out dummy2, out dummy3);
+            Vector3 forward, up, side;
+            Orientation.ToAxes(out forward, out up, out side);
             // Places the boulder 35 scaled units along the up axis; with scale 2 that is 70 units.
-            _boulder.Position = Position + 35 * Scale.Dot(dummy2) * dummy2;
+            _boulder.Position = Position + 35 * Scale.Dot(up) * up;
             _boulder.Velocity = Velocity;
             // Only the horizontal part of the velocity rolls the boulder, turning it about the
             // axis across that motion.
-            Vector3 dir = this.Velocity - this.Velocity.Dot(dummy2) * dummy2;
+            Vector3 dir = this.Velocity - this.Velocity.Dot(up) * up;
             float speed = dir.Normalize();
-            Vector3 axis = dir.Cross(dummy2);
+            Vector3 axis = dir.Cross(up);
             _boulder.Orientation = Quaternion.FromAngleAxis(-5f * (speed / ((AgentMovement)this.Movement).MaxSpeed) * timeSinceLast, axis) * _boulder.Orientation;
         }
 
