@@ -138,18 +138,18 @@ namespace GameFramework.Objects.Agents
             Vector3 right, up, direction;
             Orientation.ToAxes(out direction, out up, out right);
 
-            GameFramework.Movement.AgentMovement a_movement = (GameFramework.Movement.AgentMovement)Movement;
+            GameFramework.Movement.AgentMovement movement = (GameFramework.Movement.AgentMovement)Movement;
 
             if (!ignoremovement)
             {
-                a_movement.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * right;
-                a_movement.Jump = 0.0f;
+                movement.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * right;
+                movement.Jump = 0.0f;
 
                 if (_controls.NewPressed("Jump") && OnGround)
-                    a_movement.Jump = 1500.0f;
+                    movement.Jump = 1500.0f;
 
                 // Yaw is in degrees, converted to radians and negated about Y.
-                a_movement.TargetOrientation = CoordinateFrame * Quaternion.FromAngleAxis((float)(Math.PI * -_controls.Yaw / 180), Vector3.UnitY);
+                movement.TargetOrientation = CoordinateFrame * Quaternion.FromAngleAxis((float)(Math.PI * -_controls.Yaw / 180), Vector3.UnitY);
             }
         }
 
@@ -183,24 +183,24 @@ namespace GameFramework.Objects.Agents
         public override bool AddWeapon(GameFramework.Objects.Weapons.Weapon weapon)
         {
             GameFramework.GUI.Button maineditorbutton = new GUI.Button("LevelEditor" + weapon.Name +  "Button");
-            GameFramework.GUI.Window str;
+            GameFramework.GUI.Window icon;
 
             // An icon window with the same weapon name is reused rather than created again.
             if (!GUI.Gui.Instance.Windows.ContainsKey("LevelEditor" + weapon.Name + "Window"))
-                str = new GameFramework.GUI.Window("LevelEditor" + weapon.Name + "Window");
+                icon = new GameFramework.GUI.Window("LevelEditor" + weapon.Name + "Window");
             else
-                str = GUI.Gui.Instance.Windows["LevelEditor" + weapon.Name + "Window"];
+                icon = GUI.Gui.Instance.Windows["LevelEditor" + weapon.Name + "Window"];
             
-            maineditorbutton.AddElement(str);
+            maineditorbutton.AddElement(icon);
 
             maineditorbutton.MaterialName = "wmc.button";
             maineditorbutton.PressMaterialName = "wmc.button.focus";
             maineditorbutton.Size = new Vector2(75, 75);
             maineditorbutton.Location = Vector2.Zero;
 
-            str.MaterialName = weapon.MaterialName;
-            str.Size = new Vector2(64, 64);
-            str.Location = (maineditorbutton.Size - str.Size) / 2;
+            icon.MaterialName = weapon.MaterialName;
+            icon.Size = new Vector2(64, 64);
+            icon.Location = (maineditorbutton.Size - icon.Size) / 2;
 
             _weaponslistbox.AddElement(maineditorbutton);
 

@@ -90,42 +90,42 @@ class PlayerAgent : Agent
             initialized = true;
             this.Scale = new Vector3(4, 4, 4);
             _leveledittw = new TerrainWeapon("LevelEditTerrainTool", this);
-            AgentMovement m0 = new WalkMovement("walk", this);
-            m0.MaxSpeed = 1000f;
-            m0.Friction = 2500f;
+            AgentMovement walk = new WalkMovement("walk", this);
+            walk.MaxSpeed = 1000f;
+            walk.Friction = 2500f;
             // Acceleration must exceed friction or the agent could never build speed; here 2500 +
             // 1500 = 4000.
-            m0.Acceleration = m0.Friction + 1500f;
-            m0.AngularVelocity = -1f;
-            m0.Gravity = new Vector3(0, -4000, 0);
-            AddMovement(m0);
+            walk.Acceleration = walk.Friction + 1500f;
+            walk.AngularVelocity = -1f;
+            walk.Gravity = new Vector3(0, -4000, 0);
+            AddMovement(walk);
 
-            AgentMovement m1 = new WaterMovement("swim", this);
+            AgentMovement swim = new WaterMovement("swim", this);
             // Swimming runs at three quarters of walking: 750 max speed, 3000 acceleration, 1875
             // friction.
-            m1.MaxSpeed = 3 * m0.MaxSpeed / 4;
-            m1.Acceleration = 3 * m0.Acceleration / 4;
-            m1.Friction = 3 * m0.Friction / 4;
-            m1.AngularVelocity = m0.AngularVelocity;
-            m1.Gravity = m0.Gravity;
-            AddMovement(m1);
+            swim.MaxSpeed = 3 * walk.MaxSpeed / 4;
+            swim.Acceleration = 3 * walk.Acceleration / 4;
+            swim.Friction = 3 * walk.Friction / 4;
+            swim.AngularVelocity = walk.AngularVelocity;
+            swim.Gravity = walk.Gravity;
+            AddMovement(swim);
 
-            AgentMovement m2 = new NoclipMovement("noclip", this);
-            m2.MaxSpeed = 7500f;
-            m2.Friction = 5000f;
-            m2.Acceleration = m2.Friction + 3000f;
-            AddMovement(m2);
+            AgentMovement noclip = new NoclipMovement("noclip", this);
+            noclip.MaxSpeed = 7500f;
+            noclip.Friction = 5000f;
+            noclip.Acceleration = noclip.Friction + 3000f;
+            AddMovement(noclip);
 
-            AgentMovement m3 = new ExtrudeMovement("extrudemove", this);
-            m3.MaxSpeed = m0.MaxSpeed;
-            m3.Friction = m0.Friction;
-            m3.Acceleration = m0.Acceleration;
-            m3.AngularVelocity = m0.AngularVelocity;
-            m3.Gravity = m0.Gravity;
+            AgentMovement extrude = new ExtrudeMovement("extrudemove", this);
+            extrude.MaxSpeed = walk.MaxSpeed;
+            extrude.Friction = walk.Friction;
+            extrude.Acceleration = walk.Acceleration;
+            extrude.AngularVelocity = walk.AngularVelocity;
+            extrude.Gravity = walk.Gravity;
 
             // Must be added before SetMovement below so "walk" and the other modes can be found by
             // name.
-            AddMovement(m3);
+            AddMovement(extrude);
 
             SetMovement("walk");
 
@@ -278,12 +278,12 @@ class PlayerAgent : Agent
             updatecount--;
             if (updatecount == 0)
             {
-                Vector3 se = BoundingBox.Maximum - BoundingBox.Minimum;
+                Vector3 size = BoundingBox.Maximum - BoundingBox.Minimum;
                 // The radius is half the smaller of the horizontal extents. For a 60 x 100 x 40 box
                 // the sphere gets 20, and height is ignored.
-                bodyradius = System.Math.Min(se.x, se.z) / 2;
-                SphereShape ss = new SphereShape(bodyradius);
-                body = PhysicsManager.Instance.CreateRigidBody(1000, Position + Orientation.YAxis * bodyradius, Orientation, ss);
+                bodyradius = System.Math.Min(size.x, size.z) / 2;
+                SphereShape shape = new SphereShape(bodyradius);
+                body = PhysicsManager.Instance.CreateRigidBody(1000, Position + Orientation.YAxis * bodyradius, Orientation, shape);
             }
         }
         else
@@ -306,8 +306,8 @@ class PlayerAgent : Agent
             }
             else
             {
-                MultiplayerState mpgs = (MultiplayerState)GameStateMachine.Instance.Find("MultiplayerState");
-                mpgs.GameType.NotifyPlayerDeath(_playerIndex);
+                MultiplayerState multiplayer = (MultiplayerState)GameStateMachine.Instance.Find("MultiplayerState");
+                multiplayer.GameType.NotifyPlayerDeath(_playerIndex);
                 SetBaseAnimation("death", 2f, false);
             }
         }
@@ -428,8 +428,7 @@ class PlayerAgent : Agent
         {
             if (Movement.Name == "swim")
             {
-                Vector3 vec = BoundingBox.Center;
-                if (vec[1] > Global.WaterHeight)
+                if (BoundingBox.Center[1] > Global.WaterHeight)
                 {
                     SetMovement("walk");
                 }
@@ -443,27 +442,27 @@ class PlayerAgent : Agent
         Vector3 forward, up, side;
         // Forward is the direction used for walking and side the strafe axis.
         Orientation.ToAxes(out forward, out up, out side);
-        AgentMovement am = (AgentMovement)Movement;
+        AgentMovement movement = (AgentMovement)Movement;
         if (Movement.Name.Equals("noclip") || Movement.Name.Equals("swim"))
         {
             // Swimming and noclip follow the camera's direction, pitch included, so the player can
             // move up and down. Other modes stay on the body's horizontal forward axis.
-            am.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * side;
+            movement.TargetDirection = _controls.ForwardMovement * EyeDirection + _controls.StrafeMovement * side;
         }
         else
         {
-            am.TargetDirection = _controls.ForwardMovement * forward + _controls.StrafeMovement * side;
+            movement.TargetDirection = _controls.ForwardMovement * forward + _controls.StrafeMovement * side;
         }
         // The jump impulse is cleared every frame, so a jump is applied once, on the frame the key
         // is pressed while on the ground.
-        am.Jump = 0;
+        movement.Jump = 0;
         if (_controls.NewPressed("Jump") && OnGround)
         {
-            am.Jump = 1500;
+            movement.Jump = 1500;
         }
         // Yaw is in degrees and is converted to radians; the negative sign makes a positive yaw
         // turn clockwise around the up axis.
-        am.TargetOrientation = CoordinateFrame * Quaternion.FromAngleAxis((float)(-Math.PI * _controls.Yaw / 180), Vector3.UnitY);
+        movement.TargetOrientation = CoordinateFrame * Quaternion.FromAngleAxis((float)(-Math.PI * _controls.Yaw / 180), Vector3.UnitY);
     }
 
     public override void PostUpdate(float timeSinceLast)
@@ -526,33 +525,33 @@ class PlayerAgent : Agent
     /// </summary>
     public override bool AddWeapon(Weapon weapon)
     {
-        Button b = new Button(weapon.Name + "Button" + _playerIndex);
-        Window w;
+        Button button = new Button(weapon.Name + "Button" + _playerIndex);
+        Window icon;
 
         // Reuses an existing icon window of the same name, since window names per player must be
         // unique within the GUI.
         if (!Gui.Instance.Windows.ContainsKey(weapon.Name + "Window" + _playerIndex))
         {
-            w = new Window(weapon.Name + "Window" + _playerIndex);
+            icon = new Window(weapon.Name + "Window" + _playerIndex);
         }
         else
         {
-            w = Gui.Instance.Windows[weapon.Name + "Window" + _playerIndex];
+            icon = Gui.Instance.Windows[weapon.Name + "Window" + _playerIndex];
         }
 
-        b.AddElement(w);
-        b.MaterialName = "wmc.button";
-        b.PressMaterialName = "wmc.button.focus";
-        b.Size = new Vector2(75f, 75f);
-        b.Location = new Vector2(0.0f, 0.0f);
+        button.AddElement(icon);
+        button.MaterialName = "wmc.button";
+        button.PressMaterialName = "wmc.button.focus";
+        button.Size = new Vector2(75f, 75f);
+        button.Location = new Vector2(0.0f, 0.0f);
 
-        w.MaterialName = weapon.MaterialName;
-        w.Size = new Vector2(64f, 64f);
+        icon.MaterialName = weapon.MaterialName;
+        icon.Size = new Vector2(64f, 64f);
         // Centres the 64-pixel icon inside the 75-pixel button: (75 - 64) / 2 = 5.5 pixels on each
         // side.
-        w.Location = (b.Size - w.Size) * 0.5f;
+        icon.Location = (button.Size - icon.Size) * 0.5f;
 
-        _weaponslistbox.AddElement(b);
+        _weaponslistbox.AddElement(button);
 
         Vector2 viewsize = new Vector2(
             Global.RenderWindow.GetViewport(_playerIndex).ActualWidth,
@@ -641,41 +640,41 @@ class PlayerAgent : Agent
             _controls = global::GameFramework.Input.InputHandler.Instance.ControlsArray[_playerIndex];
             _controls.Sensitivity = 0.13f;
 
-            Window pw = new Window("PlayerInfoWindow" + _playerIndex);
-            pw.Location = new Vector2(0, 0);
-            pw.Size = new Vector2(
+            Window infoWindow = new Window("PlayerInfoWindow" + _playerIndex);
+            infoWindow.Location = new Vector2(0, 0);
+            infoWindow.Size = new Vector2(
                 Global.RenderWindow.GetViewport(_playerIndex).ActualWidth,
                 Global.RenderWindow.GetViewport(_playerIndex).ActualHeight);
 
             global::GameFramework.GUI.Font plfont = Gui.Instance.Fonts["HUDText"];
 
-            ListBox hblb = new ListBox("PlayerListBox" + _playerIndex);
-            hblb.Fill = ListBox.Orientation.Vertical;
-            hblb.Location = new Vector2(0, 0);
-            pw.AddElement(hblb);
+            ListBox labelList = new ListBox("PlayerListBox" + _playerIndex);
+            labelList.Fill = ListBox.Orientation.Vertical;
+            labelList.Location = new Vector2(0, 0);
+            infoWindow.AddElement(labelList);
 
             _hplabel = new Label("PlayerHPLabel" + _playerIndex, "Health : 0/0", plfont);
             _hplabel.Size = new Vector2(150f, 32f);
-            hblb.AddElement(_hplabel);
+            labelList.AddElement(_hplabel);
 
             _weplabel = new Label("WeaponLabel"+_playerIndex, "Weapon : 0/0", plfont);
             _weplabel.Size = new Vector2(150f, 32f);
-            hblb.AddElement(_weplabel);
+            labelList.AddElement(_weplabel);
 
             _wallwalklabel = new Label("WallWalkList" + _playerIndex, "Wall Walk Charge : 0/0", plfont);
             _wallwalklabel.Size = new Vector2(150f, 32f);
-            hblb.AddElement(_wallwalklabel);
+            labelList.AddElement(_wallwalklabel);
 
             _giftlabel = new Label("GiftLabel" + _playerIndex, "", plfont);
             // Placed relative to the viewport size: 10% from the left edge and 75% of the way
             // down.
-            _giftlabel.Location = new Vector2(0.1f * pw.Size.x, 0.75f * pw.Size.y);
-            pw.AddElement(_giftlabel);
+            _giftlabel.Location = new Vector2(0.1f * infoWindow.Size.x, 0.75f * infoWindow.Size.y);
+            infoWindow.AddElement(_giftlabel);
 
             _weaponslistbox = new ListBox("WeaponList" + _playerIndex);
             _weaponslistbox.Circular = true;
             _weaponslistbox.Fill = ListBox.Orientation.Horizontal;
-            pw.AddElement(_weaponslistbox);
+            infoWindow.AddElement(_weaponslistbox);
 
             // Starts hidden; PlayState shows it when play begins.
             Gui.Instance.Windows["PlayerInfoWindow" + _playerIndex].Hide();
