@@ -302,8 +302,7 @@ namespace GameFramework.Objects.Agents
 
             //see if the goal has come close to the end of our path
             //then defer to the look-ahead
-            Vector3 eToGTot = _goal - _outer.Position;
-            float dist = eToGTot.LengthSquared;
+            float dist = (_goal - _outer.Position).LengthSquared;
             float eToGNode;
 
             //Compute the distance-to-goal for the look ahead
@@ -315,8 +314,7 @@ namespace GameFramework.Objects.Agents
                     return;
                 }
 
-                Vector3 temp = _goal - _micro.EndPoint;
-                eToGNode = temp.LengthSquared;
+                eToGNode = (_goal - _micro.EndPoint).LengthSquared;
             }
             else
             {

@@ -127,12 +127,12 @@ namespace GameFramework.Objects.Agents
 
             if(!IsDead)
             {
-                float l2 = Velocity.LengthSquared;
-                float ms = ((AgentMovement)Movement).MaxSpeed;
+                float speedSquared = Velocity.LengthSquared;
+                float maxSpeed = ((AgentMovement)Movement).MaxSpeed;
                 // A squared speed threshold of 100 means below speed 10 it idles. Rate grows with
                 // squared speed: 4.0 at 400, 1.0 at 200.
-                if(l2 > 100.0f)
-                    SetBaseAnimation("walk", 4.0f * l2/(ms*ms), true);
+                if(speedSquared > 100.0f)
+                    SetBaseAnimation("walk", 4.0f * speedSquared/(maxSpeed*maxSpeed), true);
                 else
                     SetBaseAnimation("idle", 1.0f, true);
             }
@@ -144,8 +144,8 @@ namespace GameFramework.Objects.Agents
 
             ((AgentMovement)Movement).TargetDirection = Vector3.Zero;
             // Assumes the equipped weapon is the MeleeWeapon set up in Initialize.
-            MeleeWeapon mlw = (MeleeWeapon)Weapon;
-            float range = mlw.MeleeRange;
+            MeleeWeapon melee = (MeleeWeapon)Weapon;
+            float range = melee.MeleeRange;
             if(AggroTarget != null)
             {
                 // Compares squared distances, so range 350 is checked against 122500.

@@ -55,10 +55,10 @@ namespace GameFramework.Objects.Agents
             EyeOffset = new Vector3(15, 80, 0) * Scale;
 
             // Setup melee smash
-            MeleeWeapon weaponr = new MeleeWeapon("smash", this);
-            weaponr.MeleeRange = 500;
-            weaponr.MeleeDelay = 1.5f;
-            AddWeapon(weaponr);
+            MeleeWeapon smash = new MeleeWeapon("smash", this);
+            smash.MeleeRange = 500;
+            smash.MeleeDelay = 1.5f;
+            AddWeapon(smash);
             EquipWeapon("smash");
 
             // Setup rock 'gun'
@@ -100,7 +100,7 @@ namespace GameFramework.Objects.Agents
 
             // The boulder is a separate object owned by this agent; PostUpdate keeps it over the
             // monster's head and Dead deletes it.
-            _boulder = new StdObject(Position, Velocity, Orientation, (StdObject)this);
+            _boulder = new StdObject(Position, Velocity, Orientation, this);
             _boulder.SetModel("boulder.mesh", new Vector3(0, 0, 0), Quaternion.FromAngleAxis(1.5707963267948966f, Vector3.UnitY) * Quaternion.Identity);
             
             // Non-collideable so the carried boulder doesn't block or hit its own carrier.
@@ -212,14 +212,14 @@ namespace GameFramework.Objects.Agents
 
                     if (!throwing)
                     {
-                        float speed = this.Velocity.LengthSquared;
+                        float speedSquared = this.Velocity.LengthSquared;
                         float maxSpeed = ((AgentMovement)this.Movement).MaxSpeed;
                         // Speed here is squared, so this means faster than 10 units per second.
-                        bool moving = speed > 100;
+                        bool moving = speedSquared > 100;
                         if (moving)
                         {
                             // Moving animation
-                            SetBaseAnimation("move", 4f * speed / (maxSpeed * maxSpeed), true);
+                            SetBaseAnimation("move", 4f * speedSquared / (maxSpeed * maxSpeed), true);
                         }
                         else if (Global.timeSinceStart > _nextIdle)
                         {
