@@ -58,14 +58,14 @@ namespace GameFramework.Objects
 
             if (obj.BoundingBox.Intersects(_area))
             {
-                Vector3 top, cpos, dir, surface;
+                Vector3 top, normal, dir, surface;
                 Quaternion orient = obj.Orientation;
                 top = orient.YAxis;
                 if (obj is SceneryProp)
                 {
                     // Casts along the object's up axis from one radius above it to three radii
                     // below. If no ground is found, the prop falls under physics.
-                    if (Global.Terrain.GetWorldCollisionPoint(obj.Position + _radius * top, obj.Position - 3 * _radius * top, out surface, out cpos))
+                    if (Global.Terrain.GetWorldCollisionPoint(obj.Position + _radius * top, obj.Position - 3 * _radius * top, out surface, out normal))
                     {
                         obj.Position = surface;
                     }
@@ -85,7 +85,7 @@ namespace GameFramework.Objects
 
                     // Casts from the area's edge back to the centre. A hit closer to the centre
                     // than the object means terrain lies between them.
-                    if(Global.Terrain.GetWorldCollisionPoint(Position + _radius * dir, Position, out surface, out cpos))
+                    if(Global.Terrain.GetWorldCollisionPoint(Position + _radius * dir, Position, out surface, out normal))
                     {
                        if((obj.Position - Position).LengthSquared < (surface - Position).LengthSquared) //if the character is closer to us than surface, he's behind the surface.  Move him in front of it this frame.
                        {
@@ -98,7 +98,7 @@ namespace GameFramework.Objects
 
                     // Re-snaps the object to ground within half a radius along its up axis. An
                     // object that was on the ground and has none left below it is killed.
-                    if (Global.Terrain.GetWorldCollisionPoint(obj.Position + _radius / 2 * top, obj.Position - _radius / 2 * top, out surface, out cpos))
+                    if (Global.Terrain.GetWorldCollisionPoint(obj.Position + _radius / 2 * top, obj.Position - _radius / 2 * top, out surface, out normal))
                     {
                         if (obj.Position.Dot(top) < surface.Dot(top))
                         {

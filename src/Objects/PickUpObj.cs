@@ -173,22 +173,22 @@ namespace GameFramework.Objects
             // pick up logic
             if (obj is PlayerAgent && !taken)
             {
-                PlayerAgent a = (PlayerAgent)obj;
+                PlayerAgent player = (PlayerAgent)obj;
 
                 if (type == PickUpObjType.HP)
                 {
                     // Health is capped at 100, so a player at 80 goes to 100, not 130.
-                    a.HP += 50;
-                    if (a.HP > 100)
-                        a.HP = 100;
+                    player.HP += 50;
+                    if (player.HP > 100)
+                        player.HP = 100;
                 }
                 else if (type == PickUpObjType.Flamethrower)
                 {
-                    a.AddWeapon(new FlameThrower(Global.GetUniqueName(), a));
+                    player.AddWeapon(new FlameThrower(Global.GetUniqueName(), player));
                 }
                 else if (type == PickUpObjType.TerrainGrenadeWeapon)
                 {
-                    a.AddWeapon(new TerrainGrenadeWeapon(Global.GetUniqueName(), a));
+                    player.AddWeapon(new TerrainGrenadeWeapon(Global.GetUniqueName(), player));
                 }
 
                 base.Collided(obj, timeSinceLast);
