@@ -14,7 +14,7 @@ namespace GameFramework.Objects.Weapons
     {
         private Stack<Tree> _trees;
         private Tree _current;
-        float _nextDeletion;
+        float _nextMark;
 
         public TreePlacer(string name, Agent owner)
             : base(name, owner)
@@ -55,10 +55,10 @@ namespace GameFramework.Objects.Weapons
         {
             base.Secondary(timeSinceLast);
             // Limits marking to once every half second of game time.
-            if (Global.timeSinceStart < _nextDeletion)
+            if (Global.timeSinceStart < _nextMark)
                 return;
 
-            _nextDeletion = (float)Global.timeSinceStart + 0.5f;
+            _nextMark = (float)Global.timeSinceStart + 0.5f;
 
             Vector3 dir = ((Agent)Owner).EyeAngles.XAxis;
             StdObject obj = ObjectList.Instance.GetCollsionObject(((Agent)Owner).EyePosition, 30000 * dir);
