@@ -97,7 +97,7 @@ namespace GameFramework.AsyncUpdate
             EventWaitHandle thisSync = _threadSync[i];
             EventWaitHandle mainSync = _mainSync[i];
 
-            IAsyncUpdate obj2 = null;
+            IAsyncUpdate update = null;
             while (true)
             {
                 
@@ -105,10 +105,10 @@ namespace GameFramework.AsyncUpdate
                 // are empty and then resets it itself.
                 thisSync.WaitOne();
 
-                obj2 = null;
+                update = null;
                 if (myQueue.Count > 0)
                 {
-                    obj2 = myQueue.Dequeue();
+                    update = myQueue.Dequeue();
                 }
                 else
                 {
@@ -118,20 +118,20 @@ namespace GameFramework.AsyncUpdate
                     {
                         if (_sharedQueue.Count > 0)
                         {
-                            obj2 = _sharedQueue.Dequeue();
+                            update = _sharedQueue.Dequeue();
                         }
                     }
                 }
 
-                if (obj2 == null) //nothing left to dequeue
+                if (update == null) //nothing left to dequeue
                 {
                     thisSync.Reset();
                     mainSync.Set();
                     continue;
                 }
-                else if (obj2.AsyncUpdate(_timeSinceLast))
+                else if (update.AsyncUpdate(_timeSinceLast))
                 {
-                    myFinished.Add(obj2);
+                    myFinished.Add(update);
                     continue;
                 }
 
