@@ -182,8 +182,8 @@ namespace GameFramework.Physics
 
                             // The sweep is lengthened by the radius at both ends so the sphere's
                             // leading surface is tested, not just its center.
-                            Vector3 a = rb.Position + dif * radius;
-                            Vector3 b2 = rb.LastPosition - dif * radius;
+                            Vector3 sweepEnd = rb.Position + dif * radius;
+                            Vector3 sweepStart = rb.LastPosition - dif * radius;
 
                             Vector3 cpt;
                             Vector3 normal;
@@ -191,7 +191,7 @@ namespace GameFramework.Physics
                             // the sweep is skipped.
                             if (rb.LastPosition.Length != 0)
                             {
-                                if (Global.Terrain.GetWorldCollisionPoint(b2, a, out cpt, out normal))
+                                if (Global.Terrain.GetWorldCollisionPoint(sweepStart, sweepEnd, out cpt, out normal))
                                 {
                                     Microsoft.Xna.Framework.Matrix mat = b.WorldTransform;
                                     // The body is placed one radius back from the hit point along
