@@ -58,10 +58,10 @@ namespace GameFramework.Pathfinding
             }
             else
             {
-                foreach (IOctreeObject oct in _objects)
+                foreach (IOctreeObject other in _objects)
                 {
-                    if (obj.Collides(oct))
-                        return oct;
+                    if (obj.Collides(other))
+                        return other;
                 }
 
                 _objects.Add(obj);
@@ -92,10 +92,10 @@ namespace GameFramework.Pathfinding
             }
             else
             {
-                foreach (IOctreeObject oct in _objects)
+                foreach (IOctreeObject other in _objects)
                 {
-                    if (obj.Collides(oct))
-                        return oct;
+                    if (obj.Collides(other))
+                        return other;
                 }
             }
 
