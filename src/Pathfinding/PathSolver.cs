@@ -106,14 +106,14 @@ namespace GameFramework.Pathfinding
                             {
                                 // Straight steps cost 10 and diagonal steps cost 14 (about 10·√2).
                                 // The terrain penalty at the landing point is added on top.
-                                int sn = (ox == 0 || oz == 0) ? 10 : 14;
+                                int stepCost = (ox == 0 || oz == 0) ? 10 : 14;
                                 int penalty;
                                 if (_penalty != null)
                                     penalty = _penalty.GetPenalty(position);
                                 else
                                     penalty = 0;
 
-                                AddNode(position,n.Orientation,n,_graph,_space,_open,_closed,n.Gn + sn + penalty,
+                                AddNode(position,n.Orientation,n,_graph,_space,_open,_closed,n.Gn + stepCost + penalty,
                                     DiagonalHeuristic(position,_end,_space));
                             }
                         }
@@ -220,8 +220,7 @@ namespace GameFramework.Pathfinding
             public int Compare(object x, object y)
             {
                 int result;
-                int fnx = ((Node)x).Fn;
-                result = fnx.CompareTo(((Node)y).Fn);
+                result = ((Node)x).Fn.CompareTo(((Node)y).Fn);
                 if (result == 0)
                 {
                     result = ((Node)x).Hn.CompareTo(((Node)y).Hn);
