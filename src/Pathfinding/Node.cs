@@ -13,7 +13,7 @@ namespace GameFramework.Pathfinding
         /// The bounding sphere is centred at construction. The position never changes, so it stays
         /// aligned.
         /// </summary>
-        Sphere _radius;
+        Sphere _bounds;
 
         /// <summary>
         /// Nodes start open, and the search flips this flag to close them.
@@ -30,7 +30,7 @@ namespace GameFramework.Pathfinding
         {
             _position = position;
             _orientation = orientation;
-            _radius = new Sphere(_position, radius);
+            _bounds = new Sphere(_position, radius);
             _parent = parent;
 
             _gn = gn;
@@ -41,13 +41,13 @@ namespace GameFramework.Pathfinding
 
         public bool Intersects(AxisAlignedBox octant)
         {
-            return _radius.Intersects(octant);
+            return _bounds.Intersects(octant);
         }
 
         public bool Collides(IOctreeObject obj)
         {
             // This assumes the other object is also a Node, otherwise the cast throws.
-            return _radius.Intersects(((Node)obj).Radius);
+            return _bounds.Intersects(((Node)obj).Bounds);
         }
 
         #region Properties
@@ -82,11 +82,11 @@ namespace GameFramework.Pathfinding
             }
         }
 
-        public Sphere Radius
+        public Sphere Bounds
         {
             get
             {
-                return _radius;
+                return _bounds;
             }
         }
 
