@@ -40,18 +40,16 @@ namespace GameFramework.Graphics
             Cam = cam;
 
             LOD2Pow = lod2pow;
-            string sr = "TerrainNode";
-            TerrainNode = parentNode.CreateChildSceneNode(sr + TerrainInd.ToString());
+            TerrainNode = parentNode.CreateChildSceneNode("TerrainNode" + TerrainInd.ToString());
 
             Patches = new TerrainPatch[sizex, sizez];
 
 
             // Cells per tile side; lod2pow 4 gives 16, and the number of detail levels is
             // lod2pow+1.
-            int lod = (int)System.Math.Pow(2, lod2pow);
-            this.LOD = lod;
+            this.LOD = (int)System.Math.Pow(2, lod2pow);
 
-            material = (Axiom.Graphics.Material)Axiom.Graphics.MaterialManager.Instance.Create("TerrainMat" + TerrainInd.ToString());
+            material = Axiom.Graphics.MaterialManager.Instance.Create("TerrainMat" + TerrainInd.ToString());
             material.GetTechnique(0).GetPass(0).CreateTextureUnitState(texfile, 0);
 
             material.Lighting = true;

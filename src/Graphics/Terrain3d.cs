@@ -64,7 +64,7 @@ namespace GameFramework.Graphics
 
             ScalarMaps[nlod - 1] = FillScalarGridFromVoxMap(v, basedetail + 1);
 
-            Mat = (Material)MaterialManager.Instance.Create("Terrain3dMat" + TerrainInd.ToString());
+            Mat = MaterialManager.Instance.Create("Terrain3dMat" + TerrainInd.ToString());
             Mat.GetTechnique(0).GetPass(0).CreateTextureUnitState(texfile, 0);
             Mat.Lighting = true;
             Mat.Load();
@@ -227,15 +227,15 @@ namespace GameFramework.Graphics
         {
             
             Vector3 unit = v.Size.ToVector3() / size;
-            float[, ,] updates = new float[size,size,size];
+            float[, ,] scalargrid = new float[size,size,size];
             Int3 c;
             for (c.x = 0; c.x < size; c.x++)
                 for (c.y = 0; c.y < size; c.y++)
                     for (c.z = 0; c.z < size; c.z++)
                     {
-                        FillScalarGridCellFromVoxMap(v, c, updates, unit);
+                        FillScalarGridCellFromVoxMap(v, c, scalargrid, unit);
                     }
-            return updates;
+            return scalargrid;
         }
 
         /// <summary>
