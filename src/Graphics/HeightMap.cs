@@ -547,10 +547,10 @@ namespace GameFramework.Graphics
         public bool GetWorldCollisionPoint(Vector3 start, Vector3 end, out Vector3 cpt)
         {
             cpt = new Vector3();
-            Vector3 dif = start - Offset;
-            Vector3 dif2 = end - Offset;
-            Vector3 mapstart = new Vector3((dif.x / Size.x) * XRange, 0, (dif.z / Size.y) * ZRange);
-            Vector3 mapend = new Vector3((dif2.x / Size.x) * XRange, 0, (dif2.z / Size.y) * ZRange);
+            Vector3 startdif = start - Offset;
+            Vector3 enddif = end - Offset;
+            Vector3 mapstart = new Vector3((startdif.x / Size.x) * XRange, 0, (startdif.z / Size.y) * ZRange);
+            Vector3 mapend = new Vector3((enddif.x / Size.x) * XRange, 0, (enddif.z / Size.y) * ZRange);
             Rasterizer r = new Rasterizer(mapstart, mapend);
             Int3 c;
             while (r.GetNext(out c))

@@ -98,24 +98,24 @@ namespace GameFramework.Graphics
             {
                 short* data = (short*)ip;
                 short* start;
-                int t_lod, t_lod2, x, y, xnext, ynext;
+                int t_lod, step, x, y, xnext, ynext;
 
                 //for each level
                 for (t_lod = lod; t_lod > 0; t_lod /= 2)
                 {
                     // Step between used vertices at this level; lod 8 at level 2 uses every 4th
                     // vertex.
-                    t_lod2 = lod / t_lod;
+                    step = lod / t_lod;
                     //for x and y
                     for (x = 0; x < t_lod; x++)
                     {
                         for (y = 0; y < t_lod; y++)
                         {
                             //calc this and next indices
-                            int xth = (x * t_lod2);
-                            int yth = (y * t_lod2);
-                            xnext = (x + 1) * t_lod2;
-                            ynext = (y + 1) * t_lod2;
+                            int xth = (x * step);
+                            int yth = (y * step);
+                            xnext = (x + 1) * step;
+                            ynext = (y + 1) * step;
 
                             // Cells are laid out row by row within the level's block, starting at
                             // that level's offset.

@@ -387,12 +387,12 @@ namespace GameFramework.Graphics
 		{
 			//make a tris thats not lodtris, populate it, then swap pointers. then setup buffers.
 
-			int yes = lod + 1;
+			int cellsPerSide = lod + 1;
 			// At level lod the grid has (lod+1) times as many cells per axis, so this patch covers
 			// cells Ind*(lod+1) up to, but not including, (Ind+1)*(lod+1). Example: with Ind.x = 2
 			// and lod = 3, x runs from 8 to 11.
-			Int3 inds = Ind * yes;
-			Int3 inde = (Ind+new Int3(1,1,1)) * yes;
+			Int3 inds = Ind * cellsPerSide;
+			Int3 inde = (Ind+new Int3(1,1,1)) * cellsPerSide;
 			
 			List<Triangle> tris = new List<Triangle>();
 				
@@ -418,9 +418,9 @@ namespace GameFramework.Graphics
 
 		public void PrepareFromScalarGrid(float[,,] scalargrid, int lod, VoxelMap vm, Dictionary<Int3, Vector3> normals)
 		{
-			int yes = lod + 1;
-			Int3 inds = Ind * yes;
-			Int3 inde = (Ind + new Int3(1, 1, 1)) * yes;
+			int cellsPerSide = lod + 1;
+			Int3 inds = Ind * cellsPerSide;
+			Int3 inde = (Ind + new Int3(1, 1, 1)) * cellsPerSide;
 
 			List<Triangle> tris = new List<Triangle>();
 
@@ -661,10 +661,10 @@ namespace GameFramework.Graphics
 				// After this step, Points are relative to Center and are no longer patch-local
 				// positions. Anything that needs the original points, such as the normal keys,
 				// must run before this, and the collision code adds Center back.
-				Vector3 tempnorm = tris[i].Points[0] + tris[i].Points[1] + tris[i].Points[2];
-				tempnorm /= 3;
+				Vector3 center = tris[i].Points[0] + tris[i].Points[1] + tris[i].Points[2];
+				center /= 3;
 
-				tris[i].Center = tempnorm;
+				tris[i].Center = center;
 
 				tris[i].Points[0] -= tris[i].Center;
 				tris[i].Points[1] -= tris[i].Center;
