@@ -251,7 +251,7 @@ namespace GameFramework.GUI
                     // are built, and the event may already fire here.
                     if (item != null)
                     {
-                        item.Text = items[(int)selectedindex];
+                        item.Text = items[selectedindex];
                         HighlightArrows();
                     }
                 }

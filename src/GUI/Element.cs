@@ -340,7 +340,7 @@ namespace GameFramework.GUI
             get { return new Vector2(panel.Left, panel.Top); }
             set
             {
-                Vector2 v = (Vector2)value;
+                Vector2 v = value;
                 panel.Left = v.x;
                 panel.Top = v.y;
             }
@@ -353,7 +353,7 @@ namespace GameFramework.GUI
             get { return new Vector2(panel.Width, panel.Height); }
             set
             {
-                Vector2 v = (Vector2)value;
+                Vector2 v = value;
                 panel.Width = v.x;
                 panel.Height = v.y;
             }

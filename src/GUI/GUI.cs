@@ -87,7 +87,7 @@ namespace GameFramework.GUI
             if (main == null)
             {
                 
-                main = (Overlay)OverlayManager.Instance.Create("Gui/GuiOverlay");
+                main = OverlayManager.Instance.Create("Gui/GuiOverlay");
                 main.Show();
                 // The cursor overlay gets a higher ZOrder (550), so cursors draw above the windows
                 // in the main overlay (500).
@@ -97,7 +97,7 @@ namespace GameFramework.GUI
                 cursors = new Dictionary<string, Cursor>();
                 fonts = new Dictionary<string, Font>();
 
-                cursor = (Overlay)OverlayManager.Instance.Create("Gui/CursorOverlay");
+                cursor = OverlayManager.Instance.Create("Gui/CursorOverlay");
                 cursor.Show();
                 cursor.ZOrder = 550;
 

@@ -106,7 +106,7 @@ namespace GameFramework.GUI
             get { return new Vector2(textarea.Left, textarea.Top); }
             set
             {
-                Vector2 v = (Vector2)value;
+                Vector2 v = value;
                 textarea.Left = v.x;
                 textarea.Top = v.y;
             }
@@ -132,7 +132,7 @@ namespace GameFramework.GUI
             get { return new Vector2(textarea.Width, textarea.Height); }
             set
             {
-                Vector2 v = (Vector2)value;
+                Vector2 v = value;
                 textarea.Width = v.x;
                 textarea.Height = v.y;
             }
