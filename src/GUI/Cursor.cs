@@ -109,19 +109,18 @@ namespace GameFramework.GUI
                 {
                     if (s.Name == "InitialLocation")
                     {
-                        StringReader report = new StringReader(s.Text);
-                        string l = ParseHelper.ReadLine(report);
+                        StringReader reader = new StringReader(s.Text);
+                        string line = ParseHelper.ReadLine(reader);
                         int i = 0;
                         // Tokens are separated by single spaces. A token that is not a number is
                         // looked up as a script variable and must hold an int, or the cast throws.
                         // Tokens past the second are ignored.
-                        foreach (string c in l.Split(' '))
+                        foreach (string part in line.Split(' '))
                         {                                                                
                             Single value;
-                            if (!Single.TryParse(c, out value))
+                            if (!Single.TryParse(part, out value))
                             {
-                                int ivalue = (int)Script.ScriptManager.Instance.Variables[c];
-                                value = ivalue; 
+                                value = (int)Script.ScriptManager.Instance.Variables[part];
                             }
                             switch (i++)
                             {
@@ -138,19 +137,18 @@ namespace GameFramework.GUI
                     }
                     if (s.Name == "BoundingBox")
                     {
-                        StringReader report = new StringReader(s.Text);
-                        string l = ParseHelper.ReadLine(report);                       
+                        StringReader reader = new StringReader(s.Text);
+                        string line = ParseHelper.ReadLine(reader);                       
                         int i = 0;
                         // The box is reset first, so any values missing from the script default to
                         // zero.
                         boundingbox = new Vector4();
-                        foreach (string c in l.Split(' '))
+                        foreach (string part in line.Split(' '))
                         {                        
                             Single value;
-                            if (!Single.TryParse(c, out value))
+                            if (!Single.TryParse(part, out value))
                             {
-                                int ivalue = (int)Script.ScriptManager.Instance.Variables[c];
-                                value = ivalue;
+                                value = (int)Script.ScriptManager.Instance.Variables[part];
                             }
                             switch (i++)
                             {
