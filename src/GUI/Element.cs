@@ -71,26 +71,26 @@ namespace GameFramework.GUI
                     {
                         // Each part is a number or a script variable name; parts after the second
                         // are ignored, and a missing second part leaves y at 0.
-                        string[] s = tokenValue.Split(' ');
+                        string[] parts = tokenValue.Split(' ');
                         Vector2 loc = new Vector2();
                         int i = 0;
-                        foreach (string var in s)
+                        foreach (string part in parts)
                         {
-                            float q;
-                            if (!float.TryParse(var, out q))
+                            float value;
+                            if (!float.TryParse(part, out value))
                             {
                                 // The variable is cast to int, so a variable's fractional part is
                                 // lost; an unknown name throws.
-                                q = (int)ScriptManager.Instance.Variables[var];
+                                value = (int)ScriptManager.Instance.Variables[part];
                             }
 
                             switch (i)
                             {
                                 case 0:
-                                    loc.x = q;
+                                    loc.x = value;
                                     break;
                                 case 1:
-                                    loc.y = q;
+                                    loc.y = value;
                                     break;
                                 default:
                                     break;
@@ -106,24 +106,24 @@ namespace GameFramework.GUI
                     }
                     else if (pair.Name == "Size")
                     {
-                        string[] s = tokenValue.Split(' ');
-                        Vector2 siz = new Vector2();
+                        string[] parts = tokenValue.Split(' ');
+                        Vector2 size = new Vector2();
                         int i = 0;
-                        foreach (string var in s)
+                        foreach (string part in parts)
                         {
-                            float q;
-                            if (!float.TryParse(var, out q))
+                            float value;
+                            if (!float.TryParse(part, out value))
                             {
-                                q = (int)ScriptManager.Instance.Variables[var];
+                                value = (int)ScriptManager.Instance.Variables[part];
                             }
 
                             switch (i)
                             {
                                 case 0:
-                                    siz.x = q;
+                                    size.x = value;
                                     break;
                                 case 1:
-                                    siz.y = q;
+                                    size.y = value;
                                     break;
                                 default:
                                     break;
@@ -132,7 +132,7 @@ namespace GameFramework.GUI
                             ++i;
                         }
 
-                        Size = siz;
+                        Size = size;
                         pair.Processed = true;
                     }
                     else if (pair.Name == "MaterialName")
@@ -166,8 +166,8 @@ namespace GameFramework.GUI
                     else
                     {
                         // The cast throws if the script builds something that is not an Element.
-                        Element w = (Element)ScriptManager.Instance.CreateElement(pair);
-                        AddElement(w);
+                        Element child = (Element)ScriptManager.Instance.CreateElement(pair);
+                        AddElement(child);
                     }
                 }
                 
@@ -179,17 +179,17 @@ namespace GameFramework.GUI
         /// <summary>
         /// Adds a child to this element.
         /// </summary>
-        /// <param name="w">The child to add.</param>
-        public virtual void AddElement(Element w)
+        /// <param name="child">The child to add.</param>
+        public virtual void AddElement(Element child)
         {
             if (children == null)
                 children = new List<Element>();
 
             // Attach runs before the child is added, so a failing Attach leaves the child out of
             // the list.
-            w.Attach(this);
+            child.Attach(this);
 
-            children.Add(w);
+            children.Add(child);
         }
 
         /// <summary>
@@ -225,16 +225,16 @@ namespace GameFramework.GUI
             // Depth-first search: a direct child is checked before its own subtree, and the first
             // match wins.
             if (children != null)
-                foreach (Element w in children)
+                foreach (Element child in children)
                 {
-                    if (w.Name == name)
+                    if (child.Name == name)
                     {
-                        return w;
+                        return child;
                     }
 
-                    Element x = w.Find(name);
-                    if (x != null)
-                        return x;
+                    Element found = child.Find(name);
+                    if (found != null)
+                        return found;
                 }
 
             return null;
@@ -251,9 +251,9 @@ namespace GameFramework.GUI
             UnregisterEvents();
             if (children != null)
             {
-                foreach (Element q in children)
+                foreach (Element child in children)
                 {
-                    q.Hide();
+                    child.Hide();
                 }
             }
         }
@@ -267,9 +267,9 @@ namespace GameFramework.GUI
 
             if (children != null)
             {
-                foreach (Element q in children)
+                foreach (Element child in children)
                 {
-                    q.Show();
+                    child.Show();
                 }
             }
 

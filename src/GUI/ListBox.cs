@@ -413,21 +413,21 @@ namespace GameFramework.GUI
         /// heights 20 and 30 with offset 5 put the second child at y=25 and give a total height of
         /// 55, with no trailing gap.
         /// </summary>
-        public override void AddElement(Element w)
+        public override void AddElement(Element child)
         {
-            base.AddElement(w);
+            base.AddElement(child);
 
-            w.Location = nextloc;
+            child.Location = nextloc;
 
             if (Fill == Orientation.Vertical)
             {
-                nextloc.y += w.Size.y + offset;
-                Size = new Vector2(System.Math.Max(Size.x, w.Size.x), nextloc.y - offset);
+                nextloc.y += child.Size.y + offset;
+                Size = new Vector2(System.Math.Max(Size.x, child.Size.x), nextloc.y - offset);
             }
             else
             {
-                nextloc.x += w.Size.x + offset;
-                Size = new Vector2(nextloc.x - offset, System.Math.Max(Size.y, w.Size.y));
+                nextloc.x += child.Size.x + offset;
+                Size = new Vector2(nextloc.x - offset, System.Math.Max(Size.y, child.Size.y));
             }
         }
 
