@@ -217,8 +217,8 @@ namespace GameFramework.GUI
                 Selected = true;
                 if (parent != null && parent is ListBox)
                 {
-                    ListBox l = (ListBox)parent;
-                    l.SelectedName = this.name;
+                    ListBox list = (ListBox)parent;
+                    list.SelectedName = this.name;
                 }
                 if (hovermaterial != null && hovermaterial.Length > 0)
                 {

@@ -164,21 +164,21 @@ namespace GameFramework.GUI
             // stays deselected but selectedindex and selecteditem keep their old values.
             set
             {
-                Int32 oldi = selectedindex;
+                Int32 oldindex = selectedindex;
 
                 if (selectedindex >= 0 && selectedindex < children.Count)
                 {
                     children[selectedindex].Selected = false;
                 }
 
-                foreach (Element s in children)
+                foreach (Element child in children)
                 {
-                    if (s.Name == value)
+                    if (child.Name == value)
                     {
-                        selecteditem = s;
-                        selectedindex = children.IndexOf(s);
+                        selecteditem = child;
+                        selectedindex = children.IndexOf(child);
 
-                        s.Selected = true;
+                        child.Selected = true;
                         break;
                     }
                 }
@@ -186,7 +186,7 @@ namespace GameFramework.GUI
                 // Show runs even with no match, so the visible window is re-laid out either way.
                 Show();
 
-                if (oldi != selectedindex)
+                if (oldindex != selectedindex)
                 {
                     if (SelectedIndexChanged != null)
                     {
@@ -200,7 +200,7 @@ namespace GameFramework.GUI
         {
             set
             {
-                Int32 oldi = selectedindex;
+                Int32 oldindex = selectedindex;
 
                 if (selectedindex >= 0 && selectedindex < children.Count)
                 {
@@ -233,7 +233,7 @@ namespace GameFramework.GUI
                     selectedindex = -1;
                 }
 
-                if (oldi != selectedindex)
+                if (oldindex != selectedindex)
                 {
                     if (SelectedIndexChanged != null)
                     {
