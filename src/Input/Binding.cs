@@ -20,9 +20,9 @@ namespace GameFramework.Input
 			code[Primary] = code[Secondary] = 0;
 		}
 
-		public void Parse( ScriptToken playerToken )
+		public void Parse( ScriptToken bindingToken )
 		{
-			foreach( ScriptToken token in playerToken.Children )
+			foreach( ScriptToken token in bindingToken.Children )
 			{
 				int index = -1;
 				if( token.Name.ToLower().CompareTo( "name" ) == 0 )
@@ -48,21 +48,21 @@ namespace GameFramework.Input
 				{
 					string buttonType = "";
 					string buttonValue = "";
-					foreach( ScriptToken bT in token.Children )
+					foreach( ScriptToken attribute in token.Children )
 					{
-						if( bT.Name.ToLower().CompareTo( "type" ) == 0 )
+						if( attribute.Name.ToLower().CompareTo( "type" ) == 0 )
 						{
-							buttonType = bT.Text;
+							buttonType = attribute.Text;
 						}
-						else if( bT.Name.ToLower().CompareTo( "value" ) == 0 )
+						else if( attribute.Name.ToLower().CompareTo( "value" ) == 0 )
 						{
-							buttonValue = bT.Text;
+							buttonValue = attribute.Text;
 						}
 						else
 						{
-							throw new System.Exception( bT.Name + " is an unkown attribute in Binding." );
+							throw new System.Exception( attribute.Name + " is an unkown attribute in Binding." );
 						}
-						bT.Processed = true;
+						attribute.Processed = true;
 					}
 
 					// Process the binding
@@ -133,7 +133,7 @@ namespace GameFramework.Input
 				if( type[i] != BindType.None )
 				{
 					btn = new ScriptToken();
-					if( i == 0 )
+					if( i == Primary )
 					{
 						btn.Name = "Primary";
 					}

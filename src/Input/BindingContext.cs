@@ -18,9 +18,9 @@ namespace GameFramework.Input
 			m_name = name;
 		}
 
-		public void Parse( ScriptToken playerToken )
+		public void Parse( ScriptToken contextToken )
 		{
-			foreach( ScriptToken token in playerToken.Children )
+			foreach( ScriptToken token in contextToken.Children )
 			{
 				if( token.Name.ToLower().CompareTo( "name" ) == 0 )
 				{
