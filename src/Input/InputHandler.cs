@@ -189,9 +189,9 @@ namespace GameFramework.Input
 
 						if( dMag > 1 )
 						{
-							float op_d = 1 / dMag;
-							m_controls[i].ForwardMovement *= op_d;
-							m_controls[i].StrafeMovement *= op_d;
+							float scale = 1 / dMag;
+							m_controls[i].ForwardMovement *= scale;
+							m_controls[i].StrafeMovement *= scale;
 						}
 					}
 				}
@@ -204,15 +204,15 @@ namespace GameFramework.Input
 		/// </summary>
 		public bool Generate( string filename )
 		{
-			List<GameFramework.Script.ScriptElement> o = new List<GameFramework.Script.ScriptElement>();
+			List<GameFramework.Script.ScriptElement> elements = new List<GameFramework.Script.ScriptElement>();
 			foreach( PlayerBindings pB in m_binds )
 			{
 				if( pB != null )
 				{
-					o.Add( pB );
+					elements.Add( pB );
 				}
 			}
-			return Script.ScriptManager.Instance.Generate( o, filename );
+			return Script.ScriptManager.Instance.Generate( elements, filename );
 		}
 
 		/// <summary>
