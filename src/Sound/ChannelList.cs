@@ -29,12 +29,12 @@ namespace GameFramework.Sound
     {
       // Iterate over a copy, because removing from the list while enumerating it would throw
       // InvalidOperationException.
-      List<ChannelRec> newChannel = new List<ChannelRec>(this.channels);
-      foreach (ChannelRec rec in newChannel)
+      List<ChannelRec> channelsCopy = new List<ChannelRec>(this.channels);
+      foreach (ChannelRec rec in channelsCopy)
       {
-        bool b = false;
-        rec.channel.isPlaying(ref b);
-        if (b == false)
+        bool playing = false;
+        rec.channel.isPlaying(ref playing);
+        if (playing == false)
         {
           channels.Remove(rec);
         }

@@ -171,13 +171,13 @@ namespace GameFramework.Sound
                         curMusic.getCurrentSound(ref cursnd);
 
                         // Stop new track from starting
-                        StringBuilder b1 = new StringBuilder();
-                        StringBuilder b2 = new StringBuilder();
-                        checksnd.getName(b1, 32);
-                        cursnd.getName(b2, 32);
+                        StringBuilder checkName = new StringBuilder();
+                        StringBuilder curName = new StringBuilder();
+                        checksnd.getName(checkName, 32);
+                        cursnd.getName(curName, 32);
                         // Requesting the track already playing does nothing, compared by the first
                         // 32 characters of the FMOD sound names.
-                        if (b1.ToString() == b2.ToString())
+                        if (checkName.ToString() == curName.ToString())
                         {
                             return;
                         } // Stop
