@@ -96,8 +96,8 @@ namespace GameFramework.DungeonMasterMachine
                 {
                     // Each child must produce a PropInfoItem, or the cast throws. Duplicate names
                     // make Dictionary.Add throw, and so does a null name.
-                    PropInfoItem table = (PropInfoItem)Script.ScriptManager.Instance.CreateElement(child);
-                    _items.Add(table.Name, table);
+                    PropInfoItem item = (PropInfoItem)Script.ScriptManager.Instance.CreateElement(child);
+                    _items.Add(item.Name, item);
                     child.Processed = true;
                 }
             }
