@@ -14,7 +14,7 @@ namespace GameFramework
         }
 
         public static float WaterHeight;
-        private static int nname = -1;
+        private static int nameCounter = -1;
      
         public static Root GameRoot;
         public static RenderWindow RenderWindow;
@@ -44,8 +44,8 @@ namespace GameFramework
         {
             // The counter starts at -1, so names run UName0, UName1, and so on. They are unique
             // only within one run.
-            nname += 1;
-            return "UName" + nname;
+            nameCounter += 1;
+            return "UName" + nameCounter;
         }
     }
 }
