@@ -125,8 +125,7 @@ namespace GameFramework
                 // shape matches the final size.
                 if (prop is Tree)
                 {
-                    Tree tree = (Tree)prop;
-                    tree.CreatePhysicsGeometry();
+                    ((Tree)prop).CreatePhysicsGeometry();
                 }
             }
 
@@ -326,8 +325,7 @@ namespace GameFramework
             StdObject obj = (StdObject)ScriptManager.Instance.CreateElement(scriptToken);
             obj.Position = pos;
 
-            Agent agent = (Agent)obj;
-            agent.AgentTypeName = type;
+            ((Agent)obj).AgentTypeName = type;
 
             return obj;
         }
@@ -387,8 +385,7 @@ namespace GameFramework
             StdObject obj = (StdObject)ScriptManager.Instance.CreateElement(scriptToken);
             obj.Position = pos;
 
-            Prop prop = (Prop)obj;
-            prop.PropTypeName = type;
+            ((Prop)obj).PropTypeName = type;
 
             return obj;
         }
