@@ -144,8 +144,7 @@ namespace GameFramework.Settings
                     // Expects a value shaped like "800 x 600 @ 32-bit colour": word 0 is width,
                     // word 2 is height.
                     StringReader strReader = new StringReader(Root.Instance.RenderSystem.ConfigOptions["Video Mode"].Value);
-                    string curLine = ParseHelper.ReadLine(strReader);
-                    string[] items = curLine.Split(' ');
+                    string[] items = ParseHelper.ReadLine(strReader).Split(' ');
                     return new Vector2(float.Parse(items[0]), float.Parse(items[2]));
                 }
                 set
