@@ -39,36 +39,34 @@ namespace GameFramework.Pathfinding
         /// </summary>
         protected IOctreeObject Add(IOctreeObject obj)
         {
+            // Every octant is searched for a collider before obj is stored in any of them.
+            IOctreeObject collider = FindCollider(obj);
+            if (collider == null)
+                Store(obj);
+
+            return collider;
+        }
+
+        /// <summary>
+        /// Stores obj in each leaf whose extents it meets, splitting a leaf that grows too full.
+        /// </summary>
+        private void Store(IOctreeObject obj)
+        {
             if (!obj.Intersects(_extents))
-                return null;
+                return;
 
             if (_subspace != null)
             {
-                // Every octant is searched for a collider before obj is stored in any of them.
-                IOctreeObject collider = FindCollider(obj);
-                if (collider != null)
-                    return collider;
-
                 foreach (BaseOctree octant in _subspace)
                 {
-                    octant.Add(obj);
+                    octant.Store(obj);
                 }
-
-                return null;
             }
             else
             {
-                foreach (IOctreeObject other in _objects)
-                {
-                    if (obj.Collides(other))
-                        return other;
-                }
-
                 _objects.Add(obj);
                 // Runs after the add, so a leaf splits once it holds threshold + 1 objects.
                 ApplySubdivision();
-
-                return null;
             }
         }
 
